@@ -1,0 +1,28 @@
+using System.Windows.Input;
+using ZALBENEX;
+using Autodesk.Windows;
+
+namespace ZALBENEX.Ribbon
+{
+    public class RibbonCommandHelper : ICommand
+    {
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public event System.EventHandler CanExecuteChanged;
+
+        public void Execute(object obj)
+        {
+            // Anything other than a RibbonButton is ignored; the parameter is sent as typed
+            // command text, so its trailing space submits it.
+            RibbonButton rb = obj as RibbonButton;
+            if (rb != null)
+            {
+                Active.Document.SendStringToExecute((string)((RibbonCommandItem)rb).CommandParameter, true, false,
+                    false);
+            }
+        }
+    }
+}
