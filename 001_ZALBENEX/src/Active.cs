@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Geometry;
+using Bricscad.ApplicationServices;
+using Teigha.DatabaseServices;
+using Bricscad.EditorInput;
+using Teigha.Geometry;
 using ZALBENEX.Irrigation;
 using ZALBENEX.AutodeskUtility;
 using ZALBENEX.AutoCAD_Extensions;
@@ -16,20 +16,20 @@ namespace ZALBENEX
     {
         #region Editor Methods
 
-        public static Editor Editor => Document.Editor;
+        public static Editor Editor => Document?.Editor;
 
         /// <summary>
         /// Follows whichever document is active at the time of each call, so results can change if
         /// the user switches drawings between calls.
         /// </summary>
-        public static Document Document => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument; 
+        public static Document Document => Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument; 
 
         /// <summary>
         /// Null when no document is open.
         /// </summary>
         public static Database Database => Document?.Database;
 
-        public static TransactionManager TransactionManager => Document?.TransactionManager;
+        public static Bricscad.ApplicationServices.TransactionManager TransactionManager => Document?.TransactionManager;
 
         public static void WriteMessage(string message)
         {
@@ -71,14 +71,14 @@ namespace ZALBENEX
         /// <returns></returns>
         public static double PLINEWID
         {
-            get => Convert.ToDouble(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("PLINEWID"));
+            get => Convert.ToDouble(Bricscad.ApplicationServices.Application.GetSystemVariable("PLINEWID"));
             set
             {
                 // Setting a system variable from outside a command needs the document locked; the
                 // locked transaction supplies that lock.
                 using (var tr = Document.TransactionManager.StartLockedTransaction())
                 {
-                    Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("PLINEWID", value);
+                    Bricscad.ApplicationServices.Application.SetSystemVariable("PLINEWID", value);
                     tr.Commit();
                 }
             }
@@ -91,12 +91,12 @@ namespace ZALBENEX
         {
             // Convert.ToInt16 fails on a value outside the short range; PICKSTYLE values are
             // small, so this holds in practice.
-            get => Convert.ToInt16(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("PICKSTYLE"));
+            get => Convert.ToInt16(Bricscad.ApplicationServices.Application.GetSystemVariable("PICKSTYLE"));
             set
             {
                 using (var tr = Document.TransactionManager.StartLockedTransaction())
                 {
-                    Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("PICKSTYLE", value);
+                    Bricscad.ApplicationServices.Application.SetSystemVariable("PICKSTYLE", value);
                     tr.Commit();
                 }
             }
@@ -109,7 +109,7 @@ namespace ZALBENEX
         {
             // One percent of the current view height in drawing units, so the tolerance grows as
             // the user zooms out. Example: VIEWSIZE 500 gives 5.
-            return Convert.ToDouble(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("VIEWSIZE")) * 0.01;
+            return Convert.ToDouble(Bricscad.ApplicationServices.Application.GetSystemVariable("VIEWSIZE")) * 0.01;
         }
         /// <summary>
         /// Returns the radius used for pipe hops, derived from the drawing scale
@@ -126,7 +126,7 @@ namespace ZALBENEX
         /// <returns></returns>
         public static string GetCurrentLayer()
         {
-            return (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("CLAYER");
+            return (string)Bricscad.ApplicationServices.Application.GetSystemVariable("CLAYER");
         }
         #endregion
 

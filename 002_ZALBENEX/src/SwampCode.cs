@@ -14,11 +14,7 @@ using Teigha.LayerManager;
 using Teigha.Geometry;
 using Teigha.GraphicsInterface;
 using Teigha.Colors;
-using Teigha.BoundaryRepresentation;
-using Teigha.PlottingServices;
 
-using ZALBENEX.Gemini;
-using ZALBENEX.SHX;
 using ZALBENEX.Irrigation;
 using Utility = Bricscad.ApplicationServices.Utility;
 

@@ -14,17 +14,12 @@ using Teigha.DatabaseServices;
 using Teigha.LayerManager;
 using Teigha.Geometry;
 using Teigha.Colors;
-using Teigha.BoundaryRepresentation;
-using Teigha.PlottingServices;
 
 using  ZALBENEX;
-using ZALBENEX.Gemini;
-using ZALBENEX.SHX;
 using ZALBENEX.Irrigation;
 using Utility = Bricscad.ApplicationServices.Utility;
 using ZALBENEX.AutodeskUtility;
 using ZALBENEX.GeometryExtensions;
-using BXp = UI.Forms.BindingExposee;
 
 
 using Bricscad.EditorInput;
@@ -33,7 +28,6 @@ using ZALBENEX.Forms;
 using System.IO;
 
 
-using AV = ZALBENEX.Validation;
 
 
 namespace ZALBENEX
@@ -472,7 +466,7 @@ namespace ZALBENEX
                     // Save the new object to the database
                     tr.Commit();
                 }
-                catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                catch (Teigha.Runtime.Exception ex)
                 {
                     System.Windows.Forms.MessageBox.Show(string.Format("Error:\n{0}\nTrace:\n{1}",
                                                     ex.Message, ex.StackTrace));

@@ -22,6 +22,16 @@ namespace ZALBENEX
         private const string ZALBENEX_SETTINGS = "ZALBENEX_SETTINGS";
 
         /// <summary>
+        /// Colour indices (ACI) that the jigs give their temporary graphics.
+        /// </summary>
+        public enum Colors
+        {
+            Red = 1,
+            Green = 3,
+            White = 7
+        }
+
+        /// <summary>
         /// Most default layer names below are built from this prefix, so changing it changes every
         /// layer name that has not already been stored in the drawing.
         /// </summary>

@@ -689,12 +689,12 @@ namespace ZALBENEX
                 if ((DisposableWrapper)polyline1 != (DisposableWrapper)null && (DisposableWrapper)polyline2 != (DisposableWrapper)null)
                 {
                     BlockTableRecord blockTableRecord = (BlockTableRecord)lockedTransaction.GetObject(Active.Database.CurrentSpaceId, OpenMode.ForWrite);
-                    GeometryExtensions.PolylineSegmentCollection source = new GeometryExtensions.PolylineSegmentCollection();
-                    GeometryExtensions.PolylineSegmentCollection polylineSegmentCollection1 = new GeometryExtensions.PolylineSegmentCollection(polyline1);
-                    source.AddRange((IEnumerable<GeometryExtensions.IPolylineSegment>)polylineSegmentCollection1);
-                    GeometryExtensions.PolylineSegmentCollection polylineSegmentCollection2 = new GeometryExtensions.PolylineSegmentCollection(polyline2);
-                    source.AddRange((IEnumerable<GeometryExtensions.IPolylineSegment>)polylineSegmentCollection2);
-                    List<GeometryExtensions.PolylineSegmentCollection> polylineSegmentCollectionList = source.Join();
+                    global::GeometryExtensions.PolylineSegmentCollection source = new global::GeometryExtensions.PolylineSegmentCollection();
+                    global::GeometryExtensions.PolylineSegmentCollection polylineSegmentCollection1 = new global::GeometryExtensions.PolylineSegmentCollection(polyline1);
+                    source.AddRange((IEnumerable<global::GeometryExtensions.IPolylineSegment>)polylineSegmentCollection1);
+                    global::GeometryExtensions.PolylineSegmentCollection polylineSegmentCollection2 = new global::GeometryExtensions.PolylineSegmentCollection(polyline2);
+                    source.AddRange((IEnumerable<global::GeometryExtensions.IPolylineSegment>)polylineSegmentCollection2);
+                    List<global::GeometryExtensions.PolylineSegmentCollection> polylineSegmentCollectionList = source.Join();
                     // More than one result means the two polylines share no end point, so nothing
                     // is changed.
                     if (polylineSegmentCollectionList.Count == 1)
@@ -850,7 +850,7 @@ namespace ZALBENEX
             {
                 // Aggregate throws on an empty set or one with no entities, as there is no seed
                 // value.
-                extent3d = ids.Where<ObjectId>((Func<ObjectId, bool>)(id => id.ObjectClass.IsDerivedFrom(RXObject.GetClass(typeof(Entity))))).Select<ObjectId, Extents3d>((Func<ObjectId, Extents3d>)(id => ((Entity)lTr.GetObject(id, OpenMode.ForRead)).GeometricExtents)).Aggregate<Extents3d, Extents3d>((Func<Extents3d, Extents3d, Extents3d>)((e1, e2) =>
+                extent3d = ids.Where<ObjectId>((Func<ObjectId, bool>)(id => id.ObjectClass.IsDerivedFrom(RXObject.GetClass(typeof(Entity))))).Select<ObjectId, Extents3d>((Func<ObjectId, Extents3d>)(id => ((Entity)lTr.GetObject(id, OpenMode.ForRead)).GeometricExtents)).Aggregate<Extents3d>((Func<Extents3d, Extents3d, Extents3d>)((e1, e2) =>
                 {
                     e1.AddExtents(e2);
                     return e1;

@@ -1,11 +1,12 @@
 using System;
 using System.Linq;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.GraphicsInterface;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Runtime;
+using Teigha.Geometry;
+using Bricscad.EditorInput;
+using Teigha.GraphicsInterface;
+using Teigha.DatabaseServices;
+using Teigha.Runtime;
 using ZALBENEX.Irrigation;
+using Polyline = Teigha.DatabaseServices.Polyline;
 
 namespace ZALBENEX.PolylineJig
 {
@@ -65,7 +66,7 @@ namespace ZALBENEX.PolylineJig
 
         }
 
-        protected override Autodesk.AutoCAD.EditorInput.SamplerStatus Sampler(JigPrompts prompts)
+        protected override Bricscad.EditorInput.SamplerStatus Sampler(JigPrompts prompts)
         {
             JigPromptPointOptions jigOpts = new JigPromptPointOptions();
             jigOpts.UserInputControls = (UserInputControls.Accept3dCoordinates | UserInputControls.NullResponseAccepted | UserInputControls.NoNegativeResponseAccepted);

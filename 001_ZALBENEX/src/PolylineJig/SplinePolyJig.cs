@@ -1,11 +1,10 @@
 using System;
-using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.GraphicsInterface;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Colors;
-using EntityJig.Global;
-using Autodesk.AutoCAD.EditorInput;
+using Teigha.Runtime;
+using Teigha.DatabaseServices;
+using Teigha.GraphicsInterface;
+using Teigha.Geometry;
+using Teigha.Colors;
+using Bricscad.EditorInput;
 //This SplineJig is designed to demonstrate how we can take the Jig of other
 //AutoCAD entities.  Although it is illustrated using a Spline, the approach is the
 //same for other entities.  We avoid inheritence, as by its nature we cannot always
@@ -72,7 +71,7 @@ namespace ZALBENEX.PolylineJig
             }
         }
 
-        protected override bool WorldDraw(Autodesk.AutoCAD.GraphicsInterface.WorldDraw draw)
+        protected override bool WorldDraw(Teigha.GraphicsInterface.WorldDraw draw)
         {
             // Grey segment between the last two fit points. The old trait colour is restored
             // before the spline draws so the spline is not grey.
@@ -96,7 +95,7 @@ namespace ZALBENEX.PolylineJig
             if (mNewPoint)
             {
                 Entity.InsertFitPointAt(mCurrentJigIndex++, mLastVertex);
-                var curve = Entity as Autodesk.AutoCAD.DatabaseServices.Curve;
+                var curve = Entity as Teigha.DatabaseServices.Curve;
                 if (curve != null)
                 {
                     double start = curve.StartParam;
@@ -132,7 +131,7 @@ namespace ZALBENEX.PolylineJig
             return mEntity.WorldDraw(draw);
         }
 
-        protected override Autodesk.AutoCAD.EditorInput.SamplerStatus Sampler(Autodesk.AutoCAD.EditorInput.JigPrompts prompts)
+        protected override Bricscad.EditorInput.SamplerStatus Sampler(Bricscad.EditorInput.JigPrompts prompts)
         {
             string message = "\nFit point (Enter to finish):";
 

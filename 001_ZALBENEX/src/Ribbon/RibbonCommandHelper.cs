@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using ZALBENEX;
-using Autodesk.Windows;
+using Bricscad.Windows;
 
 namespace ZALBENEX.Ribbon
 {

@@ -150,7 +150,7 @@ namespace ZALBENEX.AutodeskUtility
             return -1;
         }
 
-        public static void PrintDebugVertices(Polyline pline)
+        public static void PrintDebugVertices(this Polyline pline)
         {
             for (int i = 0; i < pline.NumberOfVertices; i++)
             {

@@ -13,7 +13,6 @@ using Bricscad.Windows;
 
 using Color = Teigha.Colors.Color;
 
-using ZALBENEX.JigUtil;
 using ZALBENEX.Irrigation;
 
 using ZALBENEX.AutodeskUtility;

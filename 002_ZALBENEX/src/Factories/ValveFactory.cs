@@ -12,7 +12,6 @@ using Bricscad.EditorInput;
 using ZALBENEX.GeometryExtensions;
 using ZALBENEX.AutodeskUtility;
 using Bricscad.ApplicationServices;
-using ZALBENEX.IO;
 using Teigha.Runtime;
 using Teigha.Colors;
 

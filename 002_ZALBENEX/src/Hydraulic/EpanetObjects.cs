@@ -167,7 +167,7 @@ namespace ZALBENEX.Hydraulic
 
             // No label is placed unless the layer step returns true and the block definition
             // exists; otherwise the result is ObjectId.Null.
-            if (Utililty.MakeLayer(ZALBENEX_Settings.HydraulicPropertyLayer, color: 7, plot: true))
+            if (Utililty.MakeLayer(ZALBENEX_Settings.HydraulicPropertyLayer, color: 7, print: true))
                 if (blkId != ObjectId.Null)
                 {
                     Point3d pt = Position;

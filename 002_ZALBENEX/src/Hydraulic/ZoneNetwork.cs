@@ -1,4 +1,3 @@
-using ZALBENEX.Doc;
 using ZALBENEX.Irrigation;
 using ZALBENEX.AutoCAD_Extensions;
 using System;

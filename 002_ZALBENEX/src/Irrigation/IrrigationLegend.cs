@@ -11,7 +11,6 @@ using Teigha.Geometry;
 using ZALBENEX.AutoCAD_Extensions;
 using ZALBENEX.AutodeskUtility;
 using ZALBENEX.Factories;
-using ZALBENEX.AutodeskUtility.Attributes;
 using Teigha.Runtime;
 using System.Windows.Forms;
 
@@ -112,7 +111,7 @@ namespace ZALBENEX.Irrigation
             // Steps down one more row so the bottom rule clears the last text line.
             insPt = insPt.Add(spcVect);
 
-            Point2d topLeft = GeometryExtensions.Point3dExtensions.Convert2D(startPt);
+            Point2d topLeft = global::GeometryExtensions.Point3dExtensions.Convert2D(startPt);
             Point2d topRight = new Point2d(topLeft.X + boxWidth, topLeft.Y);
             Point2d bottomLeft = new Point2d(topLeft.X, insPt.Y);
             Point2d bottomRight = new Point2d(topLeft.X + boxWidth, bottomLeft.Y);

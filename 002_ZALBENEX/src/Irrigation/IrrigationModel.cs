@@ -395,7 +395,7 @@ namespace ZALBENEX.Irrigation
         private static List<HydraulicReservoir> GetActivePOCs()
         {
             List<HydraulicReservoir> POCs = new List<HydraulicReservoir>();
-            List<ObjectId> activePOCIds = Active.GetAllObjectIDs(ZALBENEX.AutodeskUtility.ZALBENEX_AppName.ACTIVE_POC, true);
+            List<ObjectId> activePOCIds = Active.GetAllObjectIDs(ZALBENEX.AutodeskUtility.ZALBENEX_AppName.ACTIVE_POC, true).Cast<ObjectId>().ToList();
             foreach (ObjectId id in activePOCIds)
             {
                 HydraulicReservoir POC = new HydraulicReservoir(id);

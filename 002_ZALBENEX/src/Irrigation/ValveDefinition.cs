@@ -4,7 +4,6 @@ using Teigha.Geometry;
 using System.Text.RegularExpressions;
 
 using ZALBENEX.AutodeskUtility;
-using ZALBENEX.AutodeskUtility.Attributes;
 
 namespace ZALBENEX.Irrigation
 {

@@ -5,7 +5,6 @@ using Teigha.Geometry;
 using Teigha.GraphicsInterface;
 using Bricscad.EditorInput;
 using System.Collections.Generic;
-using ZALBENEX.Settings;
 
 namespace ZALBENEX.Jigs
 {

@@ -1,0 +1,54 @@
+// Stand-in for the BricsCAD .NET API (Teigha.Geometry): plain in-memory replacement, BricsCAD can't be had here.
+using System;
+using System.Globalization;
+
+namespace Teigha.Geometry
+{
+    /// <summary>A point in the plane.</summary>
+    public partial struct Point2d : IEquatable<Point2d>
+    {
+        private double x;
+        private double y;
+
+        public Point2d(double x, double y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public static Point2d Origin => new Point2d(0.0, 0.0);
+
+        public double X => x;
+        public double Y => y;
+
+        public double GetDistanceTo(Point2d point)
+        {
+            double dx = point.x - x, dy = point.y - y;
+            return Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        public Vector2d GetVectorTo(Point2d point) => new Vector2d(point.x - x, point.y - y);
+
+        public Point2d Add(Vector2d vector) => new Point2d(x + vector.X, y + vector.Y);
+        public Point2d Subtract(Vector2d vector) => new Point2d(x - vector.X, y - vector.Y);
+
+        public bool IsEqualTo(Point2d point) => IsEqualTo(point, Tolerance.Global);
+        public bool IsEqualTo(Point2d point, Tolerance tolerance) => GetDistanceTo(point) <= tolerance.EqualPoint;
+
+        /// <summary>Stand-in helper: this point with a Z value.</summary>
+        internal Point3d To3d(double z = 0.0) => new Point3d(x, y, z);
+
+        public static Point2d operator +(Point2d p, Vector2d v) => p.Add(v);
+        public static Point2d operator -(Point2d p, Vector2d v) => p.Subtract(v);
+        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.x - b.x, a.y - b.y);
+        public static bool operator ==(Point2d a, Point2d b) => a.IsEqualTo(b);
+        public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
+
+        public bool Equals(Point2d other) => x == other.x && y == other.y;
+        public override bool Equals(object obj) => obj is Point2d p && Equals(p);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() * 397);
+
+        /// <summary>"(x,y)", the form the plug-in parses (e.g. SCREENSIZE).</summary>
+        public override string ToString() => "(" + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture) + ")";
+    }
+}
