@@ -104,7 +104,7 @@ namespace ZALBENEX
             DocumentCollection documents = Application.DocumentManager;
             RunDuty(() => documents.DocumentCreated += OnDocumentOpened);
             RunDuty(() => documents.DocumentBecameCurrent += OnDocumentOpened);
-            RunDuty(() => documents.DocumentCreated += OnDocumentCreated);
+            RunDuty(() => documents.DocumentCreated += PreloadStyles);
 
             RunDuty(CreateRibbon);
             RunDuty(AttachContextMenu);
@@ -121,7 +121,7 @@ namespace ZALBENEX
             DocumentCollection documents = Application.DocumentManager;
             RunDuty(() => documents.DocumentCreated -= OnDocumentOpened, false);
             RunDuty(() => documents.DocumentBecameCurrent -= OnDocumentOpened, false);
-            RunDuty(() => documents.DocumentCreated -= OnDocumentCreated, false);
+            RunDuty(() => documents.DocumentCreated -= PreloadStyles, false);
             RunDuty(DetachToolPalette, false);
         }
         #endregion IExtensionApplication
@@ -291,7 +291,7 @@ namespace ZALBENEX
         /// Preloads the text and mleader styles into each new drawing; a failure is reported and
         /// does not reach the host's other handlers.
         /// </summary>
-        private static void OnDocumentCreated(object sender, DocumentCollectionEventArgs e)
+        private static void PreloadStyles(object sender, DocumentCollectionEventArgs e)
         {
             RunDuty(() => Styles.InitStyles(sender, e));
         }

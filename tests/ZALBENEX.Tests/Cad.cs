@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Bricscad.ApplicationServices;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Bricscad.Host;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
@@ -14,27 +16,53 @@ namespace ZALBENEX.Tests
     /// </summary>
     public static class Cad
     {
-        /// <summary>Titles of the modal dialogs shown (and closed) since the last NewDrawing.</summary>
+        /// <summary>Title and text of each modal window shown (and closed) since the last NewDrawing.</summary>
         public static readonly List<string> Dialogs = new List<string>();
+
+        /// <summary>Answers a modal window before it is closed (set by a test; cleared by NewDrawing).</summary>
+        public static Action<Form> OnDialog;
 
         static Cad()
         {
-            HostSession.ModalDialogHandler = form => { Dialogs.Add(form.Text); form.Close(); };
             HostSession.Start(typeof(ZALBENEX_Application).Assembly);
         }
 
         /// <summary>Closes every drawing and opens a new one in a fresh folder.</summary>
-        public static Document NewDrawing()
+        public static Bricscad.ApplicationServices.Document NewDrawing()
         {
             HostSession.CloseAll();
             Dialogs.Clear();
+            OnDialog = null;
             var folder = Path.Combine(Path.GetTempPath(), "zalbenex-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return HostSession.New(Path.Combine(folder, "test.dwg"));
         }
 
-        /// <summary>Types the lines on the command line; returns what was printed.</summary>
-        public static string Run(params string[] lines) => HostSession.Run(string.Join("\n", lines) + "\n");
+        /// <summary>
+        /// Types the lines on the command line; returns what was printed. A modal window (a form, an
+        /// alert, a message box) is recorded in <see cref="Dialogs"/>, handed to <see cref="OnDialog"/>
+        /// and closed, as a user would.
+        /// </summary>
+        public static string Run(params string[] lines)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) => CloseModalWindows();
+            timer.Start();
+            try { return HostSession.Run(string.Join("\n", lines) + "\n"); }
+            finally { timer.Stop(); timer.Dispose(); }
+        }
+
+        static void CloseModalWindows()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+            {
+                // A message box keeps its text in a field of its own.
+                var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                Dialogs.Add(form.Text + (text == null ? "" : ": " + text));
+                OnDialog?.Invoke(form);
+                form.Close();
+            }
+        }
 
         /// <summary>Adds a closed polyline through the points to model space on the layer.</summary>
         public static ObjectId AddPolyline(string layer, bool closed, params double[] xy)

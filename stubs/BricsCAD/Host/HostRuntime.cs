@@ -167,6 +167,8 @@ namespace Bricscad.Host
             WriteMessage(text.Length == 0 ? "" : text.EndsWith(":") ? text + " " : text + ": ");
             var line = ReadLine();
             AnswerShown(line);
+            // Input ended while a prompt waited: the prompt is cancelled, as Esc does.
+            if (line == null) WriteMessage("*Cancel*");
             return line;
         }
 
@@ -187,7 +189,6 @@ namespace Bricscad.Host
                 atLineStart = true;
                 swallowNewline = true;
             }
-            else EnsureLineStart();
         }
 
         /// <summary>Whether a line is waiting without blocking (typed-ahead text or queued input).</summary>

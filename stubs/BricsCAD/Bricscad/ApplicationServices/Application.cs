@@ -117,7 +117,6 @@ namespace Bricscad.ApplicationServices
                 case "CLAYER": return ActiveDocument().CurrentLayerName;
                 case "SCREENSIZE": return screenSize;
                 case "VIEWSIZE": return ActiveDocument().View.Height;
-                case "VIEWCTR": return ActiveDocument().View.Center;
                 case "PICKSTYLE": return pickStyle;
                 case "PLINEWID": return ActiveDocument().PlineWidth;
                 case "OSMODE": return osmode;
@@ -127,13 +126,6 @@ namespace Bricscad.ApplicationServices
                         var x = ActiveDocument().Editor.CurrentUserCoordinateSystem.CoordinateSystem3d.Xaxis;
                         return new Point3d(x.X, x.Y, x.Z);
                     }
-                case "UCSYDIR":
-                    {
-                        var y = ActiveDocument().Editor.CurrentUserCoordinateSystem.CoordinateSystem3d.Yaxis;
-                        return new Point3d(y.X, y.Y, y.Z);
-                    }
-                case "DWGNAME": return System.IO.Path.GetFileName(ActiveDocument().Name);
-                case "DWGPREFIX": return System.IO.Path.GetDirectoryName(ActiveDocument().Name) + System.IO.Path.DirectorySeparatorChar;
                 default: throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
             }
         }
@@ -178,11 +170,7 @@ namespace Bricscad.ApplicationServices
                     }
                 case "SCREENSIZE":
                 case "VIEWSIZE":
-                case "VIEWCTR":
                 case "UCSXDIR":
-                case "UCSYDIR":
-                case "DWGNAME":
-                case "DWGPREFIX":
                     // Read-only in the CAD as well.
                     throw new Teigha.Runtime.Exception(ErrorStatus.NotApplicable);
                 default:

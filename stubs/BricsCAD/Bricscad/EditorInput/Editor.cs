@@ -118,13 +118,10 @@ namespace Bricscad.EditorInput
                 if (def != null && !message.Contains("<"))
                     message = message.TrimEnd(' ', ':') + " <" + def + ">";
             }
-            var line = HostRuntime.Prompt(message);
-            if (IsCancel(line))
-                HostRuntime.WriteMessage("*Cancel*\n");
-            return line;
+            return HostRuntime.Prompt(message);
         }
 
-        private void Invalid(string text) => HostRuntime.WriteMessage("\n" + text + "\n");
+        private void Invalid(string text) => HostRuntime.WriteMessage("\n" + text);
 
         internal bool TryParsePoint(string text, out Point3d wcs)
         {
@@ -273,7 +270,7 @@ namespace Bricscad.EditorInput
             while (true)
             {
                 var line = HostRuntime.Prompt("Specify second point");
-                if (IsCancel(line)) { HostRuntime.WriteMessage("*Cancel*\n"); return null; }
+                if (IsCancel(line)) return null;
                 if (TryParsePoint(line, out var p)) { PointTyped(p); return p; }
                 Invalid("Invalid point.");
             }
@@ -389,7 +386,7 @@ namespace Bricscad.EditorInput
         private static string RejectLine(string message)
         {
             var m = message ?? "";
-            return (m.StartsWith("\n") ? m : "\n" + m) + "\n";
+            return m.StartsWith("\n") ? m : "\n" + m;
         }
 
         /// <summary>The pick box half-size in drawing units: 3 pixels at the current view size.</summary>
@@ -417,11 +414,7 @@ namespace Bricscad.EditorInput
             {
                 var msg = string.IsNullOrEmpty(options.MessageForAdding) ? "Select objects" : options.MessageForAdding;
                 var line = HostRuntime.Prompt(msg);
-                if (IsCancel(line))
-                {
-                    HostRuntime.WriteMessage("*Cancel*\n");
-                    return new PromptSelectionResult(PromptStatus.Cancel, null);
-                }
+                if (IsCancel(line)) return new PromptSelectionResult(PromptStatus.Cancel, null);
                 if (line.Trim().Length == 0) break;
                 var found = ParseSelection(line, test, out var ok);
                 if (!ok)

@@ -60,21 +60,10 @@ namespace Teigha.Colors
             }
         }
 
-        /// <summary>A true colour.</summary>
-        public static Color FromRgb(byte red, byte green, byte blue) =>
-            new Color(ColorMethod.ByColor, AciTable.Nearest(red, green, blue), red, green, blue);
-
-        /// <summary>A true colour from a System.Drawing colour (alpha ignored).</summary>
-        public static Color FromColor(System.Drawing.Color value) => FromRgb(value.R, value.G, value.B);
-
         public ColorMethod ColorMethod => colorMethod;
 
         /// <summary>The ACI index: 1-255, 0 by block, 256 by layer; for a true colour the nearest index.</summary>
         public short ColorIndex => colorIndex;
-
-        public byte Red => red;
-        public byte Green => green;
-        public byte Blue => blue;
 
         /// <summary>The RGB colour shown: the ACI table entry or the true colour (by layer / by block show as ACI 7, white).</summary>
         public System.Drawing.Color ColorValue
@@ -92,14 +81,6 @@ namespace Teigha.Colors
         public bool IsByBlock => colorMethod == ColorMethod.ByBlock;
         public bool IsByAci => colorMethod == ColorMethod.ByAci;
         public bool IsByColor => colorMethod == ColorMethod.ByColor;
-        public bool IsNone => colorMethod == ColorMethod.None;
-
-        /// <summary>The same colour as an EntityColor.</summary>
-        public EntityColor EntityColor =>
-            colorMethod == ColorMethod.ByColor ? new EntityColor(red, green, blue) : new EntityColor(colorMethod, colorIndex);
-
-        /// <summary>"BYLAYER", "BYBLOCK", the index, or "r,g,b".</summary>
-        public string ColorNameForDisplay => ToString();
 
         public override string ToString()
         {

@@ -22,26 +22,11 @@ namespace Teigha.Colors
             this.blue = blue;
         }
 
-        /// <summary>A colour by method and ACI index (by layer 256, by block 0).</summary>
-        public EntityColor(ColorMethod colorMethod, short colorIndex)
-        {
-            this.colorMethod = colorMethod;
-            this.colorIndex = colorMethod == ColorMethod.ByLayer ? (short)256 : colorMethod == ColorMethod.ByBlock ? (short)0 : colorIndex;
-            red = green = blue = 0;
-            if (colorMethod == ColorMethod.ByAci && colorIndex >= 1 && colorIndex <= 255)
-                AciTable.GetRgb(colorIndex, out red, out green, out blue);
-        }
-
         public ColorMethod ColorMethod => colorMethod;
         public short ColorIndex => colorIndex;
         public byte Red => red;
         public byte Green => green;
         public byte Blue => blue;
-
-        public bool IsByLayer => colorMethod == ColorMethod.ByLayer;
-        public bool IsByBlock => colorMethod == ColorMethod.ByBlock;
-        public bool IsByAci => colorMethod == ColorMethod.ByAci;
-        public bool IsByColor => colorMethod == ColorMethod.ByColor;
 
         public bool Equals(EntityColor other) =>
             colorMethod == other.colorMethod && colorIndex == other.colorIndex && red == other.red && green == other.green && blue == other.blue;

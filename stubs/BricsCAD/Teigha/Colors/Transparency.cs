@@ -40,8 +40,6 @@ namespace Teigha.Colors
         public bool IsByAlpha => method == TransparencyMethod.ByAlpha;
         public bool IsByLayer => method == TransparencyMethod.ByLayer;
         public bool IsByBlock => method == TransparencyMethod.ByBlock;
-        public bool IsClear => method == TransparencyMethod.ByAlpha && alpha == 0;
-        public bool IsSolid => method == TransparencyMethod.ByAlpha && alpha == 255;
 
         public bool Equals(Transparency other) => method == other.method && alpha == other.alpha;
         public override bool Equals(object obj) => obj is Transparency t && Equals(t);

@@ -23,8 +23,6 @@ namespace Teigha.Geometry
             this.zAxis = zAxis;
         }
 
-        public static CoordinateSystem3d Identity => new CoordinateSystem3d(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis);
-
         public Point3d Origin => origin;
         public Vector3d Xaxis => xAxis;
         public Vector3d Yaxis => yAxis;

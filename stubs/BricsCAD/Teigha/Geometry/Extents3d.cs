@@ -58,16 +58,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        /// <summary>Stand-in helper: true once a point or box was added.</summary>
-        internal bool HasPoints => hasPoints;
-
-        /// <summary>Stand-in helper: true when the point lies in the box (within the tolerance).</summary>
-        internal bool Holds(Point3d p, double tolerance = 1e-10) =>
-            hasPoints &&
-            p.X >= minPoint.X - tolerance && p.X <= maxPoint.X + tolerance &&
-            p.Y >= minPoint.Y - tolerance && p.Y <= maxPoint.Y + tolerance &&
-            p.Z >= minPoint.Z - tolerance && p.Z <= maxPoint.Z + tolerance;
-
         public bool IsEqualTo(Extents3d other) => IsEqualTo(other, Tolerance.Global);
         public bool IsEqualTo(Extents3d other, Tolerance tolerance) =>
             minPoint.IsEqualTo(other.minPoint, tolerance) && maxPoint.IsEqualTo(other.maxPoint, tolerance);

@@ -14,12 +14,6 @@ namespace Teigha.Geometry
         {
         }
 
-        public IntegerCollection(int[] values)
-        {
-            if (values == null) throw new ArgumentNullException(nameof(values));
-            this.values.AddRange(values);
-        }
-
         public int Count => values.Count;
 
         public int this[int index]

@@ -29,22 +29,6 @@ namespace Teigha.Geometry
 
         public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 
-        /// <summary>Element at row, column (0 to 3).</summary>
-        public double this[int row, int column]
-        {
-            get
-            {
-                switch (row * 4 + column)
-                {
-                    case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
-                    case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
-                    case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
-                    case 12: return m30; case 13: return m31; case 14: return m32; case 15: return m33;
-                    default: throw new IndexOutOfRangeException();
-                }
-            }
-        }
-
         /// <summary>The 16 values, row by row.</summary>
         public double[] ToArray() => new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
 
@@ -94,25 +78,14 @@ namespace Teigha.Geometry
                 Point3d.Origin, xAxis, yAxis, zAxis);
         }
 
-        /// <summary>The matrix that maps the plane's own coordinate system to the world.</summary>
-        public static Matrix3d PlaneToWorld(Plane plane)
-        {
-            plane.GetCoordSystem(out Point3d origin, out Vector3d xAxis, out Vector3d yAxis);
-            return AlignCoordinateSystem(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis,
-                origin, xAxis, yAxis, plane.Normal);
-        }
-
         /// <summary>The inverse of <see cref="PlaneToWorld(Vector3d)"/>.</summary>
         public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
-
-        /// <summary>The inverse of <see cref="PlaneToWorld(Plane)"/>.</summary>
-        public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
 
         /// <summary>
         /// The matrix that takes the "from" coordinate system onto the "to" one: the from origin
         /// goes to the to origin and each from axis to the matching to axis.
         /// </summary>
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
+        internal static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
             Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis)
         {
             Matrix3d from = FromAxes(fromOrigin, fromXAxis, fromYAxis, fromZAxis);
@@ -123,9 +96,6 @@ namespace Teigha.Geometry
         /// <summary>The coordinate system this matrix makes of the world one: origin and the three axes it maps to.</summary>
         public CoordinateSystem3d CoordinateSystem3d =>
             new CoordinateSystem3d(new Point3d(m03, m13, m23), new Vector3d(m00, m10, m20), new Vector3d(m01, m11, m21), new Vector3d(m02, m12, m22));
-
-        /// <summary>The displacement part.</summary>
-        public Vector3d Translation => new Vector3d(m03, m13, m23);
 
         /// <summary>The inverse matrix; throws when the matrix is singular.</summary>
         public Matrix3d Inverse()
@@ -249,28 +219,6 @@ namespace Teigha.Geometry
             new Vector3d(m00 * v.X + m01 * v.Y + m02 * v.Z,
                          m10 * v.X + m11 * v.Y + m12 * v.Z,
                          m20 * v.X + m21 * v.Y + m22 * v.Z);
-
-        /// <summary>A non-uniform scaling about a point (for block references' Scale3d).</summary>
-        internal static Matrix3d Scaling(Scale3d scale, Point3d center)
-        {
-            Matrix3d m = Identity;
-            m.m00 = scale.X; m.m11 = scale.Y; m.m22 = scale.Z;
-            m.SetDisplacementKeeping(center);
-            return m;
-        }
-
-        /// <summary>The mean length scale of the linear part, the cube root of abs(det) (for radii, text heights, widths).</summary>
-        internal double UniformScale
-        {
-            get
-            {
-                double det = Determinant3x3();
-                return Math.Pow(Math.Abs(det), 1.0 / 3.0);
-            }
-        }
-
-        /// <summary>True when the linear part turns space over (a mirror).</summary>
-        internal bool IsMirroring => Determinant3x3() < 0.0;
 
         /// <summary>
         /// The X, Y and Z axes chosen by the arbitrary-axis algorithm for a plane with this normal:

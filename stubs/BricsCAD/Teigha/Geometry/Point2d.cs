@@ -16,8 +16,6 @@ namespace Teigha.Geometry
             this.y = y;
         }
 
-        public static Point2d Origin => new Point2d(0.0, 0.0);
-
         public double X => x;
         public double Y => y;
 
@@ -29,18 +27,12 @@ namespace Teigha.Geometry
 
         public Vector2d GetVectorTo(Point2d point) => new Vector2d(point.x - x, point.y - y);
 
-        public Point2d Add(Vector2d vector) => new Point2d(x + vector.X, y + vector.Y);
-        public Point2d Subtract(Vector2d vector) => new Point2d(x - vector.X, y - vector.Y);
-
         public bool IsEqualTo(Point2d point) => IsEqualTo(point, Tolerance.Global);
         public bool IsEqualTo(Point2d point, Tolerance tolerance) => GetDistanceTo(point) <= tolerance.EqualPoint;
 
         /// <summary>Stand-in helper: this point with a Z value.</summary>
         internal Point3d To3d(double z = 0.0) => new Point3d(x, y, z);
 
-        public static Point2d operator +(Point2d p, Vector2d v) => p.Add(v);
-        public static Point2d operator -(Point2d p, Vector2d v) => p.Subtract(v);
-        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.x - b.x, a.y - b.y);
         public static bool operator ==(Point2d a, Point2d b) => a.IsEqualTo(b);
         public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
 

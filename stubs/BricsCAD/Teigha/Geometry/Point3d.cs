@@ -19,13 +19,6 @@ namespace Teigha.Geometry
             this.z = z;
         }
 
-        /// <summary>The point of the plane with the given in-plane coordinates.</summary>
-        public Point3d(PlanarEntity plane, Point2d point)
-        {
-            plane.GetCoordSystem(out Point3d origin, out Vector3d xAxis, out Vector3d yAxis);
-            this = origin + xAxis * point.X + yAxis * point.Y;
-        }
-
         public static Point3d Origin => new Point3d(0.0, 0.0, 0.0);
 
         public double X => x;

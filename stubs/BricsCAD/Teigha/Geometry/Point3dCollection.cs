@@ -68,9 +68,6 @@ namespace Teigha.Geometry
 
         public IEnumerator GetEnumerator() => points.GetEnumerator();
 
-        /// <summary>Stand-in helper: the points as a list copy.</summary>
-        internal List<Point3d> ToList() => new List<Point3d>(points);
-
         private int CheckIndex(int index)
         {
             if (index < 0 || index >= points.Count) throw new ArgumentOutOfRangeException(nameof(index));

@@ -16,22 +16,9 @@ namespace Teigha.Geometry
             this.y = y;
         }
 
-        public static Vector2d XAxis => new Vector2d(1.0, 0.0);
-        public static Vector2d YAxis => new Vector2d(0.0, 1.0);
-
         public double X => x;
         public double Y => y;
         public double Length => Math.Sqrt(x * x + y * y);
-
-        /// <summary>Angle of this vector from the X axis, 0 to 2π.</summary>
-        public double Angle
-        {
-            get
-            {
-                double a = Math.Atan2(y, x);
-                return a < 0.0 ? a + 2.0 * Math.PI : a;
-            }
-        }
 
         /// <summary>The unsigned angle between the two vectors, 0 to π.</summary>
         public double GetAngleTo(Vector2d vector)
@@ -41,26 +28,11 @@ namespace Teigha.Geometry
             return Math.Abs(Math.Atan2(cross, dot));
         }
 
-        public double DotProduct(Vector2d vector) => x * vector.x + y * vector.y;
-
-        public Vector2d GetNormal()
-        {
-            double len = Length;
-            return len == 0.0 ? this : new Vector2d(x / len, y / len);
-        }
-
-        public Vector2d Negate() => new Vector2d(-x, -y);
-        public Vector2d MultiplyBy(double value) => new Vector2d(x * value, y * value);
-
         public bool IsEqualTo(Vector2d vector) => IsEqualTo(vector, Tolerance.Global);
         public bool IsEqualTo(Vector2d vector, Tolerance tolerance) => (this - vector).Length <= tolerance.EqualVector;
 
         public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.x + b.x, a.y + b.y);
         public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.x - b.x, a.y - b.y);
-        public static Vector2d operator -(Vector2d a) => a.Negate();
-        public static Vector2d operator *(Vector2d a, double s) => a.MultiplyBy(s);
-        public static Vector2d operator *(double s, Vector2d a) => a.MultiplyBy(s);
-        public static Vector2d operator /(Vector2d a, double s) => new Vector2d(a.x / s, a.y / s);
         public static bool operator ==(Vector2d a, Vector2d b) => a.IsEqualTo(b);
         public static bool operator !=(Vector2d a, Vector2d b) => !a.IsEqualTo(b);
 

@@ -28,13 +28,11 @@ namespace Teigha.Geometry
         public double Z => z;
 
         public double Length => Math.Sqrt(x * x + y * y + z * z);
-        public double LengthSqrd => x * x + y * y + z * z;
 
         public Vector3d Add(Vector3d v) => new Vector3d(x + v.x, y + v.y, z + v.z);
         public Vector3d Subtract(Vector3d v) => new Vector3d(x - v.x, y - v.y, z - v.z);
         public Vector3d Negate() => new Vector3d(-x, -y, -z);
         public Vector3d MultiplyBy(double value) => new Vector3d(x * value, y * value, z * value);
-        public Vector3d DivideBy(double value) => new Vector3d(x / value, y / value, z / value);
 
         public double DotProduct(Vector3d v) => x * v.x + y * v.y + z * v.z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(y * v.z - z * v.y, z * v.x - x * v.z, x * v.y - y * v.x);
@@ -50,22 +48,6 @@ namespace Teigha.Geometry
 
         public bool IsZeroLength() => IsZeroLength(Tolerance.Global);
         public bool IsZeroLength(Tolerance tolerance) => Length <= tolerance.EqualVector;
-
-        public bool IsUnitLength() => Math.Abs(Length - 1.0) <= Tolerance.Global.EqualVector;
-
-        public bool IsParallelTo(Vector3d v) => IsParallelTo(v, Tolerance.Global);
-        public bool IsParallelTo(Vector3d v, Tolerance tolerance)
-        {
-            if (IsZeroLength(tolerance) || v.IsZeroLength(tolerance)) return false;
-            return GetNormal().CrossProduct(v.GetNormal()).Length <= tolerance.EqualVector;
-        }
-
-        public bool IsPerpendicularTo(Vector3d v) => IsPerpendicularTo(v, Tolerance.Global);
-        public bool IsPerpendicularTo(Vector3d v, Tolerance tolerance)
-        {
-            if (IsZeroLength(tolerance) || v.IsZeroLength(tolerance)) return false;
-            return Math.Abs(GetNormal().DotProduct(v.GetNormal())) <= tolerance.EqualVector;
-        }
 
         /// <summary>The unsigned angle between the two vectors, 0 to π.</summary>
         public double GetAngleTo(Vector3d vector)
@@ -115,7 +97,6 @@ namespace Teigha.Geometry
         public static Vector3d operator -(Vector3d a) => a.Negate();
         public static Vector3d operator *(Vector3d a, double s) => a.MultiplyBy(s);
         public static Vector3d operator *(double s, Vector3d a) => a.MultiplyBy(s);
-        public static Vector3d operator /(Vector3d a, double s) => a.DivideBy(s);
         public static bool operator ==(Vector3d a, Vector3d b) => a.IsEqualTo(b);
         public static bool operator !=(Vector3d a, Vector3d b) => !a.IsEqualTo(b);
 

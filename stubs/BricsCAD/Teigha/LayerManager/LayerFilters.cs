@@ -9,19 +9,10 @@ namespace Teigha.LayerManager
     public partial class LayerFilterTree : RXObject
     {
         private LayerFilter root;
-        private LayerFilter current;
 
-        public LayerFilterTree() : this(new LayerFilter { Name = "All" }, null) { }
-
-        public LayerFilterTree(LayerFilter root, LayerFilter current)
-        {
-            this.root = root;
-            this.current = current;
-        }
+        internal LayerFilterTree() { root = new LayerFilter { Name = "All" }; }
 
         public LayerFilter Root => root;
-
-        public LayerFilter Current => current;
     }
 
     /// <summary>A named layer filter with its expression (e.g. NAME=="ABC*") and sub-filters.</summary>
@@ -46,17 +37,11 @@ namespace Teigha.LayerManager
 
         public LayerFilterCollection() { }
 
-        public int Count => filters.Count;
-
-        public LayerFilter this[int index] => filters[index];
-
         public void Add(LayerFilter filter)
         {
             if (filter == null) throw new Exception(ErrorStatus.NullObjectPointer);
             filters.Add(filter);
         }
-
-        public void Remove(LayerFilter filter) => filters.Remove(filter);
 
         public IEnumerator GetEnumerator() => filters.GetEnumerator();
     }

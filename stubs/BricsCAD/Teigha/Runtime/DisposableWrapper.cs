@@ -41,12 +41,6 @@ namespace Teigha.Runtime
             _autoDelete = false;
         }
 
-        internal void SetUnmanaged(IntPtr ptr, bool autoDelete)
-        {
-            _unmanagedObject = ptr;
-            _autoDelete = autoDelete;
-        }
-
         /// <summary>Clears the disposed flag of a fresh copy made by reflection.</summary>
         internal void ResetWrapperState()
         {

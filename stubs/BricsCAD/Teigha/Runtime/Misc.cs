@@ -28,15 +28,9 @@ namespace Teigha.Runtime
 
         public ProgressMeter() { }
 
-        internal int Limit => _limit;
-        internal int Position => _position;
-        internal bool Running => _running;
-
         public void SetLimit(int max) { _limit = max; }
 
         public void Start() { _running = true; _position = 0; }
-
-        public void Start(string displayString) { Start(); }
 
         public void MeterProgress() { if (_limit <= 0 || _position < _limit) _position++; }
 

@@ -21,14 +21,6 @@ namespace Teigha.Runtime
     public sealed partial class RXClass : RXObject
     {
         private static readonly Dictionary<Type, RXClass> Classes = new Dictionary<Type, RXClass>();
-        private static readonly Dictionary<string, string> DxfNames = new Dictionary<string, string>
-        {
-            { "Polyline", "LWPOLYLINE" }, { "BlockReference", "INSERT" }, { "DBText", "TEXT" },
-            { "MText", "MTEXT" }, { "MLeader", "MULTILEADER" }, { "DBPoint", "POINT" },
-            { "Table", "ACAD_TABLE" }, { "AttributeReference", "ATTRIB" }, { "AttributeDefinition", "ATTDEF" },
-            { "Polyline2d", "POLYLINE" }, { "Polyline3d", "POLYLINE" }, { "DBDictionary", "DICTIONARY" },
-            { "Xrecord", "XRECORD" }, { "Group", "GROUP" }, { "DrawOrderTable", "SORTENTSTABLE" },
-        };
 
         [NonSerialized] private readonly Type _type;
 
@@ -48,14 +40,7 @@ namespace Teigha.Runtime
             }
         }
 
-        internal Type ManagedType => _type;
-
         public string Name => _type.Name;
-
-        /// <summary>The DXF entity name (LWPOLYLINE, INSERT, ...), used by selection filters on code 0.</summary>
-        public string DxfName => DxfNames.TryGetValue(_type.Name, out string n) ? n : _type.Name.ToUpperInvariant();
-
-        public RXClass MyParent => _type.BaseType == null ? null : For(_type.BaseType);
 
         public bool IsDerivedFrom(RXClass other) => other != null && other._type.IsAssignableFrom(_type);
 

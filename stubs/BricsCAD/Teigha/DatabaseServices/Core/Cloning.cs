@@ -21,19 +21,15 @@ namespace Teigha.DatabaseServices
         private readonly ObjectId _key;
         private readonly ObjectId _value;
         private readonly bool _isCloned;
-        private readonly bool _isPrimary;
-        private readonly bool _isOwnerXlated;
 
-        public IdPair(ObjectId key, ObjectId value, bool isCloned, bool isPrimary, bool isOwnerTranslated)
+        internal IdPair(ObjectId key, ObjectId value, bool isCloned)
         {
-            _key = key; _value = value; _isCloned = isCloned; _isPrimary = isPrimary; _isOwnerXlated = isOwnerTranslated;
+            _key = key; _value = value; _isCloned = isCloned;
         }
 
-        public ObjectId Key => _key;
+        internal ObjectId Key => _key;
         public ObjectId Value => _value;
-        public bool IsCloned => _isCloned;
-        public bool IsPrimary => _isPrimary;
-        public bool IsOwnerXlated => _isOwnerXlated;
+        internal bool IsCloned => _isCloned;
     }
 
     /// <summary>Source id → copy id of a clone operation.</summary>
@@ -53,17 +49,13 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public bool Contains(ObjectId key) => _pairs.ContainsKey(key);
+        internal bool Contains(ObjectId key) => _pairs.ContainsKey(key);
 
-        public void Add(IdPair pair)
+        internal void Add(IdPair pair)
         {
             if (!_pairs.ContainsKey(pair.Key)) _order.Add(pair.Key);
             _pairs[pair.Key] = pair;
         }
-
-        public Database OriginalDatabase { get; internal set; }
-
-        public Database DestinationDatabase { get; internal set; }
 
         internal bool TryGet(ObjectId key, out ObjectId value)
         {
@@ -107,7 +99,6 @@ namespace Teigha.DatabaseServices
             {
                 _ownerId = ownerId; _target = ownerId.Database; _mapping = mapping; _drc = drc;
                 _intoTransaction = _target.TopState != null;
-                mapping.DestinationDatabase = _target;
             }
 
             internal void Run(ObjectIdCollection ids)
@@ -116,7 +107,7 @@ namespace Teigha.DatabaseServices
                 foreach (ObjectId src in ids)
                 {
                     if (!src.IsValid) throw new Runtime.Exception(ErrorStatus.NullObjectId);
-                    if (_source == null) { _source = src.Database; _mapping.OriginalDatabase = _source; }
+                    if (_source == null) _source = src.Database;
                     if (_mapping.Contains(src)) continue;
                     var srcObj = src.Target;
                     if (owner is SymbolTable table && srcObj is SymbolTableRecord rec)
@@ -145,7 +136,7 @@ namespace Teigha.DatabaseServices
             {
                 var copy = (DBObject)FieldCopier.DeepCopyObject(srcObj);
                 var newId = _target.AddObject(copy, owner, 0, _intoTransaction);
-                _mapping.Add(new IdPair(src, newId, true, primary, true));
+                _mapping.Add(new IdPair(src, newId, true));
                 _toTranslate.Add(new KeyValuePair<DBObject, DBObject>(srcObj, copy));
                 return copy;
             }
@@ -158,7 +149,7 @@ namespace Teigha.DatabaseServices
                     foreach (var eid in oldBlock.EntitiesRaw)
                         if (eid.IsValid && !eid.IsErased) { Touch(eid.Target); eid.Target.SetErasedInternal(true); }
                 FieldCopier.CopyState(srcObj, existing);
-                _mapping.Add(new IdPair(src, existing.ObjectId, true, primary, true));
+                _mapping.Add(new IdPair(src, existing.ObjectId, true));
                 _toTranslate.Add(new KeyValuePair<DBObject, DBObject>(srcObj, existing));
             }
 
@@ -168,7 +159,7 @@ namespace Teigha.DatabaseServices
                 if (!existing.IsNull)
                 {
                     if (_drc == DuplicateRecordCloning.Replace) Overwrite(src, rec, existing.Target, true);
-                    else _mapping.Add(new IdPair(src, existing, false, true, true));
+                    else _mapping.Add(new IdPair(src, existing, false));
                     return;
                 }
                 var copy = CloneInto(src, rec, table.ObjectId, true);
@@ -184,7 +175,7 @@ namespace Teigha.DatabaseServices
                 if (!existing.IsNull)
                 {
                     if (_drc == DuplicateRecordCloning.Replace) Overwrite(src, srcObj, existing.Target, true);
-                    else _mapping.Add(new IdPair(src, existing, false, true, true));
+                    else _mapping.Add(new IdPair(src, existing, false));
                     return;
                 }
                 var copy = CloneInto(src, srcObj, dict.ObjectId, true);
@@ -214,7 +205,7 @@ namespace Teigha.DatabaseServices
                     var existing = table.FindRecord(rec.Name);
                     if (!existing.IsNull)
                     {
-                        _mapping.Add(new IdPair(id, existing, false, false, true));
+                        _mapping.Add(new IdPair(id, existing, false));
                         return existing;
                     }
                     var copy = CloneInto(id, rec, table.ObjectId, false);
@@ -234,7 +225,7 @@ namespace Teigha.DatabaseServices
                     var existing = dict.Find(key);
                     if (!existing.IsNull)
                     {
-                        _mapping.Add(new IdPair(id, existing, false, false, true));
+                        _mapping.Add(new IdPair(id, existing, false));
                         return existing;
                     }
                     var copy = CloneInto(id, srcObj, dict.ObjectId, false);

@@ -47,8 +47,6 @@ namespace Teigha.DatabaseServices
 
         public bool IsErased => erased;
 
-        public bool IsNewObject => _slot != null && _newlyOpen;
-
         public bool IsReadEnabled
         {
             get
@@ -156,12 +154,6 @@ namespace Teigha.DatabaseServices
             extensionDictionary = dict.ObjectId;
         }
 
-        public void ReleaseExtensionDictionary()
-        {
-            AssertWriteEnabled();
-            extensionDictionary = ObjectId.Null;
-        }
-
         internal ObjectId ExtensionDictionaryRaw { get => extensionDictionary; set => extensionDictionary = value; }
 
         /// <summary>Called once the object has its id in a database.</summary>
@@ -195,33 +187,22 @@ namespace Teigha.DatabaseServices
                 if (index < 0 || index >= _items.Count) throw new Runtime.Exception(ErrorStatus.InvalidIndex);
                 return _items[index];
             }
-            set { _items[index] = value; }
         }
 
         public int Add(DBObject value) { _items.Add(value); return _items.Count - 1; }
 
-        public void Insert(int index, DBObject value) => _items.Insert(index, value);
-
-        public bool Contains(DBObject value) => _items.Contains(value);
-
-        public int IndexOf(DBObject value) => _items.IndexOf(value);
-
-        public void Remove(DBObject value) => _items.Remove(value);
-
-        public void RemoveAt(int index) => _items.RemoveAt(index);
-
-        public void Clear() => _items.Clear();
-
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
 
-        object IList.this[int index] { get => this[index]; set => this[index] = (DBObject)value; }
+        object IList.this[int index] { get => this[index]; set => _items[index] = (DBObject)value; }
         bool IList.IsReadOnly => false;
         bool IList.IsFixedSize => false;
         int IList.Add(object value) => Add((DBObject)value);
-        bool IList.Contains(object value) => value is DBObject o && Contains(o);
-        int IList.IndexOf(object value) => value is DBObject o ? IndexOf(o) : -1;
-        void IList.Insert(int index, object value) => Insert(index, (DBObject)value);
-        void IList.Remove(object value) { if (value is DBObject o) Remove(o); }
+        bool IList.Contains(object value) => value is DBObject o && _items.Contains(o);
+        int IList.IndexOf(object value) => value is DBObject o ? _items.IndexOf(o) : -1;
+        void IList.Insert(int index, object value) => _items.Insert(index, (DBObject)value);
+        void IList.Remove(object value) { if (value is DBObject o) _items.Remove(o); }
+        void IList.RemoveAt(int index) => _items.RemoveAt(index);
+        void IList.Clear() => _items.Clear();
         void ICollection.CopyTo(Array array, int index) => ((ICollection)_items).CopyTo(array, index);
         bool ICollection.IsSynchronized => false;
         object ICollection.SyncRoot => this;

@@ -66,7 +66,6 @@ namespace Teigha.DatabaseServices
         public ObjectId BlockTableId => _header.blockTable;
         public ObjectId LayerTableId => _header.layerTable;
         public ObjectId TextStyleTableId => _header.textStyleTable;
-        public ObjectId LinetypeTableId => _header.linetypeTable;
         public ObjectId RegAppTableId => _header.regAppTable;
         public ObjectId NamedObjectsDictionaryId => _header.namedObjects;
         public ObjectId GroupDictionaryId => NamedEntry("ACAD_GROUP");
@@ -75,9 +74,7 @@ namespace Teigha.DatabaseServices
         /// <summary>The space new entities go to: model space.</summary>
         public ObjectId CurrentSpaceId => SymbolTableOf(_header.blockTable)?.FindRecord(BlockTableRecord.ModelSpace) ?? ObjectId.Null;
 
-        public ObjectId ContinuousLinetype => SymbolTableOf(_header.linetypeTable)?.FindRecord("Continuous") ?? ObjectId.Null;
-        public ObjectId ByLayerLinetype => SymbolTableOf(_header.linetypeTable)?.FindRecord("ByLayer") ?? ObjectId.Null;
-        public ObjectId ByBlockLinetype => SymbolTableOf(_header.linetypeTable)?.FindRecord("ByBlock") ?? ObjectId.Null;
+        internal ObjectId ContinuousLinetype => SymbolTableOf(_header.linetypeTable)?.FindRecord("Continuous") ?? ObjectId.Null;
 
         /// <summary>The current layer.</summary>
         public ObjectId Clayer
@@ -92,16 +89,7 @@ namespace Teigha.DatabaseServices
         }
 
         /// <summary>The current text style.</summary>
-        public ObjectId Textstyle
-        {
-            get => _header.textStyle;
-            set
-            {
-                if (!value.IsValid || value.Database != this || !(value.Target is TextStyleTableRecord))
-                    throw new Runtime.Exception(ErrorStatus.InvalidInput);
-                _header.textStyle = value;
-            }
-        }
+        internal ObjectId Textstyle => _header.textStyle;
 
         public ObjectId MLeaderstyle
         {
@@ -115,7 +103,7 @@ namespace Teigha.DatabaseServices
 
         public ObjectId Tablestyle => _header.tableStyle;
 
-        public double Textsize { get => _header.textSize; set => _header.textSize = value; }
+        public double Textsize => _header.textSize;
 
         public double Dimtxt { get => _header.dimtxt; set => _header.dimtxt = value; }
 

@@ -45,20 +45,11 @@ namespace Teigha.DatabaseServices
 
         public bool Contains(string key) => FindEntry(key) != null;
 
-        public bool Contains(ObjectId id) => Live.Any(e => e.value == id);
-
         public ObjectId GetAt(string key)
         {
             var e = FindEntry(key);
             if (e == null) throw new Runtime.Exception(ErrorStatus.KeyNotFound);
             return e.value;
-        }
-
-        public string NameAt(ObjectId id)
-        {
-            var e = Live.FirstOrDefault(x => x.value == id);
-            if (e == null) throw new Runtime.Exception(ErrorStatus.KeyNotFound);
-            return e.key;
         }
 
         /// <summary>Puts the object under the key (adding it to the database if it is new); an
@@ -116,14 +107,6 @@ namespace Teigha.DatabaseServices
             return e.value;
         }
 
-        public void Remove(ObjectId id)
-        {
-            AssertWriteEnabled();
-            var e = Live.FirstOrDefault(x => x.value == id);
-            if (e == null) throw new Runtime.Exception(ErrorStatus.KeyNotFound);
-            entries.Remove(e);
-        }
-
         /// <summary>The entries (key and object id), in key order.</summary>
         public IEnumerator<DBDictionaryEntry> GetEnumerator() => Live.Select(e => new DBDictionaryEntry(e.key, e.value)).ToList().GetEnumerator();
 
@@ -168,25 +151,6 @@ namespace Teigha.DatabaseServices
             this.selectable = selectable;
         }
 
-        public string Description { get => description; set { AssertWriteEnabled(); description = value ?? ""; } }
-
-        public bool Selectable { get => selectable; set { AssertWriteEnabled(); selectable = value; } }
-
-        /// <summary>The group's key in the group dictionary.</summary>
-        public string Name
-        {
-            get
-            {
-                if (OwnerId.Target is DBDictionary d)
-                    foreach (var kv in d.RawEntries) if (kv.Value == ObjectId) return kv.Key;
-                return "";
-            }
-        }
-
-        public int NumEntities => entities.Count(id => id.IsValid && !id.IsErased);
-
-        public bool Has(Entity entity) => entity != null && entities.Contains(entity.ObjectId);
-
         private void CheckIds(ObjectIdCollection ids)
         {
             if (ids == null) throw new Runtime.Exception(ErrorStatus.NullObjectPointer);
@@ -209,28 +173,12 @@ namespace Teigha.DatabaseServices
                 if (!entities.Contains(id)) entities.Insert(i++, id);
         }
 
-        public void InsertAt(int index, ObjectId id) => InsertAt(index, new ObjectIdCollection(new[] { id }));
-
-        public void Append(ObjectId id) => Append(new ObjectIdCollection(new[] { id }));
-
-        public void Append(ObjectIdCollection ids)
+        public void Append(ObjectId id)
         {
             AssertWriteEnabled();
+            var ids = new ObjectIdCollection(new[] { id });
             CheckIds(ids);
-            foreach (ObjectId id in ids)
-                if (!entities.Contains(id)) entities.Add(id);
-        }
-
-        public void Remove(ObjectId id)
-        {
-            AssertWriteEnabled();
-            entities.Remove(id);
-        }
-
-        public void Clear()
-        {
-            AssertWriteEnabled();
-            entities.Clear();
+            if (!entities.Contains(id)) entities.Add(id);
         }
 
         /// <summary>The ids of the group's entities that are not erased, in group order.</summary>
@@ -258,8 +206,6 @@ namespace Teigha.DatabaseServices
             result.AddRange(inBlock.Where(id => !placed.Contains(id)));
             return result;
         }
-
-        public ObjectIdCollection GetFullDrawOrder(byte honorSortentsMask) => new ObjectIdCollection(FullOrder().ToArray());
 
         private List<ObjectId> Moving(ObjectIdCollection ids, List<ObjectId> order)
         {
@@ -301,17 +247,6 @@ namespace Teigha.DatabaseServices
             if (!order.Contains(target) || moving.Contains(target)) throw new Runtime.Exception(ErrorStatus.InvalidInput);
             order.RemoveAll(moving.Contains);
             order.InsertRange(order.IndexOf(target) + 1, moving);
-            sortOrder = order;
-        }
-
-        public void MoveBelow(ObjectIdCollection ids, ObjectId target)
-        {
-            AssertWriteEnabled();
-            var order = FullOrder();
-            var moving = Moving(ids, order);
-            if (!order.Contains(target) || moving.Contains(target)) throw new Runtime.Exception(ErrorStatus.InvalidInput);
-            order.RemoveAll(moving.Contains);
-            order.InsertRange(order.IndexOf(target), moving);
             sortOrder = order;
         }
 

@@ -35,8 +35,6 @@ namespace Teigha.DatabaseServices
         public bool Equals(Handle other) => _value == other._value;
         public override bool Equals(object obj) => obj is Handle h && h._value == _value;
         public override int GetHashCode() => _value.GetHashCode();
-        public static bool operator ==(Handle a, Handle b) => a._value == b._value;
-        public static bool operator !=(Handle a, Handle b) => a._value != b._value;
 
         /// <summary>Upper-case hexadecimal, as the CAD shows handles ("1A3").</summary>
         public override string ToString() => _value.ToString("X", CultureInfo.InvariantCulture);
@@ -80,19 +78,13 @@ namespace Teigha.DatabaseServices
 
         public Handle Handle => Slot == null ? new Handle(0) : new Handle(Slot.Handle);
 
-        public long OldIdPtr => Slot == null ? 0 : Slot.Serial;
-
         /// <summary>Opens the object in the top transaction of its database.</summary>
-        public DBObject GetObject(OpenMode mode) => GetObject(mode, false, false);
-
-        public DBObject GetObject(OpenMode mode, bool openErased) => GetObject(mode, openErased, false);
-
-        public DBObject GetObject(OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
+        public DBObject GetObject(OpenMode mode)
         {
             if (Slot == null) throw new Runtime.Exception(ErrorStatus.NullObjectId);
             Transaction top = Slot.Db.TransactionManager.TopTransaction;
             if (top == null) throw new Runtime.Exception(ErrorStatus.NoActiveTransactions);
-            return top.GetObject(this, mode, openErased, forceOpenOnLockedLayer);
+            return top.GetObject(this, mode);
         }
 
         public int CompareTo(ObjectId other)
@@ -106,8 +98,6 @@ namespace Teigha.DatabaseServices
         public override int GetHashCode() => Slot == null ? 0 : Slot.Serial;
         public static bool operator ==(ObjectId a, ObjectId b) => ReferenceEquals(a.Slot, b.Slot);
         public static bool operator !=(ObjectId a, ObjectId b) => !ReferenceEquals(a.Slot, b.Slot);
-        public static bool operator <(ObjectId a, ObjectId b) => a.CompareTo(b) < 0;
-        public static bool operator >(ObjectId a, ObjectId b) => a.CompareTo(b) > 0;
 
         /// <summary>"(n)" with a number unique to the object, as the CAD prints ids.</summary>
         public override string ToString() => "(" + (Slot == null ? 0 : Slot.Serial).ToString(CultureInfo.InvariantCulture) + ")";
@@ -128,7 +118,6 @@ namespace Teigha.DatabaseServices
         public ObjectId this[int index]
         {
             get { CheckIndex(index); return _ids[index]; }
-            set { CheckIndex(index); _ids[index] = value; }
         }
 
         private void CheckIndex(int index)
@@ -138,30 +127,22 @@ namespace Teigha.DatabaseServices
 
         public int Add(ObjectId value) { _ids.Add(value); return _ids.Count - 1; }
 
-        public void Insert(int index, ObjectId value) => _ids.Insert(index, value);
-
         public bool Contains(ObjectId value) => _ids.Contains(value);
-
-        public int IndexOf(ObjectId value) => _ids.IndexOf(value);
-
-        public void Remove(ObjectId value) => _ids.Remove(value);
-
-        public void RemoveAt(int index) { CheckIndex(index); _ids.RemoveAt(index); }
-
-        public void Clear() => _ids.Clear();
 
         public void CopyTo(ObjectId[] array, int index) => _ids.CopyTo(array, index);
 
         public IEnumerator GetEnumerator() => _ids.GetEnumerator();
 
-        object IList.this[int index] { get => this[index]; set => this[index] = (ObjectId)value; }
+        object IList.this[int index] { get => this[index]; set { CheckIndex(index); _ids[index] = (ObjectId)value; } }
         bool IList.IsReadOnly => false;
         bool IList.IsFixedSize => false;
         int IList.Add(object value) => Add((ObjectId)value);
         bool IList.Contains(object value) => value is ObjectId id && Contains(id);
-        int IList.IndexOf(object value) => value is ObjectId id ? IndexOf(id) : -1;
-        void IList.Insert(int index, object value) => Insert(index, (ObjectId)value);
-        void IList.Remove(object value) { if (value is ObjectId id) Remove(id); }
+        int IList.IndexOf(object value) => value is ObjectId id ? _ids.IndexOf(id) : -1;
+        void IList.Insert(int index, object value) => _ids.Insert(index, (ObjectId)value);
+        void IList.Remove(object value) { if (value is ObjectId id) _ids.Remove(id); }
+        void IList.RemoveAt(int index) { CheckIndex(index); _ids.RemoveAt(index); }
+        void IList.Clear() => _ids.Clear();
         void ICollection.CopyTo(Array array, int index) => ((ICollection)_ids).CopyTo(array, index);
         bool ICollection.IsSynchronized => false;
         object ICollection.SyncRoot => this;

@@ -50,8 +50,6 @@ namespace Teigha.DatabaseServices
             this.value = value;
         }
 
-        public TypedValue(int typeCode) : this(typeCode, null) { }
-
         public short TypeCode => typeCode;
 
         public object Value => value;
@@ -59,8 +57,6 @@ namespace Teigha.DatabaseServices
         public bool Equals(TypedValue other) => typeCode == other.typeCode && Equals(value, other.value);
         public override bool Equals(object obj) => obj is TypedValue t && Equals(t);
         public override int GetHashCode() => typeCode ^ (value?.GetHashCode() ?? 0);
-        public static bool operator ==(TypedValue a, TypedValue b) => a.Equals(b);
-        public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
 
         public override string ToString() =>
             "(" + typeCode.ToString(CultureInfo.InvariantCulture) + "," + Convert.ToString(value, CultureInfo.InvariantCulture) + ")";

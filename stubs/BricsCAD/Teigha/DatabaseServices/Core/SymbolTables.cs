@@ -32,8 +32,6 @@ namespace Teigha.DatabaseServices
 
         public bool Has(string key) => !FindRecord(key).IsNull;
 
-        public bool Has(ObjectId id) => records.Contains(id) && id.IsValid && !id.IsErased;
-
         public ObjectId this[string key]
         {
             get
@@ -110,7 +108,6 @@ namespace Teigha.DatabaseServices
 
         private List<ObjectId> entities = new List<ObjectId>();
         private Point3d origin;
-        private string comments = "";
         private ObjectId drawOrderTable;
 
         public BlockTableRecord() { }
@@ -123,17 +120,9 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); origin = value; }
         }
 
-        public string Comments
-        {
-            get => comments;
-            set { AssertWriteEnabled(); comments = value ?? ""; }
-        }
-
         public bool IsLayout =>
             Name.StartsWith(ModelSpace, StringComparison.OrdinalIgnoreCase) ||
             Name.StartsWith(PaperSpace, StringComparison.OrdinalIgnoreCase);
-
-        public bool IsAnonymous => Name.StartsWith("*", StringComparison.Ordinal) && !IsLayout;
 
         /// <summary>Adds an entity to the block. An entity that was never given a layer gets the
         /// database's current layer.</summary>
@@ -176,19 +165,6 @@ namespace Teigha.DatabaseServices
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        /// <summary>Block references (in this database) whose definition is this block.</summary>
-        public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
-        {
-            var result = new ObjectIdCollection();
-            var db = Database;
-            if (db == null) return result;
-            var me = ObjectId;
-            foreach (var obj in db.AllObjects)
-                if (obj is BlockReference br && !br.IsErased && br.BlockTableRecord == me && br.OwnerId.IsValid && !br.OwnerId.IsErased)
-                    result.Add(br.ObjectId);
-            return result;
-        }
-
         internal override void AfterLoad() => entities.RemoveAll(id => !id.IsValid);
     }
 
@@ -208,8 +184,6 @@ namespace Teigha.DatabaseServices
         private bool isPlottable = true;
         private Color color = Color.FromColorIndex(ColorMethod.ByAci, 7);
         private ObjectId linetypeObjectId;
-        private LineWeight lineWeight = LineWeight.ByLineWeightDefault;
-        private string description = "";
 
         public LayerTableRecord() { }
 
@@ -218,8 +192,6 @@ namespace Teigha.DatabaseServices
         public bool IsLocked { get => isLocked; set { AssertWriteEnabled(); isLocked = value; } }
         public bool IsPlottable { get => isPlottable; set { AssertWriteEnabled(); isPlottable = value; } }
         public Color Color { get => color; set { AssertWriteEnabled(); color = value ?? Color.FromColorIndex(ColorMethod.ByAci, 7); } }
-        public LineWeight LineWeight { get => lineWeight; set { AssertWriteEnabled(); lineWeight = value; } }
-        public string Description { get => description; set { AssertWriteEnabled(); description = value ?? ""; } }
 
         /// <summary>The layer's linetype (Continuous when none was set).</summary>
         public ObjectId LinetypeObjectId
@@ -239,19 +211,7 @@ namespace Teigha.DatabaseServices
 
     public partial class TextStyleTableRecord : SymbolTableRecord
     {
-        private string fileName = "txt";
-        private string bigFontFileName = "";
-        private double textSize;
-        private double xScale = 1.0;
-        private double obliquingAngle;
-
         public TextStyleTableRecord() { }
-
-        public string FileName { get => fileName; set { AssertWriteEnabled(); fileName = value ?? ""; } }
-        public string BigFontFileName { get => bigFontFileName; set { AssertWriteEnabled(); bigFontFileName = value ?? ""; } }
-        public double TextSize { get => textSize; set { AssertWriteEnabled(); textSize = value; } }
-        public double XScale { get => xScale; set { AssertWriteEnabled(); xScale = value; } }
-        public double ObliquingAngle { get => obliquingAngle; set { AssertWriteEnabled(); obliquingAngle = value; } }
     }
 
     // ------------------------------------------------------------------ linetypes
@@ -264,13 +224,7 @@ namespace Teigha.DatabaseServices
 
     public partial class LinetypeTableRecord : SymbolTableRecord
     {
-        private string asciiDescription = "";
-        private double patternLength;
-
         public LinetypeTableRecord() { }
-
-        public string AsciiDescription { get => asciiDescription; set { AssertWriteEnabled(); asciiDescription = value ?? ""; } }
-        public double PatternLength { get => patternLength; set { AssertWriteEnabled(); patternLength = value; } }
     }
 
     // ------------------------------------------------------------------ registered applications
