@@ -179,7 +179,7 @@ namespace ZALBENEX.Factories
                         string sprId = XData.ReadString(blkRec.Id, ZALBENEX_AppName.SPRINKLER);
                         if (sprId.Length > 0)
                         {
-                            var tv = new TypedValue((int)DxfCode.Text, sprId);
+                            var tv = new TypedValue((int)DxfCode.Text, blkRec.Name);
                             var rb = new ResultBuffer(tv);
                             Active.AddXrecordToNamedDictionary("ZALBENEX_SPRINKLERS", sprId, rb);
                         }
@@ -243,9 +243,9 @@ namespace ZALBENEX.Factories
 
             var resultBuffer = new ResultBuffer(
                 new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.SPRINKLER),
-                new TypedValue(XData.CODE_INT, sprink.ID),
+                new TypedValue(XData.CODE_STRING, sprink.ID),
                 new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.IDT_INDEX),
-                new TypedValue(XData.CODE_INT, sprink.ID)
+                new TypedValue(XData.CODE_STRING, sprink.ID)
                 );
 
             XData.RegisterApps(resultBuffer);
