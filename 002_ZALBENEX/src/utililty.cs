@@ -493,9 +493,8 @@ namespace ZALBENEX
             if (id == ObjectId.Null)
                 return;
             string handle = AutodeskUtility.XData.ReadString(id, subEntityAppName);
-            // Handles of 3 characters or fewer are ignored here, a stricter limit than
-            // GetObjectIDFromHandle, which accepts 3.
-            if (handle.Length <= 3)
+            // Handles shorter than 3 characters are ignored, as in GetObjectIDFromHandle.
+            if (handle.Length < 3)
                 return;
             Utililty.EraseByHandle(handle);
             // The xdata link is removed after the sub-entity is erased, and only when a handle was

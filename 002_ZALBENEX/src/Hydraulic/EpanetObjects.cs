@@ -136,9 +136,9 @@ namespace ZALBENEX.Hydraulic
 
         public ObjectId ShowNodeLabel(int color = 5, double blockScale = 0.15)
         {
-            // Red when computed pressure exceeds required pressure, e.g. required 30, pressure 35
-            // gives -5.
-            if ((RequiredPressure - Pressure) < 0)
+            // Red when computed pressure falls short of the required pressure (as the palette's node
+            // grid marks it), e.g. required 30, pressure 25 gives 5.
+            if ((RequiredPressure - Pressure) > 0)
                 color = 1;  // red
 
             string handle = XData.ReadString(ObjId, ZALBENEX_AppName.NODE_LABEL_HANDLE);
