@@ -275,6 +275,7 @@ namespace ZALBENEX
             if (Active.Document == null || ZALBENEX_Palettes.ToolPaletteSet != null) return;
 
             ZALBENEX_Palettes.UpdateSprinklerList();
+            ZALBENEX_Palettes.UpdateValveList();
         }
 
         /// <summary>

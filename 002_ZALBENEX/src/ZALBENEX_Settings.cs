@@ -305,8 +305,8 @@ namespace ZALBENEX
 
         public static string LatLabelLayer
         {
-            get { return GetStringSetting("LatLabelLayer", IrrigationLayerPrefix + "Lateral Size"); }
-            set { SetStringSetting("LatLabelLayer", value); }
+            get { return GetStringSetting("LatLabelLayerName", IrrigationLayerPrefix + "Lateral Size"); }
+            set { SetStringSetting("LatLabelLayerName", value); }
         }
 
         public static string HydraulicPropertyLayer
@@ -329,8 +329,8 @@ namespace ZALBENEX
 
         public static string MainLabelLayer
         {
-            get { return GetStringSetting("MainLabelLayer", IrrigationLayerPrefix + "MainSize"); }
-            set { SetStringSetting("MainLabelLayer", value); }
+            get { return GetStringSetting("MainLabelLayerName", IrrigationLayerPrefix + "MainSize"); }
+            set { SetStringSetting("MainLabelLayerName", value); }
         }
 
         public static string LateralSuffix

@@ -335,9 +335,7 @@ namespace ZALBENEX.Factories
         {
             var newPipeID = smallPipe.ID + 1;
 
-            // The bound comes from the dictionary's Count, not from its keys. It assumes the IDs
-            // run from zero with no gaps, and the indexer below throws if a key is missing.
-            if (newPipeID < ProjectPipes().Count)
+            if (ProjectPipes().ContainsKey(newPipeID))
             {
                 var newPipeDef = ProjectPipes()[newPipeID];
                 if (newPipeDef.PipeClass.Equals(smallPipe.PipeClass, StringComparison.InvariantCultureIgnoreCase))

@@ -46,9 +46,7 @@ namespace ZALBENEX.Factories
 			{
 				if (ZALBENEX_Palettes._valveControl == null)
 				{
-					// This command is queued and runs only after the current command finishes, so
-					// the palette may still be null on the next line.
-					Active.Document.SendStringToExecute("IR_TOOLPALETTE ", true, false, false);
+					ZALBENEX_Palettes.ShowIRToolPalette();
 				}
 				valveDef = ZALBENEX_Palettes._valveControl.SelectedValve;
 			}

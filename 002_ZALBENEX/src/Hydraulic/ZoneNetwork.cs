@@ -798,7 +798,7 @@ namespace ZALBENEX.Hydraulic
                     }
                     // Flow arrows are found by their xdata, not by entity type, and they are
                     // always erased whatever eraseLabels says.
-                    if(AutodeskUtility.XData.ReadInt(po, AutodeskUtility.ZALBENEX_AppName.FLOW_ARROW) > 0)
+                    if(AutodeskUtility.XData.HasAppName(po, AutodeskUtility.ZALBENEX_AppName.FLOW_ARROW))
                     {
                         obj.UpgradeOpen();
                         obj.Erase(true);

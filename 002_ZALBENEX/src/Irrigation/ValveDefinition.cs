@@ -78,7 +78,7 @@ namespace ZALBENEX.Irrigation
         {
             return new TypedValueList(new TypedValue[]
             {
-                new TypedValue(XData.CODE_STRING, ZALBENEX_AppName.VALVE_DEFINITION),
+                new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.VALVE_DEFINITION),
                 new TypedValue(XData.CODE_INT, ID),
                 new TypedValue(XData.CODE_STRING, Description),
                 new TypedValue(XData.CODE_STRING, Blockname),
