@@ -355,7 +355,7 @@ namespace ZALBENEX
             this.numSleeveWidth.Name = "numSleeveWidth";
             this.numSleeveWidth.Size = new System.Drawing.Size(81, 22);
             this.numSleeveWidth.TabIndex = 7;
-            this.numSleeveWidth.Tag = "PolyDripWidth";
+            this.numSleeveWidth.Tag = "SleeveWidth";
             this.numSleeveWidth.Value = new decimal(new int[] {
             15,
             0,

@@ -251,9 +251,8 @@ namespace ZALBENEX.Factories
             var output = new List<HydraulicLink>();
             foreach (var objId in pipeIds)
             {
-                // A HYDRO_PROPS long value of -99 marks an entity to exclude from hydraulic links.
-                var dontProcess = XData.ReadLong(objId, ZALBENEX_AppName.HYDRO_PROPS);
-                if (dontProcess != -99L)
+                // Only entities carrying HYDRO_PROPS data become hydraulic links.
+                if (XData.HasAppName(objId, ZALBENEX_AppName.HYDRO_PROPS))
                 {
                     var link = new HydraulicLink(objId);
                     output.Add(link);
@@ -293,7 +292,7 @@ namespace ZALBENEX.Factories
                     new TypedValue(XData.CODE_INT, newID));
                 XData.WriteXData(id, newResBuffer);
                 XData.WriteXData(id, resBuffer);
-                XData.ReadString(id, ZALBENEX_AppName.HYDRO_PROPS);
+                XData.DeleteXData(id, ZALBENEX_AppName.HYDRO_PROPS);
                 return true;
             }
             if (XData.ReadInt(id, ZALBENEX_AppName.SHRUB_LATERAL_PIPE) > -1) //shrub lateral
@@ -727,7 +726,7 @@ namespace ZALBENEX.Factories
                 newLine.AddVertexAt(i, point2D, 0, 0, 0);
             }
             
-            newLine.ConstantWidth = Active.DrawingScale * ZALBENEX_Settings.MainLineWidth;
+            newLine.ConstantWidth = Active.DrawingScale * ZALBENEX_Settings.MainlineWidth;
             var xdata = (ResultBuffer)MakeMainlineXData(myPipe);
             XData.RegisterApps(xdata);
             newLine.XData = xdata;

@@ -575,12 +575,15 @@ namespace Bricscad.EditorInput
 
         /// <summary>
         /// Runs the jig on the next answered input: Sampler reads it (AcquirePoint/Angle/Distance); on
-        /// SamplerStatus.OK the jig is updated (Update or WorldDraw). A point → OK, a keyword → Keyword,
-        /// Enter → None, *Cancel* → Cancel; Sampler returning Cancel → Cancel.
+        /// SamplerStatus.OK the jig is updated (Update or WorldDraw); a DrawJig is also drawn when the drag
+        /// starts. A point → OK, a keyword → Keyword, Enter → None, *Cancel* → Cancel; Sampler returning
+        /// Cancel → Cancel.
         /// </summary>
         public PromptResult Drag(Jig jig)
         {
             if (jig == null) throw new Teigha.Runtime.Exception(Teigha.Runtime.ErrorStatus.InvalidInput);
+            // The CAD shows a draw jig's graphics as soon as the drag starts, before any input.
+            if (jig is DrawJig) jig.Refresh();
             var prompts = new JigPrompts(this);
             var status = jig.CallSampler(prompts);
             var acquired = prompts.LastResult;
