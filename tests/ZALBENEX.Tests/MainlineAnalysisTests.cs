@@ -143,9 +143,9 @@ namespace ZALBENEX.Tests
 
             Press("cmdSizeScenario");
 
-            // 60 GPM runs at 5.3 fps in 2" (ID 7) and at 3.6 fps in 2-1/2" (ID 8).
+            // 60 GPM runs at 5.3 fps in 2" (ID 7) and at 3.6 fps in 2.5" (ID 8).
             var link = Rows<HydraulicLink>("grdLinks").Single();
-            Assert.Equal("2-1/2", link.NominalSize);
+            Assert.Equal("2.5", link.NominalSize);
             Assert.True(link.Velocity < 5);
             Assert.Equal(8, Int(link.Pipe.ObjID, "ZALBENEX_PIPE"));
 

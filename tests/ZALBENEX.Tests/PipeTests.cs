@@ -147,7 +147,7 @@ namespace ZALBENEX.Tests
             Cad.Run("IR_LabelPipe", "30,0", "30,10", "IR_LabelPipe", "10,20", "10,30");
 
             var labels = All<MLeader>().Select(Read<MLeader>).ToList();
-            Assert.Equal(new[] { "3/4\"", "2\"" }, labels.Select(l => l.MText.Contents));
+            Assert.Equal(new[] { "0.75\"", "2\"" }, labels.Select(l => l.MText.Contents));
             Assert.Equal(new[] { "03284-Lateral Size", "03284-MainSize" }, labels.Select(l => l.Layer));
             Assert.Equal(new object[] { labels[0].Handle.ToString() }, X(Read<DBObject>(lateral), ZALBENEX_AppName.LABEL_HANDLE));
             Assert.Equal(new object[] { labels[1].Handle.ToString() }, X(Read<DBObject>(main), ZALBENEX_AppName.LABEL_HANDLE));
