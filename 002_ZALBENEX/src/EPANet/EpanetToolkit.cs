@@ -4,55 +4,10 @@ using System.Runtime.InteropServices;
 namespace ZALBENEX.EPANet
 {
     /// <summary>
-    /// Node parameters that can be read with ENgetnodevalue (EN_ELEVATION ... EN_MAXVOLUME).
+    /// Node parameters that can be read with ENgetnodevalue (the codes the analysis reads).
     /// </summary>
     public enum NodeValue
     {
-        /// <summary>
-        /// Elevation
-        /// </summary>
-        Elevation = 0,
-
-        /// <summary>
-        /// Base demand
-        /// </summary>
-        BaseDemand = 1,
-
-        /// <summary>
-        /// Demand time pattern index
-        /// </summary>
-        Pattern = 2,
-
-        /// <summary>
-        /// Emitter coefficient
-        /// </summary>
-        Emitter = 3,
-
-        /// <summary>
-        /// Initial quality
-        /// </summary>
-        InitQual = 4,
-
-        /// <summary>
-        /// Source quality
-        /// </summary>
-        SourceQual = 5,
-
-        /// <summary>
-        /// Source pattern index
-        /// </summary>
-        SourcePat = 6,
-
-        /// <summary>
-        /// Source type
-        /// </summary>
-        SourceType = 7,
-
-        /// <summary>
-        /// Initial water level in tank
-        /// </summary>
-        TankLevel = 8,
-
         /// <summary>
         /// Actual demand (computed)
         /// </summary>
@@ -61,69 +16,14 @@ namespace ZALBENEX.EPANet
         /// <summary>
         /// Hydraulic head (computed)
         /// </summary>
-        Head = 10,
-
-        /// <summary>
-        /// Pressure (computed)
-        /// </summary>
-        Pressure = 11,
-
-        /// <summary>
-        /// Actual quality (computed)
-        /// </summary>
-        Quality = 12,
-
-        /// <summary>
-        /// Mass flow rate per minute of a chemical source (computed)
-        /// </summary>
-        SourceMass = 13
+        Head = 10
     }
 
     /// <summary>
-    /// Link parameters that can be read with ENgetlinkvalue (EN_DIAMETER ... EN_ENERGY).
+    /// Link parameters that can be read with ENgetlinkvalue (the codes the analysis reads).
     /// </summary>
     public enum LinkValue
     {
-        /// <summary>
-        /// Diameter
-        /// </summary>
-        Diameter = 0,
-
-        /// <summary>
-        /// Length
-        /// </summary>
-        Length = 1,
-
-        /// <summary>
-        /// Roughness coefficient
-        /// </summary>
-        Roughness = 2,
-
-        /// <summary>
-        /// Minor loss coefficient
-        /// </summary>
-        MinorLoss = 3,
-
-        /// <summary>
-        /// Initial link status
-        /// </summary>
-        InitStatus = 4,
-
-        /// <summary>
-        /// Initial pipe roughness, pump speed or valve setting
-        /// </summary>
-        InitSetting = 5,
-
-        /// <summary>
-        /// Bulk reaction coefficient
-        /// </summary>
-        KBulk = 6,
-
-        /// <summary>
-        /// Wall reaction coefficient
-        /// </summary>
-        KWall = 7,
-
         /// <summary>
         /// Flow rate (computed)
         /// </summary>
@@ -137,22 +37,7 @@ namespace ZALBENEX.EPANet
         /// <summary>
         /// Head loss (computed)
         /// </summary>
-        HeadLoss = 10,
-
-        /// <summary>
-        /// Actual link status (computed)
-        /// </summary>
-        Status = 11,
-
-        /// <summary>
-        /// Pipe roughness, pump speed or valve setting (computed)
-        /// </summary>
-        Setting = 12,
-
-        /// <summary>
-        /// Energy expended in kilowatts (computed)
-        /// </summary>
-        Energy = 13
+        HeadLoss = 10
     }
 
     /// <summary>
