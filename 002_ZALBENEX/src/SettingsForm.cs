@@ -137,9 +137,9 @@ namespace ZALBENEX
             cmbUnitType.Items.Add("Imperial");
             cmbUnitType.Items.Add("Metric");
 
-            // Combo boxes store SelectedIndex, so a saved pipe choice is a position in
-            // ProjectPipes().Values. Items must be added before settings are read, because
-            // ReadControlSetting only selects an index below Items.Count.
+            // Pipe combo boxes list ProjectPipes().Values in order and store the chosen pipe's ID.
+            // Items must be added before settings are read, because ReadControlSetting only
+            // selects an index below Items.Count.
             foreach (PipeDefinition pd in PipeFactory.ProjectPipes().Values)
             {
                 string s = pd.PipeClass + ": " + pd.NominalSize;
@@ -213,8 +213,9 @@ namespace ZALBENEX
                 if (c.Tag.ToString().Length > 0)
                 {
                     System.Windows.Forms.ComboBox cmb = (System.Windows.Forms.ComboBox)c;
-                    // Only pipe selections are passed the active drawing's database.
-                    ZALBENEX_Settings.SetIntSetting(c.Tag.ToString(), cmb.SelectedIndex, Active.Database);
+                    // Only pipe selections are passed the active drawing's database; a pipe is
+                    // stored by its ID, the unit type by its position.
+                    ZALBENEX_Settings.SetIntSetting(c.Tag.ToString(), cmb == cmbUnitType ? cmb.SelectedIndex : PipeFactory.ProjectPipes().Keys.ElementAtOrDefault(cmb.SelectedIndex), Active.Database);
                 }
             }
         }
@@ -228,13 +229,13 @@ namespace ZALBENEX
             {
                 System.Windows.Forms.TextBox tbox = (System.Windows.Forms.TextBox)c;
                 string name = ZALBENEX_Settings.GetStringSetting(c.Tag.ToString(), tbox.Text);
-                // Strips as many leading characters as the stored prefix is long, without checking
-                // that they match it. Example: prefix "03284-" (6 characters) turns "03284-Lateral
-                // Pipe" into "Lateral Pipe". The stored name must be at least that long.
+                // Strips the stored prefix when the name starts with it. Example: prefix "03284-"
+                // turns "03284-Lateral Pipe" into "Lateral Pipe"; a name without it is shown whole.
                 if (tbox.Tag.ToString().Contains("LayerName"))
                 {
-                    int br = ZALBENEX_Settings.IrrigationLayerPrefix.Length;
-                    name = name.Substring(br);
+                    string prefix = ZALBENEX_Settings.IrrigationLayerPrefix;
+                    if (name.StartsWith(prefix))
+                        name = name.Substring(prefix.Length);
                 }
                 tbox.Text = name;
             }
@@ -254,14 +255,17 @@ namespace ZALBENEX
             {
                 System.Windows.Forms.ComboBox cmb = (System.Windows.Forms.ComboBox)c;
                 int index;
-                // The designer sets each combo's Text to a default index, such as "2" for the
-                // lateral pipe. A combo whose Text is not an integer is left untouched.
+                // The designer sets each combo's Text to a default value, such as pipe ID "7" for
+                // the mainline. A combo whose Text is not an integer is left untouched.
                 if (Int32.TryParse(cmb.Text, out index))
                 {
                     int newVal = ZALBENEX_Settings.GetIntSetting(cmb.Tag.ToString(), index);
-                    // A negative stored value keeps the designer default index.
+                    // A negative stored value keeps the designer default.
                     if (newVal >= 0)
                         index = newVal;
+                    // A pipe ID is shown at its position in the list; an unknown ID gives -1.
+                    if (cmb != cmbUnitType)
+                        index = PipeFactory.ProjectPipes().Keys.ToList().IndexOf(index);
 
                     // An index past the end of the list leaves the selection unchanged rather than
                     // failing. A negative default selects the first item.

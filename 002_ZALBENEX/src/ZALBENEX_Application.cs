@@ -275,10 +275,6 @@ namespace ZALBENEX
             if (Active.Document == null || ZALBENEX_Palettes.ToolPaletteSet != null) return;
 
             ZALBENEX_Palettes.UpdateSprinklerList();
-            // The valve and pipe tabs are otherwise filled only on a later document switch
-            // (IrrigationToolSync).
-            ZALBENEX_Palettes.UpdateValveList();
-            ZALBENEX_Palettes.UpdatePipeControl();
         }
 
         /// <summary>

@@ -97,13 +97,13 @@ namespace ZALBENEX
          // Name and icon are reassigned on every call, not only at creation.
          ToolPaletteSet.Icon = Properties.Resources.raindrop;
 
-         // Visibility is set before UpdateSprinklerList, which calls back into this method
-         // whenever ToolPaletteSet is null; since the set exists by now, that recursion cannot
-         // happen here.
+         // Visibility is set before the three lists are refreshed, whose updates call back into
+         // this method whenever ToolPaletteSet is null; since the set exists by now, that
+         // recursion cannot happen here.
          ToolPaletteSet.Visible = true;
          // The handler is added again on every call, so repeated IRRIGATIONTOOLS commands make
          // IrrigationToolSync run more than once per document switch.
-         UpdateSprinklerList();
+         IrrigationToolSync(null, null);
 
          // Create an event handler for document activation (to sync the tool palette).
          Bricscad.ApplicationServices.Application.DocumentManager.DocumentBecameCurrent

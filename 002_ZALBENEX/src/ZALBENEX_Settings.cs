@@ -658,7 +658,7 @@ namespace ZALBENEX
             Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, values);
             // The registry copy is a string, which matches the ToString/Parse path the getter
             // uses.
-            if (regSave) { Microsoft.Win32.Registry.SetValue(REG_KEY, settingName, value, RegistryValueKind.String); }
+            if (regSave) { Microsoft.Win32.Registry.SetValue(REG_KEY, settingName, value.ToString(), RegistryValueKind.String); }
         }
 
         /// <summary>

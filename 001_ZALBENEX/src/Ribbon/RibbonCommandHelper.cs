@@ -16,11 +16,11 @@ namespace ZALBENEX.Ribbon
         public void Execute(object obj)
         {
             // Anything other than a RibbonButton is ignored; the parameter is sent as typed
-            // command text, so its trailing space submits it.
+            // command text, and the trailing space submits it.
             RibbonButton rb = obj as RibbonButton;
             if (rb != null)
             {
-                Active.Document.SendStringToExecute((string)((RibbonCommandItem)rb).CommandParameter, true, false,
+                Active.Document.SendStringToExecute((string)((RibbonCommandItem)rb).CommandParameter + " ", true, false,
                     false);
             }
         }

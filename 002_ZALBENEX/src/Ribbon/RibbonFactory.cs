@@ -87,7 +87,7 @@ namespace ZALBENEX.Ribbon
             // disk.
             rb.ExternalImage = false;
             rb.ImagePath = resImage;
-            rb.CommandParameter = cmd;
+            rb.CommandHandler = new RibbonCommandHelper();
             rb.Id = cmd;
 
             //return it
