@@ -6,7 +6,7 @@ dotnet build ZALBENEX.sln -nologo -v q || exit 1
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 rm -f tests/results.xml
-MONO_IOMAP=all xvfb-run -a mono "$runner" tests/ZALBENEX.Tests/bin/Debug/net48/ZALBENEX.Tests.dll \
+MONO_IOMAP=all timeout 1800 xvfb-run -a mono "$runner" tests/ZALBENEX.Tests/bin/Debug/net48/ZALBENEX.Tests.dll \
   -noshadow -parallel none -xml tests/results.xml
 status=$?
 [ -f tests/results.xml ] || { echo "no test results"; exit 1; }
