@@ -112,8 +112,6 @@ namespace Bricscad.Host
         /// <summary>Whether SetImpliedSelection ran during the current command.</summary>
         internal static bool ImpliedSetDuringCommand { get; set; }
 
-        internal static bool AtLineStart => atLineStart;
-
         internal static IList<PaletteSet> PaletteSets => paletteSets;
 
         internal static void RegisterPaletteSet(PaletteSet set) { if (!paletteSets.Contains(set)) paletteSets.Add(set); }

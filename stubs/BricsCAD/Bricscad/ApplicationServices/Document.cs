@@ -173,15 +173,11 @@ namespace Bricscad.ApplicationServices
         /// <summary>The active document (null when none is open).</summary>
         public Document MdiActiveDocument => active;
 
-        /// <summary>Number of open documents.</summary>
-        public int Count => documents.Count;
-
         public IEnumerator GetEnumerator() => documents.ToArray().GetEnumerator();
 
         public event DocumentCollectionEventHandler DocumentCreated;
         public event DocumentCollectionEventHandler DocumentActivated;
         public event DocumentCollectionEventHandler DocumentBecameCurrent;
-        public event DocumentCollectionEventHandler DocumentToBeDestroyed;
 
         internal IList<Document> Documents => documents;
 
@@ -209,7 +205,6 @@ namespace Bricscad.ApplicationServices
         internal void Close(Document doc)
         {
             if (!documents.Contains(doc)) return;
-            DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(doc));
             documents.Remove(doc);
             if (active == doc)
             {

@@ -44,9 +44,6 @@ namespace Bricscad.EditorInput
 
         internal Editor(Document document) { this.document = document; }
 
-        /// <summary>The document this editor belongs to.</summary>
-        internal Document Document => document;
-
         /// <summary>The current UCS (UCS to WCS). Prompts take UCS input and return WCS points.</summary>
         public Matrix3d CurrentUserCoordinateSystem
         {
@@ -68,9 +65,6 @@ namespace Bricscad.EditorInput
 
         /// <summary>Regenerates the drawing (no display here: nothing to do).</summary>
         public void Regen() { }
-
-        /// <summary>Updates the screen (no display here: nothing to do).</summary>
-        public void UpdateScreen() { }
 
         // ---------------------------------------------------------------- views
 
@@ -211,8 +205,6 @@ namespace Bricscad.EditorInput
             NumberCore(options, "Enter a value", options.UseDefaultValue, options.DefaultValue, options.AllowZero, options.AllowNegative,
                 "Requires numeric value.", t => TryParseNumber(t, out var v) ? (double?)v : null);
 
-        public PromptIntegerResult GetInteger(string message) => GetInteger(new PromptIntegerOptions(message));
-
         public PromptIntegerResult GetInteger(PromptIntegerOptions options)
         {
             var r = NumberCore(options, "Enter an integer", options.UseDefaultValue, options.DefaultValue, options.AllowZero, options.AllowNegative,
@@ -221,12 +213,8 @@ namespace Bricscad.EditorInput
             return new PromptIntegerResult(r.Status, r.StringResult, (int)r.Value);
         }
 
-        public PromptDoubleResult GetDistance(string message) => GetDistance(new PromptDistanceOptions(message));
-
         public PromptDoubleResult GetDistance(PromptDistanceOptions options) =>
             AcquireDistanceCore(options, options.UseBasePoint, options.BasePoint, options.UseDefaultValue, options.DefaultValue, options.AllowZero, options.AllowNegative);
-
-        public PromptDoubleResult GetAngle(string message) => GetAngle(new PromptAngleOptions(message));
 
         public PromptDoubleResult GetAngle(PromptAngleOptions options) =>
             AcquireAngleCore(options, options.UseBasePoint, options.BasePoint, options.UseDefaultValue, options.DefaultValue, options.AllowZero, options.AllowNegative);
@@ -511,23 +499,11 @@ namespace Bricscad.EditorInput
             return list;
         }
 
-        /// <summary>Every entity of every layout passing the filter.</summary>
-        public PromptSelectionResult SelectAll() => SelectAll(null);
-
         public PromptSelectionResult SelectAll(SelectionFilter filter) =>
             Programmatic(filter, tr => SelectionEngine.AllLayoutEntities(tr, document.Database), null, null);
 
-        public PromptSelectionResult SelectWindow(Point3d pt1, Point3d pt2) => SelectWindow(pt1, pt2, null);
-
-        public PromptSelectionResult SelectWindow(Point3d pt1, Point3d pt2, SelectionFilter filter) =>
-            Programmatic(filter, CurrentSpace, SelectionMode.Window, new List<Point3d> { pt1, pt2 });
-
-        public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2) => SelectCrossingWindow(pt1, pt2, null);
-
         public PromptSelectionResult SelectCrossingWindow(Point3d pt1, Point3d pt2, SelectionFilter filter) =>
             Programmatic(filter, CurrentSpace, SelectionMode.Crossing, new List<Point3d> { pt1, pt2 });
-
-        public PromptSelectionResult SelectFence(Point3dCollection fence) => SelectFence(fence, null);
 
         public PromptSelectionResult SelectFence(Point3dCollection fence, SelectionFilter filter)
         {
@@ -543,15 +519,6 @@ namespace Bricscad.EditorInput
             var pts = Points(polygon);
             if (pts.Count < 3) return new PromptSelectionResult(PromptStatus.Error, null);
             return Programmatic(filter, CurrentSpace, SelectionMode.WindowPolygon, pts);
-        }
-
-        public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon) => SelectCrossingPolygon(polygon, null);
-
-        public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon, SelectionFilter filter)
-        {
-            var pts = Points(polygon);
-            if (pts.Count < 3) return new PromptSelectionResult(PromptStatus.Error, null);
-            return Programmatic(filter, CurrentSpace, SelectionMode.CrossingPolygon, pts);
         }
 
         /// <summary>The pickfirst selection (objects selected before the command): OK when any, else Error.</summary>

@@ -57,34 +57,17 @@ namespace Bricscad.EditorInput
     {
         public JigPromptPointOptions() : base("") { }
         public JigPromptPointOptions(string message) : base(message) { }
-        public JigPromptPointOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords)
-        {
-            SetMessageAndKeywords(messageAndKeywords, globalKeywords);
-        }
     }
 
     /// <summary>Options of JigPrompts.AcquireAngle (radians).</summary>
     public partial class JigPromptAngleOptions : JigPromptGeometryOptions
     {
         private double defaultValue;
-        public JigPromptAngleOptions() : base("") { }
         public JigPromptAngleOptions(string message) : base(message) { }
 
         public double DefaultValue { get => defaultValue; set { defaultValue = value; HasDefault = true; } }
         internal bool HasDefault { get; private set; }
         internal override string DefaultDisplay => HasDefault ? HostFormat.Number(defaultValue * 180.0 / Math.PI) : null;
-    }
-
-    /// <summary>Options of JigPrompts.AcquireDistance.</summary>
-    public partial class JigPromptDistanceOptions : JigPromptGeometryOptions
-    {
-        private double defaultValue;
-        public JigPromptDistanceOptions() : base("") { }
-        public JigPromptDistanceOptions(string message) : base(message) { }
-
-        public double DefaultValue { get => defaultValue; set { defaultValue = value; HasDefault = true; } }
-        internal bool HasDefault { get; private set; }
-        internal override string DefaultDisplay => HasDefault ? HostFormat.Number(defaultValue) : null;
     }
 
     /// <summary>The input a jig's Sampler asks for; each Acquire reads the next answered line.</summary>
@@ -107,15 +90,6 @@ namespace Bricscad.EditorInput
         public PromptDoubleResult AcquireAngle(JigPromptAngleOptions options)
         {
             var r = editor.AcquireAngleCore(options, options.UseBasePoint, options.BasePoint, options.HasDefault, options.DefaultValue,
-                (options.UserInputControls & UserInputControls.NoZeroResponseAccepted) == 0,
-                (options.UserInputControls & UserInputControls.NoNegativeResponseAccepted) == 0);
-            LastResult = r;
-            return r;
-        }
-
-        public PromptDoubleResult AcquireDistance(JigPromptDistanceOptions options)
-        {
-            var r = editor.AcquireDistanceCore(options, options.UseBasePoint, options.BasePoint, options.HasDefault, options.DefaultValue,
                 (options.UserInputControls & UserInputControls.NoZeroResponseAccepted) == 0,
                 (options.UserInputControls & UserInputControls.NoNegativeResponseAccepted) == 0);
             LastResult = r;

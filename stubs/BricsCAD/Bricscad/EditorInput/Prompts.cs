@@ -109,10 +109,6 @@ namespace Bricscad.EditorInput
     public partial class PromptPointOptions : PromptEditorOptions
     {
         public PromptPointOptions(string message) : base(message) { }
-        public PromptPointOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords)
-        {
-            SetMessageAndKeywords(messageAndKeywords, globalKeywords);
-        }
 
         public bool AllowNone { get; set; }
         public Point3d BasePoint { get; set; }
@@ -130,7 +126,6 @@ namespace Bricscad.EditorInput
             SetMessageAndKeywords(messageAndKeywords, globalKeywords);
         }
 
-        public bool AllowNone { get; set; }
         internal string RejectMessage { get; private set; }
 
         /// <summary>Accepts entities of <paramref name="type"/> (exactly, or also derived types when <paramref name="exactMatch"/> is false).</summary>
@@ -169,10 +164,6 @@ namespace Bricscad.EditorInput
     public partial class PromptKeywordOptions : PromptOptions
     {
         public PromptKeywordOptions(string message) : base(message) { }
-        public PromptKeywordOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords)
-        {
-            SetMessageAndKeywords(messageAndKeywords, globalKeywords);
-        }
 
         public bool AllowNone { get; set; }
     }

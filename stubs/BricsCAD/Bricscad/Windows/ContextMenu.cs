@@ -36,7 +36,6 @@ namespace Bricscad.Windows
             return items.Count - 1;
         }
 
-        public MenuItem this[int index] { get => items[index]; set => items[index] = value; }
         public int Count => items.Count;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
 

@@ -148,9 +148,6 @@ namespace Bricscad.Windows
 
         public IntPtr Handle => form.Handle;
 
-        /// <summary>The window (stand-in internal).</summary>
-        internal Form Form => form;
-
         public void Dispose()
         {
             HostRuntime.UnregisterPaletteSet(this);

@@ -60,8 +60,6 @@ namespace Teigha.Colors
             }
         }
 
-        public ColorMethod ColorMethod => colorMethod;
-
         /// <summary>The ACI index: 1-255, 0 by block, 256 by layer; for a true colour the nearest index.</summary>
         public short ColorIndex => colorIndex;
 
@@ -76,11 +74,6 @@ namespace Teigha.Colors
                 return System.Drawing.Color.FromArgb(r, g, b);
             }
         }
-
-        public bool IsByLayer => colorMethod == ColorMethod.ByLayer;
-        public bool IsByBlock => colorMethod == ColorMethod.ByBlock;
-        public bool IsByAci => colorMethod == ColorMethod.ByAci;
-        public bool IsByColor => colorMethod == ColorMethod.ByColor;
 
         public override string ToString()
         {

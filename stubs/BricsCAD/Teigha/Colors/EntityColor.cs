@@ -22,19 +22,11 @@ namespace Teigha.Colors
             this.blue = blue;
         }
 
-        public ColorMethod ColorMethod => colorMethod;
-        public short ColorIndex => colorIndex;
-        public byte Red => red;
-        public byte Green => green;
-        public byte Blue => blue;
-
         public bool Equals(EntityColor other) =>
             colorMethod == other.colorMethod && colorIndex == other.colorIndex && red == other.red && green == other.green && blue == other.blue;
 
         public override bool Equals(object obj) => obj is EntityColor c && Equals(c);
         public override int GetHashCode() => ((int)colorMethod << 24) ^ (colorIndex << 12) ^ (red << 16) ^ (green << 8) ^ blue;
-        public static bool operator ==(EntityColor a, EntityColor b) => a.Equals(b);
-        public static bool operator !=(EntityColor a, EntityColor b) => !a.Equals(b);
 
         public override string ToString() =>
             colorMethod == ColorMethod.ByColor ? red + "," + green + "," + blue : colorMethod + ":" + colorIndex;

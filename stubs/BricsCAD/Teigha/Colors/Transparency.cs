@@ -25,27 +25,9 @@ namespace Teigha.Colors
             this.alpha = alpha;
         }
 
-        /// <summary>A transparency by layer or by block (alpha opaque).</summary>
-        public Transparency(TransparencyMethod method)
-        {
-            this.method = method;
-            alpha = 255;
-        }
-
-        /// <summary>The alpha (0 clear to 255 opaque).</summary>
-        public byte Alpha => alpha;
-
-        public TransparencyMethod TransparencyMethod => method;
-
-        public bool IsByAlpha => method == TransparencyMethod.ByAlpha;
-        public bool IsByLayer => method == TransparencyMethod.ByLayer;
-        public bool IsByBlock => method == TransparencyMethod.ByBlock;
-
         public bool Equals(Transparency other) => method == other.method && alpha == other.alpha;
         public override bool Equals(object obj) => obj is Transparency t && Equals(t);
         public override int GetHashCode() => ((int)method << 8) | alpha;
-        public static bool operator ==(Transparency a, Transparency b) => a.Equals(b);
-        public static bool operator !=(Transparency a, Transparency b) => !a.Equals(b);
 
         public override string ToString() => method == TransparencyMethod.ByAlpha ? "Alpha " + alpha : method.ToString();
     }

@@ -9,12 +9,6 @@ namespace Teigha.Geometry
         private Vector3d yAxis;
         private Vector3d zAxis;
 
-        /// <summary>A coordinate system; its Z axis is X × Y.</summary>
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis)
-            : this(origin, xAxis, yAxis, xAxis.CrossProduct(yAxis))
-        {
-        }
-
         internal CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis)
         {
             this.origin = origin;
@@ -23,10 +17,7 @@ namespace Teigha.Geometry
             this.zAxis = zAxis;
         }
 
-        public Point3d Origin => origin;
         public Vector3d Xaxis => xAxis;
-        public Vector3d Yaxis => yAxis;
-        public Vector3d Zaxis => zAxis;
 
         public override string ToString() => "(" + origin + "," + xAxis + "," + yAxis + "," + zAxis + ")";
     }

@@ -58,15 +58,9 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public bool IsEqualTo(Extents3d other) => IsEqualTo(other, Tolerance.Global);
-        public bool IsEqualTo(Extents3d other, Tolerance tolerance) =>
-            minPoint.IsEqualTo(other.minPoint, tolerance) && maxPoint.IsEqualTo(other.maxPoint, tolerance);
-
         public bool Equals(Extents3d other) => minPoint.Equals(other.minPoint) && maxPoint.Equals(other.maxPoint);
         public override bool Equals(object obj) => obj is Extents3d e && Equals(e);
         public override int GetHashCode() => minPoint.GetHashCode() ^ (maxPoint.GetHashCode() * 397);
-        public static bool operator ==(Extents3d a, Extents3d b) => a.Equals(b);
-        public static bool operator !=(Extents3d a, Extents3d b) => !a.Equals(b);
 
         public override string ToString() => "(" + minPoint + "," + maxPoint + ")";
     }

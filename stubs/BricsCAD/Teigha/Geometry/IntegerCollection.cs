@@ -40,7 +40,6 @@ namespace Teigha.Geometry
         public void Remove(int value) => values.Remove(value);
         public void RemoveAt(int index) => values.RemoveAt(CheckIndex(index));
         public void Clear() => values.Clear();
-        public void CopyTo(int[] array, int index) => values.CopyTo(array, index);
 
         public IEnumerator GetEnumerator() => values.GetEnumerator();
 

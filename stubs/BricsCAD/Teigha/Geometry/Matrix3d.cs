@@ -58,15 +58,6 @@ namespace Teigha.Geometry
             return m;
         }
 
-        /// <summary>A uniform scaling by <paramref name="scaleAll"/> about <paramref name="center"/>.</summary>
-        public static Matrix3d Scaling(double scaleAll, Point3d center)
-        {
-            Matrix3d m = Identity;
-            m.m00 = scaleAll; m.m11 = scaleAll; m.m22 = scaleAll;
-            m.SetDisplacementKeeping(center);
-            return m;
-        }
-
         /// <summary>
         /// The matrix that maps the plane through the origin with this normal (its own X and Y
         /// axes chosen by the arbitrary-axis algorithm) to the world.
@@ -138,16 +129,6 @@ namespace Teigha.Geometry
             return new Matrix3d(inv);
         }
 
-        public bool IsEqualTo(Matrix3d other) => IsEqualTo(other, Tolerance.Global);
-
-        public bool IsEqualTo(Matrix3d other, Tolerance tolerance)
-        {
-            double[] a = ToArray(), b = other.ToArray();
-            for (int i = 0; i < 16; i++)
-                if (Math.Abs(a[i] - b[i]) > tolerance.EqualVector) return false;
-            return true;
-        }
-
         /// <summary>The matrix product: (a * b) applies b first, then a.</summary>
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
@@ -162,9 +143,6 @@ namespace Teigha.Geometry
                 }
             return new Matrix3d(r);
         }
-
-        public static bool operator ==(Matrix3d a, Matrix3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Matrix3d a, Matrix3d b) => !a.IsEqualTo(b);
 
         public bool Equals(Matrix3d other)
         {
@@ -253,9 +231,6 @@ namespace Teigha.Geometry
             m13 = center.Y - (m10 * center.X + m11 * center.Y + m12 * center.Z);
             m23 = center.Z - (m20 * center.X + m21 * center.Y + m22 * center.Z);
         }
-
-        private double Determinant3x3() =>
-            m00 * (m11 * m22 - m12 * m21) - m01 * (m10 * m22 - m12 * m20) + m02 * (m10 * m21 - m11 * m20);
 
         private static void Swap(double[] a, int i, int j)
         {

@@ -19,9 +19,6 @@ namespace Teigha.Geometry
         {
         }
 
-        /// <summary>The unit normal.</summary>
-        public abstract Vector3d Normal { get; }
-
         /// <summary>The origin and in-plane axes of the plane's coordinate system.</summary>
         public abstract void GetCoordSystem(out Point3d origin, out Vector3d axis1, out Vector3d axis2);
     }
@@ -41,8 +38,6 @@ namespace Teigha.Geometry
             this.origin = origin;
             this.normal = normal.GetNormal();
         }
-
-        public override Vector3d Normal => normal;
 
         public override void GetCoordSystem(out Point3d origin, out Vector3d axis1, out Vector3d axis2)
         {

@@ -30,12 +30,6 @@ namespace Teigha.Geometry
         public bool IsEqualTo(Point2d point) => IsEqualTo(point, Tolerance.Global);
         public bool IsEqualTo(Point2d point, Tolerance tolerance) => GetDistanceTo(point) <= tolerance.EqualPoint;
 
-        /// <summary>Stand-in helper: this point with a Z value.</summary>
-        internal Point3d To3d(double z = 0.0) => new Point3d(x, y, z);
-
-        public static bool operator ==(Point2d a, Point2d b) => a.IsEqualTo(b);
-        public static bool operator !=(Point2d a, Point2d b) => !a.IsEqualTo(b);
-
         public bool Equals(Point2d other) => x == other.x && y == other.y;
         public override bool Equals(object obj) => obj is Point2d p && Equals(p);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() * 397);

@@ -57,9 +57,6 @@ namespace Teigha.Geometry
         public bool IsEqualTo(Point3d point) => IsEqualTo(point, Tolerance.Global);
         public bool IsEqualTo(Point3d point, Tolerance tolerance) => DistanceTo(point) <= tolerance.EqualPoint;
 
-        /// <summary>Stand-in helper: the X and Y of this point.</summary>
-        internal Point2d To2d() => new Point2d(x, y);
-
         public static Point3d operator +(Point3d p, Vector3d v) => p.Add(v);
         public static Point3d operator -(Point3d p, Vector3d v) => p.Subtract(v);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -64,8 +64,6 @@ namespace Teigha.Geometry
 
         public void Clear() => points.Clear();
 
-        public void CopyTo(Point3d[] array, int index) => points.CopyTo(array, index);
-
         public IEnumerator GetEnumerator() => points.GetEnumerator();
 
         private int CheckIndex(int index)

@@ -16,10 +16,6 @@ namespace Teigha.Geometry
             this.y = y;
         }
 
-        public double X => x;
-        public double Y => y;
-        public double Length => Math.Sqrt(x * x + y * y);
-
         /// <summary>The unsigned angle between the two vectors, 0 to π.</summary>
         public double GetAngleTo(Vector2d vector)
         {
@@ -27,14 +23,6 @@ namespace Teigha.Geometry
             double dot = x * vector.x + y * vector.y;
             return Math.Abs(Math.Atan2(cross, dot));
         }
-
-        public bool IsEqualTo(Vector2d vector) => IsEqualTo(vector, Tolerance.Global);
-        public bool IsEqualTo(Vector2d vector, Tolerance tolerance) => (this - vector).Length <= tolerance.EqualVector;
-
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.x + b.x, a.y + b.y);
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.x - b.x, a.y - b.y);
-        public static bool operator ==(Vector2d a, Vector2d b) => a.IsEqualTo(b);
-        public static bool operator !=(Vector2d a, Vector2d b) => !a.IsEqualTo(b);
 
         public bool Equals(Vector2d other) => x == other.x && y == other.y;
         public override bool Equals(object obj) => obj is Vector2d v && Equals(v);

@@ -29,9 +29,6 @@ namespace Teigha.Geometry
 
         public double Length => Math.Sqrt(x * x + y * y + z * z);
 
-        public Vector3d Add(Vector3d v) => new Vector3d(x + v.x, y + v.y, z + v.z);
-        public Vector3d Subtract(Vector3d v) => new Vector3d(x - v.x, y - v.y, z - v.z);
-        public Vector3d Negate() => new Vector3d(-x, -y, -z);
         public Vector3d MultiplyBy(double value) => new Vector3d(x * value, y * value, z * value);
 
         public double DotProduct(Vector3d v) => x * v.x + y * v.y + z * v.z;
@@ -86,19 +83,7 @@ namespace Teigha.Geometry
         /// <summary>This vector under the matrix (its linear part; a displacement does not move a vector).</summary>
         public Vector3d TransformBy(Matrix3d transform) => transform.TransformVector(this);
 
-        public bool IsEqualTo(Vector3d vector) => IsEqualTo(vector, Tolerance.Global);
-        public bool IsEqualTo(Vector3d vector, Tolerance tolerance) => Subtract(vector).Length <= tolerance.EqualVector;
-
-        /// <summary>Stand-in helper: the X and Y of this vector.</summary>
-        internal Vector2d To2d() => new Vector2d(x, y);
-
-        public static Vector3d operator +(Vector3d a, Vector3d b) => a.Add(b);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => a.Subtract(b);
-        public static Vector3d operator -(Vector3d a) => a.Negate();
         public static Vector3d operator *(Vector3d a, double s) => a.MultiplyBy(s);
-        public static Vector3d operator *(double s, Vector3d a) => a.MultiplyBy(s);
-        public static bool operator ==(Vector3d a, Vector3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Vector3d a, Vector3d b) => !a.IsEqualTo(b);
 
         public bool Equals(Vector3d other) => x == other.x && y == other.y && z == other.z;
         public override bool Equals(object obj) => obj is Vector3d v && Equals(v);

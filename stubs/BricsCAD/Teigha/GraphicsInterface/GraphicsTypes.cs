@@ -16,8 +16,6 @@ namespace Teigha.GraphicsInterface
         protected internal SubEntityTraits() { }
 
         public EntityColor TrueColor { get { return _trueColor; } set { _trueColor = value; } }
-
-        public short Color { get { return _color; } set { _color = value; } }
     }
 
     /// <summary>Drawing context shared by world and viewport drawing.</summary>
@@ -37,9 +35,6 @@ namespace Teigha.GraphicsInterface
         private readonly List<Drawable> _drawn = new List<Drawable>();
 
         protected internal Geometry() { }
-
-        /// <summary>The drawables handed to <see cref="Draw"/> since this sink was made (stand-in only).</summary>
-        internal IList<Drawable> Drawn { get { return _drawn; } }
 
         public bool Draw(Drawable value)
         {
@@ -95,9 +90,6 @@ namespace Teigha.GraphicsInterface
 
         public static TransientManager CurrentTransientManager { get { return _current; } }
 
-        /// <summary>Number of transients currently shown (stand-in only).</summary>
-        internal int Count { get { return _entries.Count; } }
-
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
         {
             if (drawable == null) return false;
@@ -108,11 +100,6 @@ namespace Teigha.GraphicsInterface
         public void UpdateTransient(Drawable drawable, IntegerCollection viewportNumbers)
         {
             // Nothing to redraw: the drawable itself already holds its new state.
-        }
-
-        public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers)
-        {
-            return _entries.RemoveAll(e => ReferenceEquals(e.Drawable, drawable)) > 0;
         }
 
         public void EraseTransients(TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)

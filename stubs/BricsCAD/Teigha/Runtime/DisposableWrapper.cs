@@ -23,8 +23,6 @@ namespace Teigha.Runtime
 
         public bool AutoDelete => _autoDelete;
 
-        public bool IsDisposed => _isDisposed;
-
         public void Dispose()
         {
             if (_isDisposed) return;

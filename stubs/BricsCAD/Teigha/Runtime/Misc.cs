@@ -30,8 +30,6 @@ namespace Teigha.Runtime
 
         public void SetLimit(int max) { _limit = max; }
 
-        public void Start() { _running = true; _position = 0; }
-
         public void MeterProgress() { if (_limit <= 0 || _position < _limit) _position++; }
 
         public void Stop() { _running = false; }

@@ -8,8 +8,6 @@ namespace Teigha.Runtime
     {
         protected RXObject() { }
 
-        protected RXObject(IntPtr unmanagedObject, bool autoDelete) : base(unmanagedObject, autoDelete) { }
-
         /// <summary>The class descriptor of a type: one instance per type.</summary>
         public static RXClass GetClass(Type type) => RXClass.For(type);
 
@@ -39,8 +37,6 @@ namespace Teigha.Runtime
                 return c;
             }
         }
-
-        public string Name => _type.Name;
 
         public bool IsDerivedFrom(RXClass other) => other != null && other._type.IsAssignableFrom(_type);
 

@@ -47,17 +47,6 @@ namespace Teigha.DatabaseServices
 
         public bool IsErased => erased;
 
-        public bool IsReadEnabled
-        {
-            get
-            {
-                if (_slot == null || _newlyOpen) return true;
-                if (_openers == null) return false;
-                foreach (var s in _openers) if (!s.Ended) return true;
-                return false;
-            }
-        }
-
         public bool IsWriteEnabled
         {
             get
@@ -88,13 +77,6 @@ namespace Teigha.DatabaseServices
             if (this is Entity ent && ent.LayerId.Target is LayerTableRecord layer && layer.IsLocked)
                 throw new Runtime.Exception(ErrorStatus.OnLockedLayer);
             st.MarkOpen(this, OpenMode.ForWrite);
-        }
-
-        public void DowngradeOpen()
-        {
-            if (_slot == null || _openers == null) return;
-            foreach (var s in _openers)
-                if (!s.Ended && s.Opened.ContainsKey(this)) s.Opened[this] = OpenMode.ForRead;
         }
 
         internal TransactionState InnermostOpener()
@@ -141,18 +123,6 @@ namespace Teigha.DatabaseServices
         }
 
         // ---- extension dictionary ----
-
-        public ObjectId ExtensionDictionary => extensionDictionary.IsValid && !extensionDictionary.IsErased ? extensionDictionary : ObjectId.Null;
-
-        public void CreateExtensionDictionary()
-        {
-            if (!ExtensionDictionary.IsNull) return;
-            if (_slot == null) throw new Runtime.Exception(ErrorStatus.NotInDatabase);
-            AssertWriteEnabled();
-            var dict = new DBDictionary();
-            _slot.Db.AddObject(dict, ObjectId);
-            extensionDictionary = dict.ObjectId;
-        }
 
         internal ObjectId ExtensionDictionaryRaw { get => extensionDictionary; set => extensionDictionary = value; }
 

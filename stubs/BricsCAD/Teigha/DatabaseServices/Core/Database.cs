@@ -74,8 +74,6 @@ namespace Teigha.DatabaseServices
         /// <summary>The space new entities go to: model space.</summary>
         public ObjectId CurrentSpaceId => SymbolTableOf(_header.blockTable)?.FindRecord(BlockTableRecord.ModelSpace) ?? ObjectId.Null;
 
-        internal ObjectId ContinuousLinetype => SymbolTableOf(_header.linetypeTable)?.FindRecord("Continuous") ?? ObjectId.Null;
-
         /// <summary>The current layer.</summary>
         public ObjectId Clayer
         {
@@ -87,9 +85,6 @@ namespace Teigha.DatabaseServices
                 _header.clayer = value;
             }
         }
-
-        /// <summary>The current text style.</summary>
-        internal ObjectId Textstyle => _header.textStyle;
 
         public ObjectId MLeaderstyle
         {
@@ -378,8 +373,6 @@ namespace Teigha.DatabaseServices
         // ---------------------------------------------------------------- transactions
 
         internal TransactionState TopState => _stack.Count == 0 ? null : _stack[_stack.Count - 1];
-
-        internal int ActiveCount => _stack.Count;
 
         internal Transaction BeginTransaction(TransactionManager manager, bool openClose)
         {

@@ -173,14 +173,6 @@ namespace Teigha.DatabaseServices
                 if (!entities.Contains(id)) entities.Insert(i++, id);
         }
 
-        public void Append(ObjectId id)
-        {
-            AssertWriteEnabled();
-            var ids = new ObjectIdCollection(new[] { id });
-            CheckIds(ids);
-            if (!entities.Contains(id)) entities.Add(id);
-        }
-
         /// <summary>The ids of the group's entities that are not erased, in group order.</summary>
         public ObjectId[] GetAllEntityIds() => entities.Where(id => id.IsValid && !id.IsErased).ToArray();
 

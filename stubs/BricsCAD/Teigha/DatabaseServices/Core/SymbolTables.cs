@@ -192,13 +192,6 @@ namespace Teigha.DatabaseServices
         public bool IsLocked { get => isLocked; set { AssertWriteEnabled(); isLocked = value; } }
         public bool IsPlottable { get => isPlottable; set { AssertWriteEnabled(); isPlottable = value; } }
         public Color Color { get => color; set { AssertWriteEnabled(); color = value ?? Color.FromColorIndex(ColorMethod.ByAci, 7); } }
-
-        /// <summary>The layer's linetype (Continuous when none was set).</summary>
-        public ObjectId LinetypeObjectId
-        {
-            get => linetypeObjectId.IsValid ? linetypeObjectId : (Database?.ContinuousLinetype ?? ObjectId.Null);
-            set { AssertWriteEnabled(); linetypeObjectId = value; }
-        }
     }
 
     // ------------------------------------------------------------------ text styles

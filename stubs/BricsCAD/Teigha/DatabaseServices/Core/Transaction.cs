@@ -176,8 +176,6 @@ namespace Teigha.DatabaseServices
 
         protected internal TransactionManager(Database database) { _db = database; }
 
-        internal Database Database => _db;
-
         public virtual Transaction StartTransaction() => _db.BeginTransaction(this, false);
 
         public virtual OpenCloseTransaction StartOpenCloseTransaction() => (OpenCloseTransaction)_db.BeginTransaction(this, true);
@@ -186,18 +184,5 @@ namespace Teigha.DatabaseServices
         public virtual void QueueForGraphicsFlush() { }
 
         public Transaction TopTransaction => _db.TopState?.Wrapper ?? (_db.TopState == null ? null : new Transaction(_db.TopState.Ptr, false));
-
-        public int NumberOfActiveTransactions => _db.ActiveCount;
-
-        public virtual DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-        public virtual DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
-
-        public virtual DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
-        {
-            var top = TopTransaction;
-            if (top == null) throw new Runtime.Exception(ErrorStatus.NoActiveTransactions);
-            return top.GetObject(id, mode, openErased, forceOpenOnLockedLayer);
-        }
     }
 }

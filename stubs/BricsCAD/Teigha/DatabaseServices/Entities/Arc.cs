@@ -19,18 +19,6 @@ namespace Teigha.DatabaseServices
 
         public Arc() { }
 
-        public Arc(Point3d center, double radius, double startAngle, double endAngle)
-            : this(center, new Vector3d(0, 0, 1), radius, startAngle, endAngle) { }
-
-        public Arc(Point3d center, Vector3d normal, double radius, double startAngle, double endAngle)
-        {
-            this.center = center;
-            this.normal = normal;
-            this.radius = radius;
-            this.startAngle = Norm(startAngle);
-            this.endAngle = Norm(endAngle);
-        }
-
         private static double Norm(double a)
         {
             a = a % (2 * Math.PI);
@@ -56,45 +44,6 @@ namespace Teigha.DatabaseServices
         }
 
         internal override bool IsClosedCore { get { return false; } }
-
-        public Point3d Center
-        {
-            get { return center; }
-            set { AssertWriteEnabled(); center = value; }
-        }
-
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
-        }
-
-        public double Radius
-        {
-            get { return radius; }
-            set
-            {
-                AssertWriteEnabled();
-                if (value < 0 || double.IsNaN(value)) throw Invalid();
-                radius = value;
-            }
-        }
-
-        public double StartAngle
-        {
-            get { return startAngle; }
-            set { AssertWriteEnabled(); startAngle = Norm(value); }
-        }
-
-        public double EndAngle
-        {
-            get { return endAngle; }
-            set { AssertWriteEnabled(); endAngle = Norm(value); }
-        }
-
-        public double TotalAngle { get { return Sweep; } }
-
-        public double Length { get { return radius * Sweep; } }
 
         public override Plane GetPlane() { return new Plane(center, normal); }
 

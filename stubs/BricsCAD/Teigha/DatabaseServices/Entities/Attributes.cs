@@ -33,25 +33,10 @@ namespace Teigha.DatabaseServices
 
         public AttributeDefinition() { }
 
-        public AttributeDefinition(Point3d position, string text, string tag, string prompt, ObjectId style)
-        {
-            Position = position;
-            TextString = text;
-            this.tag = tag ?? "";
-            this.prompt = prompt ?? "";
-            TextStyleId = style;
-        }
-
         public string Tag
         {
             get { return tag; }
             set { AssertWriteEnabled(); tag = value ?? ""; }
-        }
-
-        public string Prompt
-        {
-            get { return prompt; }
-            set { AssertWriteEnabled(); prompt = value ?? ""; }
         }
 
         public bool Constant
@@ -65,18 +50,6 @@ namespace Teigha.DatabaseServices
             get { return invisible; }
             set { AssertWriteEnabled(); invisible = value; }
         }
-
-        public bool Verifiable
-        {
-            get { return verifiable; }
-            set { AssertWriteEnabled(); verifiable = value; }
-        }
-
-        public bool Preset
-        {
-            get { return preset; }
-            set { AssertWriteEnabled(); preset = value; }
-        }
     }
 
     /// <summary>An attribute of a block reference: a tag and its text, placed in world coordinates.</summary>
@@ -87,14 +60,6 @@ namespace Teigha.DatabaseServices
         private bool isConstant;
 
         public AttributeReference() { }
-
-        public AttributeReference(Point3d position, string text, string tag, ObjectId style)
-        {
-            Position = position;
-            TextString = text;
-            this.tag = tag ?? "";
-            TextStyleId = style;
-        }
 
         public string Tag
         {
@@ -107,8 +72,6 @@ namespace Teigha.DatabaseServices
             get { return invisible; }
             set { AssertWriteEnabled(); invisible = value; }
         }
-
-        public bool IsConstant { get { return isConstant; } }
 
         /// <summary>
         /// Takes the definition's tag, text, text properties, layer, colour, linetype and flags, then places

@@ -193,17 +193,6 @@ namespace Teigha.DatabaseServices
 
         internal AttributeCollection(BlockReference owner) { this.owner = owner; }
 
-        public int Count { get { return owner.AttributeIds.Count; } }
-
-        public ObjectId this[int index]
-        {
-            get
-            {
-                if (index < 0 || index >= owner.AttributeIds.Count) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
-                return owner.AttributeIds[index];
-            }
-        }
-
         /// <summary>
         /// Makes the attribute reference part of the insert: it is added to the insert's database, owned by
         /// the insert (the insert must already be in a database and open for write).

@@ -53,14 +53,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public double Diameter
-        {
-            get { return 2 * radius; }
-            set { Radius = value / 2; }
-        }
-
-        public double Circumference { get { return 2 * Math.PI * radius; } }
-
         public override double Area { get { return Math.PI * radius * radius; } }
 
         public override Plane GetPlane() { return new Plane(center, normal); }

@@ -14,18 +14,6 @@ namespace Teigha.DatabaseServices
 
         public DBPoint(Point3d position) { this.position = position; }
 
-        public Point3d Position
-        {
-            get { return position; }
-            set { AssertWriteEnabled(); position = value; }
-        }
-
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
-        }
-
         internal override void AddExtents(ref Box box, Aff xf) { box.Add(xf.Point(V3.Of(position))); }
 
         internal override List<Seg> OutlineSegments()

@@ -54,12 +54,6 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); rotation = value; }
         }
 
-        public double WidthFactor
-        {
-            get { return widthFactor; }
-            set { AssertWriteEnabled(); widthFactor = value; }
-        }
-
         public string TextString
         {
             get { return textString; }
@@ -82,12 +76,6 @@ namespace Teigha.DatabaseServices
         {
             get { return verticalMode; }
             set { AssertWriteEnabled(); verticalMode = value; }
-        }
-
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
         }
 
         /// <summary>Whether the text is placed by its alignment point (any mode other than left/baseline).</summary>

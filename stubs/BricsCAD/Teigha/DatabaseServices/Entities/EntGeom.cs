@@ -23,7 +23,6 @@ namespace Teigha.DatabaseServices
         public static V3 operator -(V3 a, V3 b) { return new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static V3 operator -(V3 a) { return new V3(-a.X, -a.Y, -a.Z); }
         public static V3 operator *(V3 a, double s) { return new V3(a.X * s, a.Y * s, a.Z * s); }
-        public static V3 operator *(double s, V3 a) { return new V3(a.X * s, a.Y * s, a.Z * s); }
 
         internal double Dot(V3 b) { return X * b.X + Y * b.Y + Z * b.Z; }
         internal V3 Cross(V3 b) { return new V3(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X); }

@@ -51,16 +51,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public Color Color
-        {
-            get { return Color.FromColorIndex(ColorMethod.ByAci, colorIndex); }
-            set
-            {
-                AssertWriteEnabled();
-                colorIndex = value == null ? (short)256 : value.ColorIndex;
-            }
-        }
-
         /// <summary>ACI colour number: 0 ByBlock, 1-255, 256 ByLayer.</summary>
         public int ColorIndex
         {
@@ -79,22 +69,10 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); linetype = value ?? "ByLayer"; }
         }
 
-        public LineWeight LineWeight
-        {
-            get { return lineWeight; }
-            set { AssertWriteEnabled(); lineWeight = value; }
-        }
-
         public Transparency Transparency
         {
             get { return transparency; }
             set { AssertWriteEnabled(); transparency = value; }
-        }
-
-        public bool Visible
-        {
-            get { return visible; }
-            set { AssertWriteEnabled(); visible = value; }
         }
 
         /// <summary>The block table record that owns the entity.</summary>
@@ -131,13 +109,6 @@ namespace Teigha.DatabaseServices
 
         /// <summary>Applies the transform to the entity's own geometry.</summary>
         internal virtual void TransformCore(Aff a) { }
-
-        public virtual Entity GetTransformedCopy(Matrix3d transform)
-        {
-            var copy = (Entity)Clone();
-            copy.TransformCore(Aff.Of(transform));
-            return copy;
-        }
 
         /// <summary>Gives the entity the current settings of its database (layer, ByLayer colour and linetype).</summary>
         public void SetDatabaseDefaults()

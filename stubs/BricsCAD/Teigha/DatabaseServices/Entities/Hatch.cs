@@ -41,18 +41,6 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); associative = value; }
         }
 
-        public HatchPatternType PatternType { get { return patternType; } }
-
-        public string PatternName { get { return patternName; } }
-
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
-        }
-
-        public int NumberOfLoops { get { return loops.Count; } }
-
         public void SetHatchPattern(HatchPatternType patType, string patName)
         {
             AssertWriteEnabled();

@@ -40,16 +40,6 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); endPoint = value; }
         }
 
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
-        }
-
-        public Vector3d Delta { get { return (V3.Of(endPoint) - V3.Of(startPoint)).V; } }
-
-        public double Length { get { return V3.Of(startPoint).Dist(V3.Of(endPoint)); } }
-
         /// <summary>Angle of the line from the X axis, in [0, 2π).</summary>
         public double Angle
         {

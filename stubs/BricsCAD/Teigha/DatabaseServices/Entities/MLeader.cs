@@ -78,10 +78,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public int LeaderCount { get { return leaderIndexes.Count; } }
-
-        public int LeaderLineCount { get { return leaderLines.Count; } }
-
         /// <summary>A copy of the content text; assign a text back to change it.</summary>
         public MText MText
         {
@@ -157,19 +153,6 @@ namespace Teigha.DatabaseServices
             FindLine(leaderLineIndex).Vertices.Insert(0, point);
         }
 
-        public void AddLastVertex(int leaderLineIndex, Point3d point)
-        {
-            AssertWriteEnabled();
-            FindLine(leaderLineIndex).Vertices.Add(point);
-        }
-
-        public void SetFirstVertex(int leaderLineIndex, Point3d point)
-        {
-            AssertWriteEnabled();
-            var v = FindLine(leaderLineIndex).Vertices;
-            if (v.Count == 0) v.Add(point); else v[0] = point;
-        }
-
         public void SetLastVertex(int leaderLineIndex, Point3d point)
         {
             AssertWriteEnabled();
@@ -183,15 +166,6 @@ namespace Teigha.DatabaseServices
             if (v.Count == 0) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
             return v[0];
         }
-
-        public Point3d GetLastVertex(int leaderLineIndex)
-        {
-            var v = FindLine(leaderLineIndex).Vertices;
-            if (v.Count == 0) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
-            return v[v.Count - 1];
-        }
-
-        public int VerticesCount(int leaderLineIndex) { return FindLine(leaderLineIndex).Vertices.Count; }
 
         internal override void AddExtents(ref Box box, Aff xf)
         {
@@ -249,12 +223,6 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); name = value ?? ""; }
         }
 
-        public string Description
-        {
-            get { return description; }
-            set { AssertWriteEnabled(); description = value ?? ""; }
-        }
-
         public double Scale
         {
             get { return scale; }
@@ -266,41 +234,12 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public double TextHeight
-        {
-            get { return textHeight; }
-            set { AssertWriteEnabled(); textHeight = value; }
-        }
-
-        public ObjectId TextStyleId
-        {
-            get { return textStyleId; }
-            set { AssertWriteEnabled(); textStyleId = value; }
-        }
-
-        public ContentType ContentType
-        {
-            get { return contentType; }
-            set { AssertWriteEnabled(); contentType = value; }
-        }
-
-        public TextAlignmentType TextAlignmentType
-        {
-            get { return textAlignmentType; }
-            set { AssertWriteEnabled(); textAlignmentType = value; }
-        }
-
         public void SetTextAttachmentType(TextAttachmentType type, LeaderDirectionType leaderDirection)
         {
             AssertWriteEnabled();
             if (leaderDirection == LeaderDirectionType.LeftLeader) leftAttachment = type;
             else if (leaderDirection == LeaderDirectionType.RightLeader) rightAttachment = type;
             else { leftAttachment = type; rightAttachment = type; }
-        }
-
-        public TextAttachmentType GetTextAttachmentType(LeaderDirectionType leaderDirection)
-        {
-            return leaderDirection == LeaderDirectionType.LeftLeader ? leftAttachment : rightAttachment;
         }
 
         /// <summary>

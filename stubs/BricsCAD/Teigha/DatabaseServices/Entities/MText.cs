@@ -82,12 +82,6 @@ namespace Teigha.DatabaseServices
             set { AssertWriteEnabled(); textStyleId = value; }
         }
 
-        public Vector3d Normal
-        {
-            get { return normal; }
-            set { AssertWriteEnabled(); normal = value; }
-        }
-
         /// <summary>Size of the text: the longest line and the number of lines.</summary>
         public double ActualWidth
         {

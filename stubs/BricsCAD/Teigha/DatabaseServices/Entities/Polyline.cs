@@ -28,8 +28,6 @@ namespace Teigha.DatabaseServices
 
         public Polyline() { }
 
-        public Polyline(int vertices) { this.vertices = new List<Vertex>(Math.Max(0, vertices)); }
-
         private Vertex At(int index)
         {
             if (index < 0 || index >= vertices.Count) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
@@ -119,15 +117,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public bool HasBulges
-        {
-            get
-            {
-                foreach (var v in vertices) if (v.Bulge != 0) return true;
-                return false;
-            }
-        }
-
         public override double StartParam { get { return 0; } }
 
         public override double EndParam
@@ -211,10 +200,6 @@ namespace Teigha.DatabaseServices
         public double GetStartWidthAt(int index) { return At(index).StartWidth; }
 
         public double GetEndWidthAt(int index) { return At(index).EndWidth; }
-
-        public void SetStartWidthAt(int index, double startWidth) { AssertWriteEnabled(); At(index).StartWidth = startWidth; }
-
-        public void SetEndWidthAt(int index, double endWidth) { AssertWriteEnabled(); At(index).EndWidth = endWidth; }
 
         public override Plane GetPlane()
         {

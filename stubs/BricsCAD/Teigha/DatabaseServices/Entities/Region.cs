@@ -23,10 +23,6 @@ namespace Teigha.DatabaseServices
 
         public Region() { }
 
-        public Vector3d Normal { get { return normal; } }
-
-        public bool IsNull { get { return loops.Count == 0; } }
-
         /// <summary>Enclosed area (holes taken off).</summary>
         public double Area
         {

@@ -32,10 +32,6 @@ namespace Teigha.DatabaseServices
 
         public int NumFitPoints { get { return fitPoints.Count; } }
 
-        public int Degree { get { return degree; } }
-
-        public double FitTolerance { get { return fitTolerance; } }
-
         public Point3d GetFitPointAt(int index)
         {
             if (index < 0 || index >= fitPoints.Count) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);

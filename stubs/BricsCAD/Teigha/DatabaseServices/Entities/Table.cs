@@ -73,12 +73,6 @@ namespace Teigha.DatabaseServices
 
         public RowsCollection Rows { get { return new RowsCollection(this); } }
 
-        public ColumnsCollection Columns { get { return new ColumnsCollection(this); } }
-
-        public int NumRows { get { return rows.Count; } }
-
-        public int NumColumns { get { return columnWidths.Count; } }
-
         public double Width
         {
             get { double w = 0; foreach (var c in columnWidths) w += c; return w; }
@@ -87,22 +81,6 @@ namespace Teigha.DatabaseServices
         public double Height
         {
             get { double h = 0; foreach (var r in rows) h += r.Height; return h; }
-        }
-
-        internal double RowHeight(int row) { return rows[row].Height; }
-        internal double ColumnWidth(int column) { return columnWidths[column]; }
-
-        public void SetSize(int numRows, int numColumns)
-        {
-            AssertWriteEnabled();
-            if (numRows < 1 || numColumns < 1) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
-            double rh = rows.Count > 0 ? rows[rows.Count - 1].Height : 0.5;
-            double cw = columnWidths.Count > 0 ? columnWidths[columnWidths.Count - 1] : 1.0;
-            while (columnWidths.Count < numColumns) { columnWidths.Add(cw); foreach (var r in rows) r.Cells.Add(new CellData()); }
-            while (columnWidths.Count > numColumns) { columnWidths.RemoveAt(columnWidths.Count - 1); foreach (var r in rows) r.Cells.RemoveAt(r.Cells.Count - 1); }
-            while (rows.Count < numRows) rows.Add(NewRow(rh));
-            while (rows.Count > numRows) rows.RemoveAt(rows.Count - 1);
-            merged.RemoveAll(m => m.BottomRow >= numRows || m.RightColumn >= numColumns);
         }
 
         private RowData NewRow(double height)
@@ -150,13 +128,6 @@ namespace Teigha.DatabaseServices
             foreach (var r in rows) r.Height = height;
         }
 
-        public void SetRowHeight(int row, double height)
-        {
-            AssertWriteEnabled();
-            if (row < 0 || row >= rows.Count || height <= 0) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
-            rows[row].Height = height;
-        }
-
         /// <summary>Gives every column this width.</summary>
         public void SetColumnWidth(double width)
         {
@@ -164,33 +135,6 @@ namespace Teigha.DatabaseServices
             if (width <= 0) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
             for (int i = 0; i < columnWidths.Count; i++) columnWidths[i] = width;
         }
-
-        public void SetColumnWidth(int col, double width)
-        {
-            AssertWriteEnabled();
-            if (col < 0 || col >= columnWidths.Count || width <= 0) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
-            columnWidths[col] = width;
-        }
-
-        public void MergeCells(CellRange range)
-        {
-            AssertWriteEnabled();
-            if (range == null || range.TopRow < 0 || range.LeftColumn < 0 || range.BottomRow >= rows.Count || range.RightColumn >= columnWidths.Count)
-                throw new Teigha.Runtime.Exception(ErrorStatus.InvalidInput);
-            merged.RemoveAll(m => !(m.BottomRow < range.TopRow || m.TopRow > range.BottomRow || m.RightColumn < range.LeftColumn || m.LeftColumn > range.RightColumn));
-            merged.Add(new MergeData { TopRow = range.TopRow, LeftColumn = range.LeftColumn, BottomRow = range.BottomRow, RightColumn = range.RightColumn });
-        }
-
-        /// <summary>The merged range holding the cell, or null.</summary>
-        public CellRange GetMergeRange(int row, int column)
-        {
-            foreach (var m in merged)
-                if (row >= m.TopRow && row <= m.BottomRow && column >= m.LeftColumn && column <= m.RightColumn)
-                    return new CellRange(this, m.TopRow, m.LeftColumn, m.BottomRow, m.RightColumn);
-            return null;
-        }
-
-        public string TextString(int row, int column) { return CellAt(row, column).Value; }
 
         internal double DefaultTextHeight { get { return defaultTextHeight; } }
 
@@ -243,11 +187,6 @@ namespace Teigha.DatabaseServices
             return new CellRange(table, topRow, leftColumn, bottomRow, rightColumn);
         }
 
-        public int TopRow { get { return topRow; } }
-        public int LeftColumn { get { return leftColumn; } }
-        public int BottomRow { get { return bottomRow; } }
-        public int RightColumn { get { return rightColumn; } }
-
         /// <summary>The cell at (row, column) of the table.</summary>
         public Cell this[int row, int column]
         {
@@ -289,16 +228,6 @@ namespace Teigha.DatabaseServices
             }
         }
 
-        public string TextString
-        {
-            get { return First.Value; }
-            set
-            {
-                table.Touch();
-                foreach (var c in Each()) { c.Value = value ?? ""; c.HasValue = value != null; c.IsNumeric = false; }
-            }
-        }
-
         public CellAlignment? Alignment
         {
             get { return First.Alignment; }
@@ -322,27 +251,12 @@ namespace Teigha.DatabaseServices
                 }
             }
         }
-
-        public ObjectId? TextStyleId
-        {
-            get { return First.TextStyleId; }
-            set
-            {
-                table.Touch();
-                if (value.HasValue) foreach (var c in Each()) c.TextStyleId = value.Value;
-            }
-        }
-
-        public bool IsMerged { get { return table.GetMergeRange(topRow, leftColumn) != null; } }
     }
 
     /// <summary>One table cell.</summary>
     public partial class Cell : CellRange
     {
         internal Cell(Table table, int row, int column) : base(table, row, column, row, column) { }
-
-        public int Row { get { return TopRow; } }
-        public int Column { get { return LeftColumn; } }
     }
 
     /// <summary>A table row.</summary>
@@ -352,21 +266,6 @@ namespace Teigha.DatabaseServices
         private readonly int index;
 
         internal Row(Table table, int index) { this.table = table; this.index = index; }
-
-        public int Index { get { return index; } }
-        public double Height { get { return table.RowHeight(index); } }
-    }
-
-    /// <summary>A table column.</summary>
-    public partial class Column : RXObject
-    {
-        private readonly Table table;
-        private readonly int index;
-
-        internal Column(Table table, int index) { this.table = table; this.index = index; }
-
-        public int Index { get { return index; } }
-        public double Width { get { return table.ColumnWidth(index); } }
     }
 
     /// <summary>The rows of a table.</summary>
@@ -378,42 +277,9 @@ namespace Teigha.DatabaseServices
 
         public int Count { get { return table.RowCount; } }
 
-        public Row this[int index]
-        {
-            get
-            {
-                if (index < 0 || index >= table.RowCount) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
-                return new Row(table, index);
-            }
-        }
-
         public IEnumerator GetEnumerator()
         {
             for (int i = 0; i < table.RowCount; i++) yield return new Row(table, i);
-        }
-    }
-
-    /// <summary>The columns of a table.</summary>
-    public partial class ColumnsCollection : IEnumerable
-    {
-        private readonly Table table;
-
-        internal ColumnsCollection(Table table) { this.table = table; }
-
-        public int Count { get { return table.ColumnCount; } }
-
-        public Column this[int index]
-        {
-            get
-            {
-                if (index < 0 || index >= table.ColumnCount) throw new Teigha.Runtime.Exception(ErrorStatus.InvalidIndex);
-                return new Column(table, index);
-            }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            for (int i = 0; i < table.ColumnCount; i++) yield return new Column(table, i);
         }
     }
 }
