@@ -19,17 +19,19 @@ namespace ZALBENEX.Tests
     public class MainlineAnalysisTests
     {
         [Fact]
-        public void InsPOC_places_a_point_of_connection_of_80_psi()
+        public void InsPOC_places_a_point_of_connection_of_80_psi_at_the_point_and_rotation_given()
         {
             Cad.NewDrawing();
 
-            Cad.Run("IR_InsPOC", "10,10");
+            Cad.Run("IR_InsPOC", "10,10", "90");
 
             var poc = Single("IR-POC");
             Assert.Equal(new[] { 10.0, 10.0 }, new[] { poc.Position.X, poc.Position.Y });
             Assert.Equal(ZALBENEX_Settings.IrrigationLayerPrefix + "POC", poc.Layer);
             Assert.Equal(Active.DrawingScale * 0.15, poc.ScaleFactors.X, 6);
             Assert.Equal(184.8, Real(poc.ObjectId, "ZALBENEX_RESERVOIR"), 6);
+            // The typed angle less 1.572, as PromptUserRotation turns it.
+            Assert.Equal(System.Math.PI / 2 - 1.572, poc.Rotation, 6);
         }
 
         [Fact]

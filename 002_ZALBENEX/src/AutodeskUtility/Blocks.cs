@@ -170,7 +170,8 @@ namespace ZALBENEX.AutodeskUtility
             return blockRefId;
         }
 
-        /// <summary> Asks the user for the insertion point, then inserts the block there. </summary>
+        /// <summary> Asks the user for the insertion point and the rotation (the given rotation is
+        /// the default), then inserts the block there. </summary>
         /// <param name="message">Point prompt; null gives the default prompt</param>
         /// <returns>The new block reference, or ObjectId.Null when cancelled</returns>
         public static ObjectId UserInsertBlockRotate(ObjectId blockDefId, Scale3d scale, string layer, double rotation,
@@ -183,6 +184,7 @@ namespace ZALBENEX.AutodeskUtility
             if (pointResult.Status != PromptStatus.OK)
                 return ObjectId.Null;
 
+            rotation = Utililty.PromptUserRotation(pointResult.Value, rotation);
             return InsertBlockAtPoint(blockDefId, pointResult.Value, scale, rotation, layer, attributes, resultBuffer);
         }
 
