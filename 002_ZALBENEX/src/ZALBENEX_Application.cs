@@ -32,17 +32,17 @@ namespace ZALBENEX
         /// The Data folder beside ZALBENEX.dll, without a trailing separator; callers append
         /// @"\file" names to it.
         /// </summary>
-        public static string DataPath { get; private set; } = DefaultDataPath();
+        public static string DataPath { get; } = DefaultDataPath();
 
         /// <summary>
         /// Full path of the template drawing the styles, settings and blocks are read from.
         /// </summary>
-        public static string TemplateDWTPath { get; private set; } = DataPath + ZALBENEX_Strings.TemplatePath;
+        public static string TemplateDWTPath { get; } = DataPath + ZALBENEX_Strings.TemplatePath;
 
         /// <summary>
         /// Full path of the custom drawing that is read before the template.
         /// </summary>
-        public static string CustomDWGPath { get; private set; } = DataPath + ZALBENEX_Strings.CustomDWGPath;
+        public static string CustomDWGPath { get; } = DataPath + ZALBENEX_Strings.CustomDWGPath;
 
         /// <summary>
         /// The log file HandleError and CaptureErrorQuietly append to.
@@ -91,12 +91,11 @@ namespace ZALBENEX
 
         #region IExtensionApplication
         /// <summary>
-        /// Sets the data paths, loads the catalogues and hooks the plug-in into the host. Each duty
+        /// Loads the catalogues and hooks the plug-in into the host. Each duty
         /// runs on its own, so a failing one is reported and the others still run.
         /// </summary>
         public void Initialize()
         {
-            RunDuty(SetDataPaths);
             RunDuty(LoadCatalogues);
 
             // isGenuine is left false on purpose: only a successful activation may set it.
@@ -193,13 +192,6 @@ namespace ZALBENEX
         {
             string assemblyFolder = Path.GetDirectoryName(typeof(ZALBENEX_Application).Assembly.Location);
             return Path.Combine(assemblyFolder, "Data");
-        }
-
-        private static void SetDataPaths()
-        {
-            DataPath = DefaultDataPath();
-            TemplateDWTPath = DataPath + ZALBENEX_Strings.TemplatePath;
-            CustomDWGPath = DataPath + ZALBENEX_Strings.CustomDWGPath;
         }
 
         /// <summary>

@@ -66,16 +66,11 @@ namespace ZALBENEX.AutodeskUtility
                 {
                     sourceDb.ReadDwgFile(sourceFile, FileShare.Read, true, "");
 
-                    ObjectIdCollection ids = new ObjectIdCollection();
-                    using (Transaction trans = sourceDb.TransactionManager.StartTransaction())
-                    {
-                        BlockTable blockTable = (BlockTable)trans.GetObject(sourceDb.BlockTableId, OpenMode.ForRead);
-                        if (blockTable.Has(blockName))
-                            ids.Add(blockTable[blockName]);
-                        trans.Commit();
-                    }
-                    if (ids.Count == 0)
+                    ObjectId sourceBlockId = SideDatabase.GetBlockDefId(sourceDb, blockName);
+                    if (sourceBlockId == ObjectId.Null)
                         return false;
+                    ObjectIdCollection ids = new ObjectIdCollection();
+                    ids.Add(sourceBlockId);
 
                     // Cloning writes to the active drawing, so it runs under the document lock.
                     using (LockedTransaction trans = Active.Document.TransactionManager.StartLockedTransaction())

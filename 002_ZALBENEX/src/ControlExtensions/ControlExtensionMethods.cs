@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -21,6 +22,27 @@ namespace ZALBENEX.ControlExtensions
                     yield return grandChild;
                 }
             }
+        }
+
+        /// <summary>
+        /// Selects the first row that matches, or the first row when none does; an empty grid
+        /// is left as it is.
+        /// </summary>
+        public static void SelectRowOrFirst(this DataGridView grid, Predicate<DataGridViewRow> match)
+        {
+            if (grid.Rows.Count == 0)
+                return;
+
+            DataGridViewRow selectRow = grid.Rows[0];
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if (match(row))
+                {
+                    selectRow = row;
+                    break;
+                }
+            }
+            selectRow.Selected = true;
         }
     }
 }

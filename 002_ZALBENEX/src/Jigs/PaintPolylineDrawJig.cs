@@ -82,22 +82,7 @@ namespace ZALBENEX.Jigs
             // A run the caller has drawn gives way to a new run from its last end.
             StartNextRun();
 
-            JigPromptPointOptions jigOpts = new JigPromptPointOptions();
-            jigOpts.UserInputControls = (UserInputControls.Accept3dCoordinates | UserInputControls.NullResponseAccepted | UserInputControls.NoNegativeResponseAccepted);
-
-            if (PolylinePoints.Count == 0)
-            {
-                jigOpts.Message = "\nStart point of lateral: ";
-            }
-            else
-            {
-                // Using the last stored point as base point draws the rubber band from it.
-                jigOpts.BasePoint = PolylinePoints[PolylinePoints.Count - 1];
-                jigOpts.UseBasePoint = true;
-                jigOpts.SetMessageAndKeywords("\nNext lateral point, Enter to stop [End]: ", "End");
-            }
-
-            PromptPointResult res = prompts.AcquirePoint(jigOpts);
+            PromptPointResult res = ZALBENEX.PolylineJig.FuzzyPlineJig.AcquireRunPoint(prompts, PolylinePoints, "\nStart point of lateral: ", "\nNext lateral point, Enter to stop [End]: ");
 
             // A keyword ends the caller's loop; nothing moves.
             if (res.Status == PromptStatus.Keyword)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using ZALBENEX.ControlExtensions;
 using ZALBENEX.Irrigation;
 
 namespace ZALBENEX.Palettes
@@ -68,20 +69,7 @@ namespace ZALBENEX.Palettes
                 this.grdPipes.Rows[index].Tag = pipe;
             }
             this.grdPipes.ClearSelection();
-
-            if (this.grdPipes.Rows.Count == 0)
-                return;
-
-            DataGridViewRow selectRow = this.grdPipes.Rows[0];
-            foreach (DataGridViewRow row in this.grdPipes.Rows)
-            {
-                if (((PipeDefinition)row.Tag).ID == selectedID)
-                {
-                    selectRow = row;
-                    break;
-                }
-            }
-            selectRow.Selected = true;
+            this.grdPipes.SelectRowOrFirst(row => ((PipeDefinition)row.Tag).ID == selectedID);
         }
 
         /// <summary>

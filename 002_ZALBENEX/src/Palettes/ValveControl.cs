@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using ZALBENEX.ControlExtensions;
 using ZALBENEX.Irrigation;
 
 namespace ZALBENEX.Palettes
@@ -62,20 +63,7 @@ namespace ZALBENEX.Palettes
                 this.grdValves.Rows[index].Tag = valve;
             }
             this.grdValves.ClearSelection();
-
-            if (this.grdValves.Rows.Count == 0)
-                return;
-
-            DataGridViewRow selectRow = this.grdValves.Rows[0];
-            foreach (DataGridViewRow row in this.grdValves.Rows)
-            {
-                if (((ValveDefinition)row.Tag).ID == selectedID)
-                {
-                    selectRow = row;
-                    break;
-                }
-            }
-            selectRow.Selected = true;
+            this.grdValves.SelectRowOrFirst(row => ((ValveDefinition)row.Tag).ID == selectedID);
         }
 
         #endregion

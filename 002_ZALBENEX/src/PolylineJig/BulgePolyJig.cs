@@ -121,19 +121,10 @@ namespace ZALBENEX.PolylineJig
                 }
                 return SamplerStatus.OK;
             }
-            else if (res.Status == PromptStatus.OK)
-            {
-                // The same position means nothing to redraw, so Update is skipped.
-                if (_tempPoint == res.Value)
-                {
-                    return SamplerStatus.NoChange;
-                }
-                _tempPoint = res.Value;
-                return SamplerStatus.OK;
-            }
 
-            // Enter (None) and Escape leave the polyline as it is.
-            return SamplerStatus.Cancel;
+            // A point moves the temporary vertex; Enter (None) and Escape leave the polyline as
+            // it is.
+            return FuzzyPlineJig.FollowPoint(res, ref _tempPoint);
         }
 
         protected override bool Update()

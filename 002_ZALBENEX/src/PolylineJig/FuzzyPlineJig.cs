@@ -56,39 +56,14 @@ namespace ZALBENEX.PolylineJig
 
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
-            JigPromptPointOptions jigOpts = new JigPromptPointOptions();
-            jigOpts.UserInputControls = (UserInputControls.Accept3dCoordinates | UserInputControls.NullResponseAccepted | UserInputControls.NoNegativeResponseAccepted);
-
-            if (SnapPoints.Count == 0)
-            {
-                jigOpts.Message = "\nStart point of pipe: ";
-            }
-            else
-            {
-                // Using the last stored point as base point draws the rubber band from it.
-                jigOpts.BasePoint = SnapPoints[SnapPoints.Count - 1];
-                jigOpts.UseBasePoint = true;
-                jigOpts.SetMessageAndKeywords("\nNext pipe point, Enter to stop [End]: ", "End");
-            }
-
-            PromptPointResult res = prompts.AcquirePoint(jigOpts);
+            PromptPointResult res = AcquireRunPoint(prompts, SnapPoints, "\nStart point of pipe: ", "\nNext pipe point, Enter to stop [End]: ");
 
             // A keyword ends the caller's loop; nothing moves.
             if (res.Status == PromptStatus.Keyword)
             {
                 return SamplerStatus.OK;
             }
-            if (res.Status == PromptStatus.OK)
-            {
-                // The same position means nothing to redraw, so Update is skipped.
-                if (TempPoint == res.Value)
-                {
-                    return SamplerStatus.NoChange;
-                }
-                TempPoint = res.Value;
-                return SamplerStatus.OK;
-            }
-            return SamplerStatus.Cancel;
+            return FollowPoint(res, ref TempPoint);
         }
 
         protected override bool Update()
@@ -97,6 +72,48 @@ namespace ZALBENEX.PolylineJig
             Polyline p = Entity as Polyline;
             p.SetPointAt(p.NumberOfVertices - 1, TempPoint.Convert2d(m_plane));
             return true;
+        }
+
+        /// <summary>
+        /// Asks for the next point of a run: its start while the run is empty, otherwise the next
+        /// point, with the keyword End.
+        /// </summary>
+        internal static PromptPointResult AcquireRunPoint(JigPrompts prompts, Point3dCollection runPoints, string startMessage, string nextMessage)
+        {
+            JigPromptPointOptions jigOpts = new JigPromptPointOptions();
+            jigOpts.UserInputControls = (UserInputControls.Accept3dCoordinates | UserInputControls.NullResponseAccepted | UserInputControls.NoNegativeResponseAccepted);
+
+            if (runPoints.Count == 0)
+            {
+                jigOpts.Message = startMessage;
+            }
+            else
+            {
+                // Using the last stored point as base point draws the rubber band from it.
+                jigOpts.BasePoint = runPoints[runPoints.Count - 1];
+                jigOpts.UseBasePoint = true;
+                jigOpts.SetMessageAndKeywords(nextMessage, "End");
+            }
+
+            return prompts.AcquirePoint(jigOpts);
+        }
+
+        /// <summary>
+        /// Keeps a sampled point as the last one; anything but a point cancels.
+        /// </summary>
+        internal static SamplerStatus FollowPoint(PromptPointResult res, ref Point3d lastPoint)
+        {
+            if (res.Status == PromptStatus.OK)
+            {
+                // The same position means nothing to redraw, so Update is skipped.
+                if (lastPoint == res.Value)
+                {
+                    return SamplerStatus.NoChange;
+                }
+                lastPoint = res.Value;
+                return SamplerStatus.OK;
+            }
+            return SamplerStatus.Cancel;
         }
 
         #endregion

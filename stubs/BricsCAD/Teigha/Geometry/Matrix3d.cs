@@ -213,7 +213,7 @@ namespace Teigha.Geometry
             yAxis = zAxis.CrossProduct(xAxis).GetNormal();
         }
 
-        private static Matrix3d FromAxes(Point3d origin, Vector3d x, Vector3d y, Vector3d z)
+        internal static Matrix3d FromAxes(Point3d origin, Vector3d x, Vector3d y, Vector3d z)
         {
             return new Matrix3d(new double[]
             {

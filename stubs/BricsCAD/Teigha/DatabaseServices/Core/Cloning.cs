@@ -153,34 +153,48 @@ namespace Teigha.DatabaseServices
                 _toTranslate.Add(new KeyValuePair<DBObject, DBObject>(srcObj, existing));
             }
 
+            /// <summary>
+            /// A primary object the target already holds under the same name: overwritten (Replace) or mapped to the
+            /// existing one. False when the target holds none.
+            /// </summary>
+            private bool UseExisting(ObjectId src, DBObject srcObj, ObjectId existing)
+            {
+                if (existing.IsNull) return false;
+                if (_drc == DuplicateRecordCloning.Replace) Overwrite(src, srcObj, existing.Target, true);
+                else _mapping.Add(new IdPair(src, existing, false));
+                return true;
+            }
+
             private void ClonePrimaryRecord(ObjectId src, SymbolTableRecord rec, SymbolTable table)
             {
-                var existing = table.FindRecord(rec.Name);
-                if (!existing.IsNull)
-                {
-                    if (_drc == DuplicateRecordCloning.Replace) Overwrite(src, rec, existing.Target, true);
-                    else _mapping.Add(new IdPair(src, existing, false));
-                    return;
-                }
-                var copy = CloneInto(src, rec, table.ObjectId, true);
+                if (UseExisting(src, rec, table.FindRecord(rec.Name))) return;
+                CopyIntoTable(src, rec, table, true);
+            }
+
+            /// <summary>Copies a record into a target table; returns the copy's id.</summary>
+            private ObjectId CopyIntoTable(ObjectId src, SymbolTableRecord rec, SymbolTable table, bool primary)
+            {
+                var copy = CloneInto(src, rec, table.ObjectId, primary);
                 Touch(table);
                 table.RecordsRaw.Add(copy.ObjectId);
+                return copy.ObjectId;
+            }
+
+            /// <summary>Copies an object into a target dictionary under the key; returns the copy's id.</summary>
+            private ObjectId CopyIntoDictionary(ObjectId src, DBObject srcObj, DBDictionary dict, string key, bool primary)
+            {
+                var copy = CloneInto(src, srcObj, dict.ObjectId, primary);
+                Touch(dict);
+                dict.SetRaw(key, copy.ObjectId);
+                return copy.ObjectId;
             }
 
             private void ClonePrimaryEntry(ObjectId src, DBObject srcObj, DBDictionary dict)
             {
                 string key = (srcObj.OwnerId.Target as DBDictionary)?.RawEntries.FirstOrDefault(e => e.Value == src).Key;
                 if (key == null) key = (srcObj as SymbolTableRecord)?.Name ?? srcObj.Handle.ToString();
-                var existing = dict.Find(key);
-                if (!existing.IsNull)
-                {
-                    if (_drc == DuplicateRecordCloning.Replace) Overwrite(src, srcObj, existing.Target, true);
-                    else _mapping.Add(new IdPair(src, existing, false));
-                    return;
-                }
-                var copy = CloneInto(src, srcObj, dict.ObjectId, true);
-                Touch(dict);
-                dict.SetRaw(key, copy.ObjectId);
+                if (UseExisting(src, srcObj, dict.Find(key))) return;
+                CopyIntoDictionary(src, srcObj, dict, key, true);
             }
 
             /// <summary>The target id for an id found inside a copied object.</summary>
@@ -208,10 +222,7 @@ namespace Teigha.DatabaseServices
                         _mapping.Add(new IdPair(id, existing, false));
                         return existing;
                     }
-                    var copy = CloneInto(id, rec, table.ObjectId, false);
-                    Touch(table);
-                    table.RecordsRaw.Add(copy.ObjectId);
-                    return copy.ObjectId;
+                    return CopyIntoTable(id, rec, table, false);
                 }
 
                 // an entry of a named dictionary (a style): the same entry of the target
@@ -228,10 +239,7 @@ namespace Teigha.DatabaseServices
                         _mapping.Add(new IdPair(id, existing, false));
                         return existing;
                     }
-                    var copy = CloneInto(id, srcObj, dict.ObjectId, false);
-                    Touch(dict);
-                    dict.SetRaw(key, copy.ObjectId);
-                    return copy.ObjectId;
+                    return CopyIntoDictionary(id, srcObj, dict, key, false);
                 }
                 return ObjectId.Null;
             }

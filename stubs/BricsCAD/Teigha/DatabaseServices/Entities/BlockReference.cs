@@ -150,18 +150,11 @@ namespace Teigha.DatabaseServices
         internal override void TransformCore(Aff a)
         {
             V3 n = V3.Of(normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dir = ux * Math.Cos(rotation) + uy * Math.Sin(rotation);
-            V3 ndir = a.Vector(dir);
-            V3 nn = a.Vector(n).Unit;
-            if (nn.Length == 0) nn = n;
             double k = a.PlanarScale(n);
             double kz = a.Vector(n).Length;
             position = a.Point(V3.Of(position)).P;
+            rotation = Ocs.TransformAngle(a, n, rotation, out V3 nn);
             normal = nn.V;
-            Ocs.Axes(nn, out V3 vx, out V3 vy);
-            rotation = Math.Atan2(ndir.Dot(vy), ndir.Dot(vx));
-            if (rotation < 0) rotation += 2 * Math.PI;
             double sy = a.Det < 0 ? -k : k;
             scaleFactors = new Scale3d(scaleFactors.X * k, scaleFactors.Y * sy, scaleFactors.Z * kz);
         }

@@ -111,8 +111,7 @@ namespace Teigha.DatabaseServices
             }
             V3 o = V3.Of(IsAligned ? alignmentPoint : position);
             V3 n = V3.Of(normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dx = ux * Math.Cos(rotation) + uy * Math.Sin(rotation);
+            V3 dx = Ocs.Direction(n, rotation);
             V3 dy = n.Unit.Cross(dx);
             return new[]
             {
@@ -130,27 +129,19 @@ namespace Teigha.DatabaseServices
 
         internal override List<Seg> OutlineSegments()
         {
-            var c = Corners();
             var segs = new List<Seg>();
-            for (int i = 0; i < 4; i++) segs.Add(new LineSeg(c[i], c[(i + 1) % 4], i, i + 1));
+            LineSeg.AddLoop(segs, Corners());
             return segs;
         }
 
         internal override void TransformCore(Aff a)
         {
             V3 n = V3.Of(normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dir = ux * Math.Cos(rotation) + uy * Math.Sin(rotation);
-            V3 ndir = a.Vector(dir);
             double scale = a.PlanarScale(n);
             position = a.Point(V3.Of(position)).P;
             alignmentPoint = a.Point(V3.Of(alignmentPoint)).P;
-            V3 nn = a.Vector(n).Unit;
-            if (nn.Length == 0) nn = n;
+            rotation = Ocs.TransformAngle(a, n, rotation, out V3 nn);
             normal = nn.V;
-            Ocs.Axes(nn, out V3 vx, out V3 vy);
-            rotation = Math.Atan2(ndir.Dot(vy), ndir.Dot(vx));
-            if (rotation < 0) rotation += 2 * Math.PI;
             height *= scale;
         }
     }

@@ -83,13 +83,7 @@ namespace Teigha.DatabaseServices
         /// <summary>A Matrix3d holding this transform (rows of the 4×4 matrix).</summary>
         internal Matrix3d ToMatrix()
         {
-            return new Matrix3d(new double[]
-            {
-                Ex.X, Ey.X, Ez.X, T.X,
-                Ex.Y, Ey.Y, Ez.Y, T.Y,
-                Ex.Z, Ey.Z, Ez.Z, T.Z,
-                0, 0, 0, 1
-            });
+            return Matrix3d.FromAxes(T.P, Ex.V, Ey.V, Ez.V);
         }
     }
 
@@ -118,6 +112,28 @@ namespace Teigha.DatabaseServices
         {
             Axes(normal, out V3 ux, out V3 uy);
             return new V3(p.Dot(ux), p.Dot(uy), p.Dot(normal.Unit));
+        }
+
+        /// <summary>The in-plane direction at an angle from the OCS X axis.</summary>
+        internal static V3 Direction(V3 normal, double angle)
+        {
+            Axes(normal, out V3 ux, out V3 uy);
+            return ux * Math.Cos(angle) + uy * Math.Sin(angle);
+        }
+
+        /// <summary>
+        /// Carries an angle in the plane of normal through a transform: gives the new normal (the old one if the
+        /// transform flattens it) and returns the angle of the transformed direction in the new plane (0..2π).
+        /// </summary>
+        internal static double TransformAngle(Aff a, V3 normal, double angle, out V3 newNormal)
+        {
+            V3 dir = a.Vector(Direction(normal, angle));
+            newNormal = a.Vector(normal).Unit;
+            if (newNormal.Length == 0) newNormal = normal;
+            Axes(newNormal, out V3 vx, out V3 vy);
+            double result = Math.Atan2(dir.Dot(vy), dir.Dot(vx));
+            if (result < 0) result += 2 * Math.PI;
+            return result;
         }
     }
 
@@ -162,6 +178,12 @@ namespace Teigha.DatabaseServices
         internal override Seg Transformed(Aff a) { return new LineSeg(a.Point(A), a.Point(B), P0, P1); }
 
         internal override void AddExtents(ref Box box) { box.Add(A); box.Add(B); }
+
+        /// <summary>Adds the edges of the closed loop through the points, edge i with parameters i to i + 1.</summary>
+        internal static void AddLoop(List<Seg> segs, IList<V3> points)
+        {
+            for (int i = 0; i < points.Count; i++) segs.Add(new LineSeg(points[i], points[(i + 1) % points.Count], i, i + 1));
+        }
     }
 
     internal sealed class ArcSeg : Seg

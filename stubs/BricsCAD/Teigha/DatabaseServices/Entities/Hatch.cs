@@ -105,9 +105,7 @@ namespace Teigha.DatabaseServices
         internal override List<Seg> OutlineSegments()
         {
             var segs = new List<Seg>();
-            foreach (var l in loops)
-                for (int i = 0; i < l.Points.Count; i++)
-                    segs.Add(new LineSeg(V3.Of(l.Points[i]), V3.Of(l.Points[(i + 1) % l.Points.Count]), i, i + 1));
+            foreach (var l in loops) LineSeg.AddLoop(segs, l.Points.ConvertAll(V3.Of));
             return segs;
         }
 

@@ -207,8 +207,7 @@ namespace Teigha.DatabaseServices
             double y1 = (a / 3) * h / 2; // top edge above the location
             V3 o = V3.Of(location);
             V3 n = V3.Of(normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dx = ux * Math.Cos(rotation) + uy * Math.Sin(rotation);
+            V3 dx = Ocs.Direction(n, rotation);
             V3 dy = n.Unit.Cross(dx);
             return new[]
             {
@@ -226,25 +225,18 @@ namespace Teigha.DatabaseServices
 
         internal override List<Seg> OutlineSegments()
         {
-            var c = Corners();
             var segs = new List<Seg>();
-            for (int i = 0; i < 4; i++) segs.Add(new LineSeg(c[i], c[(i + 1) % 4], i, i + 1));
+            LineSeg.AddLoop(segs, Corners());
             return segs;
         }
 
         internal override void TransformCore(Aff a)
         {
             V3 n = V3.Of(normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dir = a.Vector(ux * Math.Cos(rotation) + uy * Math.Sin(rotation));
             double k = a.PlanarScale(n);
             location = a.Point(V3.Of(location)).P;
-            V3 nn = a.Vector(n).Unit;
-            if (nn.Length == 0) nn = n;
+            rotation = Ocs.TransformAngle(a, n, rotation, out V3 nn);
             normal = nn.V;
-            Ocs.Axes(nn, out V3 vx, out V3 vy);
-            rotation = Math.Atan2(dir.Dot(vy), dir.Dot(vx));
-            if (rotation < 0) rotation += 2 * Math.PI;
             textHeight *= k;
             width *= k;
             height *= k;

@@ -138,23 +138,7 @@ namespace Teigha.DatabaseServices
         /// <summary>The loops in the plane's own 2D coordinates; elevation is the plane's height along Normal.</summary>
         internal List<List<P2>> Loops2d(out double elevation)
         {
-            V3 n = V3.Of(normal).Unit;
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            elevation = 0;
-            var result = new List<List<P2>>();
-            bool first = true;
-            foreach (var l in loops)
-            {
-                var p2 = new List<P2>();
-                foreach (var p in l.Points)
-                {
-                    V3 v = V3.Of(p);
-                    if (first) { elevation = v.Dot(n); first = false; }
-                    p2.Add(new P2(v.Dot(ux), v.Dot(uy)));
-                }
-                result.Add(p2);
-            }
-            return result;
+            return Loops2dIn(this, out elevation);
         }
 
         private void SetLoops2d(List<List<P2>> loops2d, double elevation)
@@ -247,9 +231,7 @@ namespace Teigha.DatabaseServices
         internal override List<Seg> OutlineSegments()
         {
             var segs = new List<Seg>();
-            foreach (var l in loops)
-                for (int i = 0; i < l.Points.Count; i++)
-                    segs.Add(new LineSeg(V3.Of(l.Points[i]), V3.Of(l.Points[(i + 1) % l.Points.Count]), i, i + 1));
+            foreach (var l in loops) LineSeg.AddLoop(segs, l.Points.ConvertAll(V3.Of));
             return segs;
         }
 

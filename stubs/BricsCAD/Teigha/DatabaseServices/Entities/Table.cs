@@ -142,8 +142,7 @@ namespace Teigha.DatabaseServices
         {
             V3 o = V3.Of(Position);
             V3 n = V3.Of(Normal);
-            Ocs.Axes(n, out V3 ux, out V3 uy);
-            V3 dx = ux * Math.Cos(Rotation) + uy * Math.Sin(Rotation);
+            V3 dx = Ocs.Direction(n, Rotation);
             V3 dy = n.Unit.Cross(dx);
             double w = Width, h = Height;
             return new[] { o, o + dx * w, o + dx * w - dy * h, o - dy * h };
@@ -156,9 +155,8 @@ namespace Teigha.DatabaseServices
 
         internal override List<Seg> OutlineSegments()
         {
-            var c = Corners();
             var segs = new List<Seg>();
-            for (int i = 0; i < 4; i++) segs.Add(new LineSeg(c[i], c[(i + 1) % 4], i, i + 1));
+            LineSeg.AddLoop(segs, Corners());
             return segs;
         }
 
