@@ -192,14 +192,16 @@ namespace Bricscad.Host
         /// <summary>Whether a line is waiting without blocking (typed-ahead text or queued input).</summary>
         internal static bool HasTypedAhead => typedAhead.Count > 0;
 
-        /// <summary>The next typed line; waits (keeping Windows Forms messages pumped) until one comes. Null at end of input.</summary>
-        internal static string ReadLine()
+        /// <summary>The next typed line; waits (keeping Windows Forms messages pumped) until one comes. Null at end of
+        /// input, or once <paramref name="giveUp"/> is true.</summary>
+        internal static string ReadLine(Func<bool> giveUp = null)
         {
             waitingDepth++;
             try
             {
                 while (true)
                 {
+                    if (giveUp != null && giveUp()) return null;
                     if (typedAhead.Count > 0)
                     {
                         var l = typedAhead[0];
@@ -277,6 +279,56 @@ namespace Bricscad.Host
             if (CommandDepth > 0) ImpliedSetDuringCommand = true;
             document.RaiseImpliedSelectionChanged();
         }
+    }
+
+    /// <summary>
+    /// On the console, a modal window (a form, an alert, a message box) is a prompt: its title and message, then
+    /// its buttons. The next typed line answers it: the text of a button presses that button, an empty line the
+    /// window's accept button, anything else (or the end of input) closes it (stand-in internal).
+    /// </summary>
+    internal static class TypedDialogs
+    {
+        private static readonly HashSet<System.Windows.Forms.Form> answering = new HashSet<System.Windows.Forms.Form>();
+
+        internal static void Start()
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
+                    .LastOrDefault(f => f.Modal && f.Visible && !answering.Contains(f));
+                if (form != null) Answer(form);
+            };
+            timer.Start();
+        }
+
+        private static void Answer(System.Windows.Forms.Form form)
+        {
+            answering.Add(form);
+            try
+            {
+                var buttons = Buttons(form).Where(b => b.Visible && b.Enabled).ToList();
+                var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form);
+                HostRuntime.EnsureLineStart();
+                HostRuntime.WriteMessage((form.Text + (text == null ? "" : ": " + text)).Replace("\r\n", "\n").Trim('\n') + " [" + string.Join("/", buttons.Select(Name)) + "]: ");
+                // A window closed by the mouse stops the wait.
+                var line = HostRuntime.ReadLine(() => !form.Visible);
+                HostRuntime.AnswerShown(line);
+                if (!form.Visible) return;
+                var pressed = line == null ? null
+                    : line.Length == 0 ? form.AcceptButton as System.Windows.Forms.Button
+                    : buttons.FirstOrDefault(b => string.Equals(Name(b), line.Trim(), StringComparison.OrdinalIgnoreCase));
+                if (pressed != null) pressed.PerformClick();
+                else form.Close();
+            }
+            finally { answering.Remove(form); }
+        }
+
+        private static string Name(System.Windows.Forms.Button button) => button.Text.Replace("&", "").Trim();
+
+        private static IEnumerable<System.Windows.Forms.Button> Buttons(System.Windows.Forms.Control control) =>
+            control.Controls.Cast<System.Windows.Forms.Control>()
+                .SelectMany(c => c is System.Windows.Forms.Button b ? new[] { b } : Buttons(c));
     }
 
     /// <summary>Shows modal windows, handing each to HostSession.ModalDialogHandler when one is set (stand-in internal).</summary>
