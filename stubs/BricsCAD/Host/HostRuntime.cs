@@ -157,15 +157,16 @@ namespace Bricscad.Host
             else if (!atLineStart) WriteMessage("\n");
         }
 
-        /// <summary>Shows a prompt on a new line, ending in ": ", and returns the answering line (null at end of input).</summary>
-        internal static string Prompt(string message)
+        /// <summary>Shows a prompt on a new line, ending in ": ", and returns the answering line (null at end of input,
+        /// or once <paramref name="giveUp"/> is true).</summary>
+        internal static string Prompt(string message, Func<bool> giveUp = null)
         {
             var text = (message ?? "").Replace("\r\n", "\n").Trim('\n').TrimEnd();
             EnsureLineStart();
             WriteMessage(text.Length == 0 ? "" : text.EndsWith(":") ? text + " " : text + ": ");
-            var line = ReadLine();
+            var line = ReadLine(giveUp);
             AnswerShown(line);
-            // Input ended while a prompt waited: the prompt is cancelled, as Esc does.
+            // Input ended, or the wait was given up: the prompt is cancelled, as Esc does.
             if (line == null) WriteMessage("*Cancel*");
             return line;
         }
@@ -309,11 +310,8 @@ namespace Bricscad.Host
             {
                 var buttons = Buttons(form).Where(b => b.Visible && b.Enabled).ToList();
                 var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(form);
-                HostRuntime.EnsureLineStart();
-                HostRuntime.WriteMessage((form.Text + (text == null ? "" : ": " + text)).Replace("\r\n", "\n").Trim('\n') + " [" + string.Join("/", buttons.Select(Name)) + "]: ");
                 // A window closed by the mouse stops the wait.
-                var line = HostRuntime.ReadLine(() => !form.Visible);
-                HostRuntime.AnswerShown(line);
+                var line = HostRuntime.Prompt(form.Text + (text == null ? "" : ": " + text) + " [" + string.Join("/", buttons.Select(Name)) + "]", () => !form.Visible);
                 if (!form.Visible) return;
                 var pressed = line == null ? null
                     : line.Length == 0 ? form.AcceptButton as System.Windows.Forms.Button
