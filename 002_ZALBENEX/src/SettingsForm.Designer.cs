@@ -986,7 +986,7 @@ namespace ZALBENEX
             this.cmbLateralPipe.Size = new System.Drawing.Size(241, 24);
             this.cmbLateralPipe.TabIndex = 0;
             this.cmbLateralPipe.Tag = "LateralPipe";
-            this.cmbLateralPipe.Text = "2";
+            this.cmbLateralPipe.Text = "3";
             // 
             // tabPage3
             // 

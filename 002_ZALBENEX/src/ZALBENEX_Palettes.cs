@@ -176,8 +176,6 @@ namespace ZALBENEX
          AddControlToPalette("EPANET", _MainlineAnalyzeControl, MainlineAnalysisPaletteSet);
          // Re-enable palette.
          MainlineAnalysisPaletteSet.Visible = true;
-         // The control starts hidden even though its palette set is shown.
-         _MainlineAnalyzeControl.Visible = false;
 
          // Create an event handler for document activation (to sync analysis palette).
          Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated+= new DocumentCollectionEventHandler(MainlineAnalysisSync);

@@ -85,6 +85,7 @@ namespace ZALBENEX.Tests
         {
             var folder = MainlineWithOneValve(12);
             Cad.Run("IR_MainlineAnalysis");
+            Assert.True(ZALBENEX_Palettes._MainlineAnalyzeControl.Visible);
 
             Press("btnSolve");
 
@@ -251,22 +252,26 @@ namespace ZALBENEX.Tests
         }
 
         [Fact]
-        public void A_saved_demand_scenario_is_offered_when_the_palette_is_made()
+        public void A_saved_demand_scenario_is_offered_and_gives_its_demands_back_when_the_palette_is_made()
         {
-            MainlineWithOneValve(12);
+            MainlineWithOneValve(10);
+            AddMainline(7, 100, 50, 100, 100);
+            AddValve(100, 100, 30);
+            Cad.Run("IR_AddDemands", "100,100", "");
             Cad.Run("IR_MainlineAnalysis");
             Press("btnSaveDemandScenario");
+            Press("btnSaveDemandScenario");
+            Assert.Equal(new[] { "Scenario1", "Scenario2" }, Field<ComboBox>("cboScenarios").Items.Cast<object>().Select(s => s.ToString()));
 
-            // The palette made again (as in a new session) reads the scenario back and applies it.
+            // The palette made again (as in a new session) reads the scenarios back and applies the first.
+            Cad.Run("IR_ClearDemands", "100,50", "100,100", "");
             ZALBENEX_Palettes.MainlineAnalysisPaletteSet.Dispose();
             ZALBENEX_Palettes._MainlineAnalyzeControl = null;
             ZALBENEX_Palettes.MainlineAnalysisPaletteSet = null;
-            var output = Cad.Run("IR_MainlineAnalysis");
+            Cad.Run("IR_MainlineAnalysis");
 
-            var combo = Field<ComboBox>("cboScenarios");
-            Assert.Equal("Scenario1", combo.Text);
-            // The scenario holds no demands (the button saves an empty list): applied, it leaves the model without one.
-            Assert.Contains("Invalid Mainline Model", output);
+            Assert.Equal("Scenario1", Field<ComboBox>("cboScenarios").Text);
+            Assert.Equal(new[] { 10.0, 30.0 }, Rows<HydraulicNode>("grdNodes").Select(n => n.Demand));
         }
 
         // ---- drawing set-up: a POC at 0,0, 150 ft of mainline to a valve at 100,50; saved in its folder ----

@@ -98,6 +98,11 @@ namespace ZALBENEX.Tests
         public void Settings_form_saves_pipes_by_ID_and_layer_names_with_the_prefix_and_shows_them_again()
         {
             Cad.NewDrawing();
+            // OK on the untouched form keeps the default lateral pipe.
+            Cad.OnDialog = f => Control<Button>(f, "btnOK").PerformClick();
+            Cad.Run("IR_Settings");
+            Assert.Equal(3, ZALBENEX_Settings.LateralPipe);
+
             var six = ZALBENEX_Application.ImperialPipes[6];
             Cad.OnDialog = f =>
             {

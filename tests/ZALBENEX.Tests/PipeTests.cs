@@ -249,17 +249,20 @@ namespace ZALBENEX.Tests
         }
 
         [Fact]
-        public void testJoin_heals_a_straight_mainline_run_into_one_pipe()
+        public void testJoin_heals_a_straight_mainline_run_into_one_mainline()
         {
             Cad.NewDrawing();
             Cad.Run("IR_InsPOC", "0,0", "");
             Pipe(ZALBENEX_AppName.MAIN_PIPE, 7, 0, 0, 50, 0);
             Pipe(ZALBENEX_AppName.MAIN_PIPE, 7, 50, 0, 100, 0);
+            Pipe(ZALBENEX_AppName.MAIN_PIPE, 7, 100, 0, 150, 0);
 
             var output = Cad.Run("testJoin");
 
-            Assert.Contains("Finished 1 rounds of healing, 1 removed. 1 links in current network.", output);
-            Assert.Equal(new[] { "0,0 50,0 100,0" }, Pipes().Select(Text));
+            Assert.Contains("Finished 2 rounds of healing, 1 removed. 1 links in current network.", output);
+            Assert.Equal(new[] { "0,0 50,0 100,0 150,0" }, Pipes().Select(Text));
+            Assert.Equal(new object[] { (short)7 }, X(Pipes()[0], ZALBENEX_AppName.MAIN_PIPE));
+            Assert.Contains("Checking for links to heal, 1 links in current network.", Cad.Run("testJoin"));
         }
 
         [Fact]

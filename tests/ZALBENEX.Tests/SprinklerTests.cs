@@ -168,14 +168,17 @@ namespace ZALBENEX.Tests
         [Fact]
         public void SetRadius_sets_the_arc_radius_makes_a_missing_arc_and_takes_the_catalogue_radius_under_3()
         {
-            NewDrawing(arcs: false, S12H);
+            NewDrawing(arcs: false, S12H, S15H);
             Cad.Run("IR_InsSprinkler", "10,10", "*Cancel*");
+            Select(S15H);
+            Cad.Run("IR_InsSprinkler", "40,10", "*Cancel*");
 
             Cad.Run("IR_SetRadius", "20", "10,10", "");
             Assert.Equal(20, Arcs().Single().Radius);
 
-            Cad.Run("IR_SetRadius", "2", "10,10", "");
-            Assert.Equal(12, Arcs().Single().Radius);
+            // Enter: each head its own catalogue radius.
+            Cad.Run("IR_SetRadius", "", "10,10", "40,10", "");
+            Assert.Equal(new[] { 12.0, 15.0 }, Arcs().Select(a => a.Radius));
         }
 
         [Fact]

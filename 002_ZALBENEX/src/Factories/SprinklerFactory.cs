@@ -1417,9 +1417,7 @@ namespace ZALBENEX.Factories
                 foreach (var spr in sprinks)
                 {
                     // A radius under 3 means the catalogue radius of each head.
-                    if (newRadius < 3)
-                        newRadius = spr.Radius;
-                    SetSprinklerRadius(spr, newRadius);
+                    SetSprinklerRadius(spr, newRadius < 3 ? spr.Radius : newRadius);
                 }
             }
         }

@@ -598,9 +598,10 @@ namespace ZALBENEX.Hydraulic
                 return false;
             }
 
-            // The PIPE xdata is read before the join because the joined entity is a new object
-            // that carries none of it.
-            ResultBuffer rb = (ResultBuffer)XData.ReadXData(this.Pipe.ObjID, ZALBENEX_AppName.PIPE);
+            // The MAIN_PIPE and PIPE xdata are read before the join because the joined entity is a
+            // new object that carries none of it.
+            TypedValueList rb = XData.ReadXData(this.Pipe.ObjID, ZALBENEX_AppName.MAIN_PIPE);
+            rb.AddRange(XData.ReadXData(this.Pipe.ObjID, ZALBENEX_AppName.PIPE));
             ObjectId newObj = Utililty.JoinPolylines(this.Pipe.ObjID, addLink.Pipe.ObjID);
             if(newObj == ObjectId.Null)
             {
@@ -617,10 +618,7 @@ namespace ZALBENEX.Hydraulic
             {
                 this.DownstreamNode = addLink.DownstreamNode;
             }
-            
-            // Runs after the check above has possibly changed DownstreamNode, so both tests
-            // compare against the current downstream node.
-            if((addLink.DownstreamNode.Position.DistanceTo(this.DownstreamNode.Position) < Active.Fuzz()))
+            else if((addLink.DownstreamNode.Position.DistanceTo(this.DownstreamNode.Position) < Active.Fuzz()))
             {
                 this.DownstreamNode = addLink.UpstreamNode;
             }

@@ -21,7 +21,7 @@ namespace ZALBENEX.Palettes
         /// </summary>
         private int rcvIndex;
         private BindingList<HydraulicLink> linkBind;
-        private List<DemandScenario> demandScenarios = new List<DemandScenario>();
+        private BindingList<DemandScenario> demandScenarios = new BindingList<DemandScenario>();
         private readonly BindingSource pipeBind = new BindingSource();
         private readonly BindingSource nodeBind = new BindingSource();
         private List<Pipe> mainlinePipeTypes = new List<Pipe>();
@@ -553,10 +553,13 @@ namespace ZALBENEX.Palettes
             // Create the new scenario
             string name = "Scenario" + (demandScenarios.Count + 1);
 
-            List<HydraulicNode> nodeList = new List<HydraulicNode>();
+            // Copies, as the drawing keeps them: clearing the network's demands leaves the scenario's.
+            List<HydraulicNode> nodeList = this._network.Nodes.Where(node => node.Demand > 0)
+                .Select(node => new HydraulicNode(node.Position) { ID = node.ID, Demand = node.Demand }).ToList();
 
             DemandScenario scenario = new DemandScenario(name, nodeList);
             scenario.SaveToNOD();
+            this.demandScenarios.Add(scenario);
         }
 
         private void NodeDoubleClick(object sender, DataGridViewCellEventArgs e)
