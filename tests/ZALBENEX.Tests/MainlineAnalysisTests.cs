@@ -109,6 +109,15 @@ namespace ZALBENEX.Tests
             // The arrow on the first leg (0,0 to 100,0) points with the flow, along +X.
             var arrow = Single("ZALBENEX_FLOWARROW");
             Assert.Equal(1, (Tip(arrow) - arrow.Position).GetNormal().X, 6);
+
+            // Saved and opened again: the replaced labels' attributes went with them.
+            var drawing = HostSession.ActiveDatabase.Filename;
+            Cad.Run("save");
+            HostSession.CloseAll();
+            HostSession.Open(drawing);
+            using (var tr = HostSession.ActiveDatabase.TransactionManager.StartTransaction())
+                Assert.DoesNotContain(((BlockTableRecord)tr.GetObject(HostSession.ActiveDatabase.CurrentSpaceId, OpenMode.ForRead)).Cast<ObjectId>(), id => tr.GetObject(id, OpenMode.ForRead) is DBText);
+            Assert.Single(Blocks("IR-NodeLabel"));
         }
 
         [Fact]

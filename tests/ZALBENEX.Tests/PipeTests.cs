@@ -149,6 +149,7 @@ namespace ZALBENEX.Tests
             var labels = All<MLeader>().Select(Read<MLeader>).ToList();
             Assert.Equal(new[] { "0.75\"", "2\"" }, labels.Select(l => l.MText.Contents));
             Assert.Equal(new[] { "03284-Lateral Size", "03284-MainSize" }, labels.Select(l => l.Layer));
+            Assert.Equal(new[] { "ZALBENEX_PipeSize", "ZALBENEX_MainlineSize" }, labels.Select(l => Read<MLeaderStyle>(l.MLeaderStyle).Name));
             Assert.Equal(new object[] { labels[0].Handle.ToString() }, X(Read<DBObject>(lateral), ZALBENEX_AppName.LABEL_HANDLE));
             Assert.Equal(new object[] { labels[1].Handle.ToString() }, X(Read<DBObject>(main), ZALBENEX_AppName.LABEL_HANDLE));
         }

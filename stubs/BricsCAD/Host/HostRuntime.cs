@@ -298,14 +298,14 @@ namespace Bricscad.Host
             {
                 var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()
                     .LastOrDefault(f => f.Modal && f.Visible && !answering.Contains(f));
-                if (form != null) Answer(form);
+                // Answered from the message loop, not the tick: a window that the answer opens gets a tick of its own.
+                if (form != null && answering.Add(form)) form.BeginInvoke(new Action(() => Answer(form)));
             };
             timer.Start();
         }
 
         private static void Answer(System.Windows.Forms.Form form)
         {
-            answering.Add(form);
             try
             {
                 var buttons = Buttons(form).Where(b => b.Visible && b.Enabled).ToList();

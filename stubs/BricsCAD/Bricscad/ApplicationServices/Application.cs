@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Bricscad.Host;
 using Bricscad.Windows;
@@ -88,7 +89,11 @@ namespace Bricscad.ApplicationServices
         {
             if (formToShow == null)
                 throw new ArgumentNullException(nameof(formToShow));
-            return DialogWatch.Run(() => owner == null ? formToShow.ShowDialog() : formToShow.ShowDialog(owner));
+            var result = DialogWatch.Run(() => owner == null ? formToShow.ShowDialog() : formToShow.ShowDialog(owner));
+            // Once no dialog is left, the palettes take input again, also after a form that only hid itself.
+            if (!System.Windows.Forms.Application.OpenForms.OfType<Form>().Any(f => f.Modal && f.Visible))
+                foreach (var set in HostRuntime.PaletteSets) if (set.Visible) Control.FromHandle(set.Handle).Enabled = true;
+            return result;
         }
     }
 

@@ -94,6 +94,10 @@ namespace Teigha.DatabaseServices
             if (erased == erasing) return;
             AssertWriteEnabled();
             erased = erasing;
+            // A block reference's attributes go with it.
+            if (this is BlockReference insert)
+                foreach (ObjectId id in insert.AttributeIds)
+                    if (EntDb.Open(id) is DBObject attribute) { _slot?.Db.RecordWrite(attribute); attribute.erased = erasing; }
         }
 
         internal void SetErasedInternal(bool value) => erased = value;

@@ -118,11 +118,13 @@ namespace Teigha.DatabaseServices
             linetype = "ByLayer";
             lineWeight = LineWeight.ByLayer;
             visible = true;
-            var db = Database;
+            // A new entity takes the working database's settings.
+            var db = Database ?? Bricscad.Host.HostSession.ActiveDatabase;
             if (db != null)
             {
                 string clayer = EntDb.NameOf(db.Clayer);
                 if (clayer != null) { layer = clayer; layerId = db.Clayer; }
+                if (this is MLeader leader) leader.MLeaderStyle = db.MLeaderstyle;
             }
         }
 
