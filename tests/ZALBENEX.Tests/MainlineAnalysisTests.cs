@@ -100,6 +100,9 @@ namespace ZALBENEX.Tests
             Assert.Equal(psi, node.Pressure, 2);
             Assert.Equal(12 / 448.831 / (Math.PI * Math.Pow(2.149 / 24, 2)), link.Velocity, 3);
             Assert.Equal("Finished.", Text("lblStatus"));
+            // The grids' cells show the bound items' values.
+            Assert.Equal(new object[] { link.ID, link.Length, link.NominalSize, link.Flow, link.Velocity }, Cells("grdLinks"));
+            Assert.Equal(new object[] { node.ID, node.Pressure, node.RequiredPressure, node.Demand }, Cells("grdNodes"));
 
             // Results on the drawing: the valve's pressure, its label, the link label and the flow arrow.
             Assert.Equal(psi, Real(node.ObjId, "ZALBENEX_EPANET_PRESSURE"), 2);
@@ -222,6 +225,7 @@ namespace ZALBENEX.Tests
             Cad.Run("IR_MainlineAnalysis");
             Press("btnSolve");
             Assert.True(Rows<HydraulicNode>("grdNodes").Single().Pressure < 0);
+            Assert.Equal(System.Drawing.Color.PaleVioletRed, Field<DataGridView>("grdNodes").Rows[0].DefaultCellStyle.BackColor);
             Assert.Equal(1, Single("IR-NodeLabel").ColorIndex);
             Assert.Equal("200 GPM", Attribute(Single("IR-LinkLabel"), "FLOW"));
 
@@ -367,7 +371,9 @@ namespace ZALBENEX.Tests
 
         static string Text(string label) => Field<Label>(label).Text;
 
-        /// <summary>The items a grid shows (under Mono the grid's cells stay empty; its rows hold the items).</summary>
+        static object[] Cells(string grid) => Field<DataGridView>(grid).Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value).ToArray();
+
+        /// <summary>The items a grid's rows hold.</summary>
         static List<T> Rows<T>(string grid, bool all = false)
         {
             if (all) Field<CheckBox>("chkDemandOnly").Checked = false;

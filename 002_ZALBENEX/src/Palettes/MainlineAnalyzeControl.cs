@@ -32,6 +32,7 @@ namespace ZALBENEX.Palettes
 
             this._network = IrrigationModel.MainlineModel();
 
+            this.ClearGrids();
             this.SetupLinkGrid();
             this.SetupNodeGrid();
 
