@@ -252,11 +252,15 @@ namespace ZALBENEX
         {
             ObjectId id = ObjectId.Null;
 
-            PromptEntityResult res = Editor.GetEntity(msg);
+            PromptEntityResult res;
 
             do
-            {}
-            while (res.Status == PromptStatus.OK);
+            {
+                res = Editor.GetEntity(msg);
+                if (res.Status == PromptStatus.OK && XData.HasAppName(res.ObjectId, appName))
+                    id = res.ObjectId;
+            }
+            while (res.Status == PromptStatus.OK && id == ObjectId.Null);
 
             return id;
         }
@@ -548,10 +552,9 @@ namespace ZALBENEX
         public static double UCSRotation()
         {
             var x = Editor.CurrentUserCoordinateSystem.CoordinateSystem3d.Xaxis;
-            // Angle in radians between the world X axis and the current UCS X axis; GetAngleTo
-            // gives a value from 0 to pi, so clockwise and counterclockwise rotations look the
-            // same.
-            return Vector3d.XAxis.GetAngleTo(x);
+            // Angle in radians between the world X axis and the current UCS X axis, measured
+            // counterclockwise about the Z axis from 0 to 2 pi.
+            return Vector3d.XAxis.GetAngleTo(x, Vector3d.ZAxis);
         }
         #endregion
     }
