@@ -239,8 +239,8 @@ namespace ZALBENEX.AutoCAD_Extensions
                 // With DuplicateRecordCloning.Ignore, a block that already exists in the side
                 // database is kept as it is, and its id is the one returned below. The clone is
                 // done outside the transaction above.
-                sideDb.WblockCloneObjects(objectIds, sideDb.BlockTableId, mapping,
-                                          DuplicateRecordCloning.Ignore, false);
+                Active.Database.WblockCloneObjects(objectIds, sideDb.BlockTableId, mapping,
+                                                   DuplicateRecordCloning.Ignore, false);
 
                 // This transaction is never committed, so it aborts when disposed; that is
                 // harmless here because it only reads.

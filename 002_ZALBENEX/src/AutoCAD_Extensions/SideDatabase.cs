@@ -118,7 +118,7 @@ namespace ZALBENEX.AutoCAD_Extensions {
 
             if (ids.Count > 0) { //copy the blockdef from the host database to the side database
                 IdMapping mapping = new IdMapping();
-                sideDb.WblockCloneObjects(ids, sideDb.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
+                Active.Database.WblockCloneObjects(ids, sideDb.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
 
                 using (Transaction trans = sideDb.TransactionManager.StartTransaction()) {
                     BlockTable bt = (BlockTable)trans.GetObject(sideDb.BlockTableId, OpenMode.ForRead);
