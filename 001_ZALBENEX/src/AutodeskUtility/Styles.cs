@@ -124,7 +124,7 @@ namespace ZALBENEX.AutodeskUtility
                         var map = new IdMapping();
                         // MangleName renames a clashing record rather than replacing the one
                         // already in the drawing.
-                        Active.Database.WblockCloneObjects( stylesToImport,
+                        extDb.WblockCloneObjects( stylesToImport,
                                                                     Active.Database.TextStyleTableId,
                                                                     map,
                                                                     DuplicateRecordCloning.MangleName,
@@ -147,6 +147,7 @@ namespace ZALBENEX.AutodeskUtility
         {
             var returnId = ObjectId.Null;
 
+            using ( Active.Document.LockDocument() )
             using ( var trans = Active.TransactionManager.StartTransaction() )
             {
                 var mleaderStyleDict = trans.GetObject( Active.Database.MLeaderStyleDictionaryId, OpenMode.ForRead ) as DBDictionary;
