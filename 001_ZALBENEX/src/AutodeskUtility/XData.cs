@@ -432,7 +432,6 @@ namespace ZALBENEX.AutodeskUtility
 			DBObject obj = tr.GetObject(objID, OpenMode.ForRead, true);
 			if (obj.IsErased)
 			{
-				tr.Commit();
 				return rValue;
 			}
 			ResultBuffer rb = obj.XData;
