@@ -466,7 +466,7 @@ namespace ZALBENEX.Factories
                         Point3d closest = points[i];
                         // The search starts with points[0] as the candidate attachment. A polyline
                         // wins only if its nearest point is strictly closer than the current best.
-                        Polyline closestPline = allPolys[0];
+                        Polyline closestPline = allPolys.Count > 0 ? allPolys[0] : null;
                         foreach (Polyline p in allPolys)
                         {
                             if (closest.DistanceTo(iPoint) > closest.DistanceTo(p.GetClosestPointTo(closest, false)))
@@ -479,7 +479,10 @@ namespace ZALBENEX.Factories
                         // The target polyline is split at the attachment so the new branch meets a
                         // vertex, not the middle of a segment. closestPline was read in this
                         // transaction before that split.
-                        SplitPipePolyline(closestPline.ObjectId, iPoint);
+                        if (closestPline != null)
+                        {
+                            SplitPipePolyline(closestPline.ObjectId, iPoint);
+                        }
                         
                     }
                     tr.Commit();
