@@ -213,7 +213,7 @@ namespace ZALBENEX.Factories
                     {
                         var rb = new ResultBuffer(new TypedValue(
                               (int)DxfCode.Text,
-                              sprinklerId));
+                              blockTableRecord.Name));
                         Active.AddXrecordToNamedDictionary("ZALBENEX_SPRINKLERS", sprinklerId, rb);
                     }
                 }
@@ -304,9 +304,9 @@ namespace ZALBENEX.Factories
 
             var xData = new ResultBuffer(
                               new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.SPRINKLER),
-                              new TypedValue(XData.CODE_INT, sprink.ID),
+                              new TypedValue(XData.CODE_STRING, sprink.ID),
                               new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.IDT_INDEX),
-                              new TypedValue(XData.CODE_INT, sprink.ID));
+                              new TypedValue(XData.CODE_STRING, sprink.ID));
             xData.RegisterApps();
             var plotMult = Active.DrawingScale * sprink.PlotSize;
             var scale = new Scale3d(plotMult, plotMult, plotMult);
@@ -335,6 +335,8 @@ namespace ZALBENEX.Factories
             // removed after the loop, or the keys would keep being intercepted after the command
             // ends.
             System.Windows.Forms.Application.AddMessageFilter(filter);
+            try
+            {
             do
             {
                 var jig = new SprinklerJig(sprDef, rot);
@@ -419,7 +421,7 @@ namespace ZALBENEX.Factories
                             radius = sprDef.Radius;
                         }
 
-                        var blockId = InsertSprinklerBlockAtPoint(tr, sprDef, pt, rot, radius).ObjID;
+                        var blockId = InsertSprinklerBlockAtPoint(tr, sprDef, pt, rot, radius)?.ObjID ?? ObjectId.Null;
                         // Definitions whose block name ends in 'F' skip the rotation prompt, and
                         // so does a failed insert.
                         if (!sprDef.BlockName.EndsWith("F") && ZALBENEX_Settings.RotateSprinks && blockId != ObjectId.Null)
@@ -436,7 +438,11 @@ namespace ZALBENEX.Factories
                     canceled = true;
                 }
             } while (prRes.Status != PromptStatus.Cancel && prRes.Status != PromptStatus.Error && !canceled);
-            System.Windows.Forms.Application.RemoveMessageFilter(filter);
+            }
+            finally
+            {
+                System.Windows.Forms.Application.RemoveMessageFilter(filter);
+            }
         }
 
 
@@ -926,11 +932,11 @@ namespace ZALBENEX.Factories
             // first establish a couple of dummy sprinklers to use to determine range info for our layout.
 
             var backSprinkler = (Sprinkler)GetTempSprinklerForDistance(
-                           layoutCurve.StartPoint.DistanceTo(boundingCurve.GetClosestPointTo(boundingCurve.EndPoint,
+                           layoutCurve.StartPoint.DistanceTo(boundingCurve.GetClosestPointTo(layoutCurve.StartPoint,
                            false)), posSprinks, 0).Clone();
             backSprinkler.Position = layoutCurve.StartPoint;
             var frontSprinkler = (Sprinkler)GetTempSprinklerForDistance(
-                boundingCurve.EndPoint.DistanceTo(boundingCurve.GetClosestPointTo(boundingCurve.EndPoint, false)),
+                layoutCurve.EndPoint.DistanceTo(boundingCurve.GetClosestPointTo(layoutCurve.EndPoint, false)),
                 posSprinks, 0).Clone();
             frontSprinkler.Position = layoutCurve.EndPoint;
 
@@ -1040,7 +1046,7 @@ namespace ZALBENEX.Factories
                 addSprinks.Add(add);
 
 
-                var tmpBothToCheckPt = layoutCurve.GetPointAtDist(lastGoodFirst + (tmpDistAlong / 3));
+                var tmpBothToCheckPt = layoutCurve.GetPointAtDist(lastGoodFirst + (tmpDistAlong * 2 / 3));
                 var tmpBothDist = boundingCurve.GetClosestPointTo(tmpBothToCheckPt, false).DistanceTo(tmpBothToCheckPt);
                 var tmpBothAdd = (Sprinkler)GetTempSprinklerForDistance(tmpBothDist, posSprinks, 0).Clone();
                 tmpBothAdd.Position = tmpBothToCheckPt;
@@ -1910,7 +1916,7 @@ namespace ZALBENEX.Factories
                     var newSpr = InsertSprinklerBlockAtPoint(newSprinkDef, oldSprink.Position, oldSprink.rotation, oldSprink.Radius);
                     // The old head is erased only after the new one exists, so a failed insert
                     // leaves the drawing unchanged.
-                    if (newSpr.ObjID == ObjectId.Null)
+                    if (newSpr == null || newSpr.ObjID == ObjectId.Null)
                     {
                         continue;
                     }

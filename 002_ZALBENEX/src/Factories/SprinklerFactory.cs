@@ -271,6 +271,8 @@ namespace ZALBENEX.Factories
             // The filter must be removed after the loop; while it is installed, Q and A are
             // captured across the whole application.
             System.Windows.Forms.Application.AddMessageFilter(keyFilter);
+            try
+            {
             do
             {
                 SprinklerJig jig = new SprinklerJig(sprDef,rotation);
@@ -348,7 +350,7 @@ namespace ZALBENEX.Factories
                         {
                             designRadius = sprDef.Radius;
                         }
-                        var id = InsertSprinklerBlockAtPoint(tr, sprDef, p, rotation, designRadius, 256).ObjID;
+                        var id = InsertSprinklerBlockAtPoint(tr, sprDef, p, rotation, designRadius, 256)?.ObjID ?? ObjectId.Null;
                         // Block names ending in "F" are not prompted for rotation.
                         if (!sprDef.BlockName.EndsWith("F") && ZALBENEX_Settings.RotateSprinks)
                         {
@@ -367,7 +369,11 @@ namespace ZALBENEX.Factories
                     escape = true;
                 }
             } while (promptResult.Status != PromptStatus.Cancel && promptResult.Status != PromptStatus.Error && !escape);
-            System.Windows.Forms.Application.RemoveMessageFilter(keyFilter);
+            }
+            finally
+            {
+                System.Windows.Forms.Application.RemoveMessageFilter(keyFilter);
+            }
             return;
         }
 
@@ -766,12 +772,12 @@ namespace ZALBENEX.Factories
             var crossPoints = new List<Sprinkler>();
 
             // The first head is sized from the gap between the layout start and the bounding
-            // curve's end point.
-            var firstSprink = (Sprinkler)GetTempSprinklerForDistance(layoutCurve.StartPoint.DistanceTo(boundingCurve.GetClosestPointTo(boundingCurve.EndPoint, false)), sprays).Clone();
+            // curve, the last from the gap at the layout end.
+            var firstSprink = (Sprinkler)GetTempSprinklerForDistance(layoutCurve.StartPoint.DistanceTo(boundingCurve.GetClosestPointTo(layoutCurve.StartPoint, false)), sprays).Clone();
             firstSprink.Position = layoutCurve.StartPoint;
 
 
-            var lastSprink = (Sprinkler)GetTempSprinklerForDistance(boundingCurve.EndPoint.DistanceTo(boundingCurve.GetClosestPointTo(boundingCurve.EndPoint, false)), sprays).Clone();
+            var lastSprink = (Sprinkler)GetTempSprinklerForDistance(layoutCurve.EndPoint.DistanceTo(boundingCurve.GetClosestPointTo(layoutCurve.EndPoint, false)), sprays).Clone();
             lastSprink.Position = layoutCurve.EndPoint;
 
 
@@ -1479,7 +1485,7 @@ namespace ZALBENEX.Factories
                     if (DWGSprinklers().TryGetValue(newId, out var newDef))
                     {
                         // The old head is erased only if its counterpart was placed.
-                        if (InsertSprinklerBlockAtPoint(newDef, spk.Position, spk.rotation, spk.Radius).ObjID != ObjectId.Null)
+                        if ((InsertSprinklerBlockAtPoint(newDef, spk.Position, spk.rotation, spk.Radius)?.ObjID ?? ObjectId.Null) != ObjectId.Null)
                         {
                             EraseSprinkler(spk.ObjID);
                         }
