@@ -54,6 +54,8 @@ namespace ZALBENEX.Factories
 					Active.Document.SendStringToExecute("IR_TOOLPALETTE ", true, false, false); //load palettes.
 				}
 
+				if(ZALBENEX_Palettes._valveControl == null) return ObjectId.Null;
+
 				valveDef = ZALBENEX_Palettes._valveControl.SelectedValve;
 			}
 
@@ -789,14 +791,14 @@ namespace ZALBENEX.Factories
 						}
 					}
 				}
+			}
 
-				//now kill all but kept designators
-				foreach(ObjectId desigId in Active.GetAllObjectIDs(ZALBENEX_AppName.DESIGNATOR, true))
+			//now kill all but kept designators
+			foreach(ObjectId desigId in Active.GetAllObjectIDs(ZALBENEX_AppName.DESIGNATOR, true))
+			{
+				if(!keep.Contains(desigId))
 				{
-					if(!keep.Contains(desigId))
-					{
-						Utililty.Erase(desigId);
-					}
+					Utililty.Erase(desigId);
 				}
 			}
 		}
