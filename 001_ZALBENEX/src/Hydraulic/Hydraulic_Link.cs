@@ -478,12 +478,12 @@ namespace ZALBENEX.Hydraulic
             // downstream value always equals upstream minus loss.
             CalculatePressure();
 
-            int direction = 1;
-            // Direction stays 1 only when the upstream node lies within 0.0001 of the pipe's end
+            int direction = -1;
+            // Direction stays -1 only when the upstream node lies within 0.0001 of the pipe's end
             // point. The HydraulicLink(ObjectId) constructor reads this flag back.
             if (UpstreamNode.Position.DistanceTo(Pipe.EndPoint) > 0.0001)
             {
-                direction = -1;
+                direction = 1;
             }
 
             // Field order here is the order the HydraulicLink(ObjectId) constructor reads by
@@ -641,7 +641,7 @@ namespace ZALBENEX.Hydraulic
                 this.DownstreamNode = addLink.DownstreamNode;
             }
 
-            if (addLink.DownstreamNode.Position.DistanceTo(this.DownstreamNode.Position) < Active.Fuzz())
+            else if (addLink.DownstreamNode.Position.DistanceTo(this.DownstreamNode.Position) < Active.Fuzz())
             {
                 //Position order should then be joined pipe start-> this.DownstreamNode.Pos == addLink.DownstreamNode pos -> addLink.UpstreamNode.Pos
                 this.DownstreamNode = addLink.UpstreamNode;

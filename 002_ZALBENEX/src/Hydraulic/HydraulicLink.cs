@@ -471,11 +471,11 @@ namespace ZALBENEX.Hydraulic
             CalculatePressure();
 
             // Save the simulation results to the extended data of the flow line
-            int hlDir = 1;
-            // hlDir is 1 only when the upstream node lies within 0.0001 of the pipe's end point.
+            int hlDir = -1;
+            // hlDir is -1 only when the upstream node lies within 0.0001 of the pipe's end point.
             if (UpstreamNode.Position.DistanceTo(Pipe.EndPoint) > 0.0001)
             {
-                hlDir = -1;
+                hlDir = 1;
             }
 
             ResultBuffer rb = new ResultBuffer
