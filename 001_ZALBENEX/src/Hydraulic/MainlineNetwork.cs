@@ -161,14 +161,14 @@ namespace ZALBENEX.Hydraulic
                 }
             }
 
+            // This list is shared by all valves, so an ID already given to a node is not given
+            // to another.
+            var idList = new List<string>();
             foreach (ControlValve rcv in RCVs)
             {
                 // The station ID is the controller ID followed by the station number; IDs of one
                 // character or less are ignored.
                 var id = rcv.ControllerID + rcv.StationNumber;
-                // This list is recreated for each valve, so it only catches duplicate IDs among
-                // nodes matching that one valve.
-                var idList = new List<string>();
                 if (id.Length > 1 && !idList.Contains(id))
                 {
                     foreach (HydraulicNode node in Nodes)
@@ -420,6 +420,7 @@ namespace ZALBENEX.Hydraulic
 
         public void RunEPANETSolver()
         {
+            IsSolved = false;
             if (!IsValid())
             {
                 Active.WriteMessage("Invalid Mainline Model");
@@ -432,7 +433,8 @@ namespace ZALBENEX.Hydraulic
             var inputPath = tempFolder + @"\ZALBENEX.inp";
             var logPath = tempFolder + @"\ZALBENEX.log";
             var reportPath = tempFolder + @"\ZALBENEX.rpt";
-            SaveInputFile(inputPath, "Test Title");
+            if (!SaveInputFile(inputPath, "Test Title"))
+                return;
             try
             {
                 EpanetException.Check(UnsafeNativeMethods.ENopen(inputPath, logPath, ""));
@@ -544,7 +546,7 @@ namespace ZALBENEX.Hydraulic
                 RunEPANETSolver();
                 maxV = Links.Select(link => link.Velocity).Concat(new double[1]).Max();
             }
-            if (!failed)
+            if (!failed && IsSolved)
             {
                 WriteToDrawing();
                 using (var trans = Active.Document.TransactionManager.StartLockedTransaction())
@@ -677,9 +679,9 @@ namespace ZALBENEX.Hydraulic
                 Active.WriteMessage(String.Format("Checking for links to heal, {0} links in current network.", Links.Count));
                 foreach (HydraulicLink hLink in Links)
                 {
-                    // Valve positions are matched by exact equality, not by the tolerance, so a
-                    // valve only blocks merging where it sits exactly on the node.
-                    if (validList.Contains(hLink.DownstreamNode.Position))
+                    // Valve positions are matched within the snap tolerance, so a valve blocks
+                    // merging where it sits on the node.
+                    if (validList.Cast<Point3d>().Any(pt => pt.DistanceTo(hLink.DownstreamNode.Position) < fuzz))
                     {
                         newLinks.Add(hLink);
                         continue;
@@ -693,8 +695,10 @@ namespace ZALBENEX.Hydraulic
                         var xtra = Utililty.ReadDbObject(hLink.Pipe.ObjID).XData;
                         var id1 = hLink.Pipe.ObjID;
                         var id2 = hLink2.Pipe.ObjID;
+                        var midNode = hLink.DownstreamNode;
                         if(hLink.MergeWith(hLink2))
                         {
+                            Nodes.Remove(midNode);
                             pipesToErase.Add(id1);
                             pipesToErase.Add(id2);
                             // The absorbed link is recorded so the loop skips it later and it is
