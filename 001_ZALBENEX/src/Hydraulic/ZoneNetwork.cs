@@ -252,7 +252,7 @@ namespace ZALBENEX.Hydraulic
                 // The downstream node's demand already holds the flow of every link further out,
                 // added by the line at the end of this loop.
                 link.Flow = link.DownstreamNode.Demand;
-                foreach (Sprinkler sprinkler in sprinklers)
+                foreach (Sprinkler sprinkler in sprinklers.ToList())
                 {
 
                     if (sprinkler.Position.DistanceTo(link.DownstreamNode.Position) < fuzz)
@@ -287,11 +287,9 @@ namespace ZALBENEX.Hydraulic
                         SourceLink.UpstreamNode.Pressure = sprinkler.Pressure;
                         RCV.RequiredPressure = sprinkler.Pressure;
                         Utililty.WriteValveIDXdata(sprinkler.ObjID, ValveHandle);
-                        // Removing the sprinkler from the list inside the foreach is followed at
-                        // once by a break, so the enumeration never continues after the change. It
-                        // also stops the sprinkler from matching another link.
+                        // The foreach runs over a copy, so removing the sprinkler from the list is
+                        // safe. It also stops the sprinkler from matching another link.
                         sprinklers.Remove(sprinkler);
-                        break;
                     }
                 }
                 link.UpstreamNode.Demand += link.Flow;
@@ -581,6 +579,7 @@ namespace ZALBENEX.Hydraulic
                                 // Restores the previous size of the link. Pressures are
                                 // recalculated at the end of the route loop.
                                 downstreamLink.Pipe.InheritProperties(downStreamPipeDef);
+                                downstreamLink.CalculateHazenLoss();
                                 break;
                             }
 
@@ -627,7 +626,10 @@ namespace ZALBENEX.Hydraulic
                     }
                     foreach (var node in Nodes)
                     {
-                        XData.WriteXData(node.SprinkID, node.SaveTypedValueList());
+                        var sprinkLink = Links.FirstOrDefault(ln => ln.DownStreamSprinkID == node.SprinkID);
+                        if (sprinkLink == null) continue;
+                        SprinklerNode sprinkNode = new SprinklerNode(new Sprinkler(node.SprinkID), sprinkLink.DownstreamNode);
+                        XData.WriteXData(node.SprinkID, sprinkNode.SaveTypedValueList());
                     }
                     tr.Commit();
                 }
@@ -658,7 +660,7 @@ namespace ZALBENEX.Hydraulic
 
                         }
                         Pipe smallestPipe = smallestLink.Pipe;
-                        foreach (var link in route)
+                        foreach (var link in route.Skip(1))
                         {
                             if (link.Pipe.ID != smallestPipe.ID)
                             {
