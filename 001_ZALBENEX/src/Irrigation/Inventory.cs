@@ -40,12 +40,12 @@ namespace ZALBENEX.Irrigation
 
                 if (header.Contains(ZALBENEX_AppName.CONTROL_WIRE))
                 {
-                    // Polylines are kept open past this transaction so their lengths can be summed
+                    // Copies of the polylines are kept past this transaction so their lengths can be summed
                     // later when writing the file.
                     using (LockedTransaction tr = Active.Document.TransactionManager.StartLockedTransaction())
                     {
                         if (tr.GetObject(id, OpenMode.ForRead) is Polyline pline)
-                            ControlWire.Add(pline);
+                            ControlWire.Add((Polyline)pline.Clone());
 
                         tr.Commit();
                     }
