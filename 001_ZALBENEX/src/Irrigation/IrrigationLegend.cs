@@ -237,8 +237,8 @@ namespace ZALBENEX.Irrigation
                 List<Pipe> layerpipes = new List<Pipe>();
                 foreach (Pipe mpipe in pipes)
                 {
-                    // Opening with erased objects excluded gives null for erased pipes, which the
-                    // null check then skips.
+                    // Erased pipes are skipped before opening, and the null check skips the rest.
+                    if (mpipe.ObjID.IsErased) continue;
                     Entity e = tr.GetObject(mpipe.ObjID, OpenMode.ForRead, false) as Entity;
                     if (e != null && e.Layer.Equals(layer))
                     {
@@ -308,6 +308,7 @@ namespace ZALBENEX.Irrigation
                 List<Pipe> layerpipes = new List<Pipe>();
                 foreach (Pipe mpipe in pipes)
                 {
+                    if (mpipe.ObjID.IsErased) continue;
                     Entity e = tr.GetObject(mpipe.ObjID, OpenMode.ForRead, false) as Entity;
                     if (e != null && e.Layer.Equals(layer))
                     {
@@ -492,7 +493,7 @@ namespace ZALBENEX.Irrigation
             List<string> layers = new List<string>();
             foreach (Pipe mpipe in pipes)
             {
-
+                if (mpipe.ObjID.IsErased) continue;
                 Entity e = tr.GetObject(mpipe.ObjID, OpenMode.ForRead, false) as Entity;
                 if (e != null && !layers.Contains(e.Layer))
                 {
