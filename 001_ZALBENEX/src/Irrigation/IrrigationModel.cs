@@ -884,11 +884,11 @@ namespace ZALBENEX.Irrigation
                     OverwritePrompt = true
                 };
 
-                dlg.ShowDialog();
+                DialogResult result = dlg.ShowDialog();
 
-                // The quantity file is written and revealed only when the dialog returns a
-                // non-empty file name.
-                if (dlg.FileName != "")
+                // The quantity file is written and revealed only when the dialog is confirmed
+                // with a non-empty file name.
+                if (result == DialogResult.OK && dlg.FileName != "")
                 {
                     
                     Inventory inventory = new Inventory(psr.Value.GetObjectIds());
@@ -1034,9 +1034,9 @@ namespace ZALBENEX.Irrigation
                 OverwritePrompt = true
             };
 
-            dlg.ShowDialog();
+            DialogResult result = dlg.ShowDialog();
 
-            if (dlg.FileName != "")
+            if (result == DialogResult.OK && dlg.FileName != "")
             {
                 // The separator string is a single tab character, matching the .tsv extension.
                 string seperator = "	";
