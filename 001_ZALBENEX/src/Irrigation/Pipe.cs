@@ -193,7 +193,7 @@ namespace ZALBENEX.Irrigation
                 {
                 }
 
-                var vtan = dir.GetPerpendicularVector();
+                var vtan = dir.GetPerpendicularVector().GetNormal();
 
                 // The offset scales with the drawing, for example 0.25 at scale 40 gives a leader
                 // 10 units long.

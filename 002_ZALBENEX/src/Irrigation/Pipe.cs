@@ -235,7 +235,7 @@ namespace ZALBENEX.Irrigation
                 {
                 }
 
-                var perpendicularDir = slope.GetPerpendicularVector();
+                var perpendicularDir = slope.GetPerpendicularVector().GetNormal();
 
 
                 var EditorTextHeight = 0.25 * Active.DrawingScale;
