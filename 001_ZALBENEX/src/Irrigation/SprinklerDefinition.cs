@@ -39,7 +39,7 @@ namespace ZALBENEX.Irrigation
         {
             // Lines containing "//" or with any field count other than 8 leave every property at
             // its default. The ID joins the first four fields with underscores.
-            if (!fields[0].Contains("//") && fields.Length == 8)
+            if (fields.Length == 8 && !fields[0].Contains("//"))
             {//18_VAN_Vanjet_1
                 ID = $"{fields[0]}_{fields[1]}_{fields[2]}_{fields[3]}";
                 Manufacturer = fields[0];
