@@ -76,7 +76,7 @@ namespace ZALBENEX.Irrigation
 
             // XData starts with the app name, so field positions are shifted by one from the
             // Xrecord layout.
-            data.Add(XData.CODE_STRING, ZALBENEX_AppName.VALVE_DEFINITION);
+            data.Add(XData.CODE_APPNAME, ZALBENEX_AppName.VALVE_DEFINITION);
             data.Add(XData.CODE_INT, ID);
             data.Add(XData.CODE_STRING, Description);
             data.Add(XData.CODE_STRING, Blockname);
