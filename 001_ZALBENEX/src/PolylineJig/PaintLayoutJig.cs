@@ -49,7 +49,7 @@ namespace ZALBENEX.PolylineJig
             normal = normal.TransformBy(ucs);
 
             //Build our plane that lays over our current UCS
-            m_plane = new Plane(Point3d.Origin, Vector3d.ZAxis);
+            m_plane = new Plane(Point3d.Origin, normal);
 
             PaintPoints = paintPoints;
             _pipeDrawer = pipeDrawer;
@@ -203,7 +203,7 @@ namespace ZALBENEX.PolylineJig
             jigOpts.UseBasePoint = true;
             Polyline p = Entity as Polyline;
 
-            p.Reset(true, 1);
+            p.Reset(false, 0);
 
             //Set up our first two points
             p.AddVertexAt(0, new Point2d(newStart.X, newStart.Y), 0, 0, 0);
@@ -235,9 +235,9 @@ namespace ZALBENEX.PolylineJig
                 return Math.Atan(y / x) - Math.PI;
 
             if (y > 0)
-                return Math.PI;
+                return Math.PI / 2;
             if (y < 0)
-                return -Math.PI;
+                return -Math.PI / 2;
 
             return 0;
         }
