@@ -32,7 +32,8 @@ namespace ZALBENEX{
 				var styleID = GetMLeaderStyleID("TEST");
 
 				//show how to use with Mleader Style
-				ml.MLeaderStyle = styleID;
+				if (!styleID.IsNull)
+					ml.MLeaderStyle = styleID;
 				ml.ContentType = ContentType.MTextContent;
 
 				// A leader cluster has to exist before a leader line can be added. The line index
