@@ -157,6 +157,7 @@ namespace ZALBENEX {
             ppr = ed.GetPoint(ppo);
             if (ppr.Status != PromptStatus.OK) {
                 ed.WriteMessage("\nwrong point specification!");
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("osmode", osmode);
                 return;
             }
 
@@ -178,10 +179,12 @@ namespace ZALBENEX {
             PromptSelectionResult psr = (ed as Editor).SelectFence(fencePts, selectionFilter);
             if (psr.Status != PromptStatus.OK) {
                 ed.WriteMessage("\nWrong selection!");
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("osmode", osmode);
                 return;
             }
             if (psr.Value.Count == 0) {
                 ed.WriteMessage("\nNothing selected!");
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("osmode", osmode);
                 return;
             }
 
@@ -263,7 +266,7 @@ namespace ZALBENEX {
                             ttext.AlignmentPoint = textPos;
 
                             //orient the text bottom left to bottom right when possible
-                            if (angle > Math.PI/2 || angle < Math.PI*1.5)
+                            if (angle > Math.PI/2 && angle < Math.PI*1.5)
                                 angle = angle + Math.PI;
 
                             ttext.Rotation = angle;
@@ -290,7 +293,7 @@ namespace ZALBENEX {
                         ttext.VerticalMode = TextVerticalMode.TextBottom;
                         ttext.AlignmentPoint = textPos;
                         angle = tline.Angle + Math.PI;
-                        if (angle > Math.PI/2 || angle < Math.PI*1.5)
+                        if (angle > Math.PI/2 && angle < Math.PI*1.5)
                             angle = angle + Math.PI;
                         ttext.Rotation = angle;
                         curSpace.AppendEntity(ttext);
@@ -299,7 +302,7 @@ namespace ZALBENEX {
                         //first till i close our distance from the end point..  
                         i = numtics;
                         while (i >= 0) {
-                            p = pline.GetPointAtDist(distanceStep*i);
+                            p = pline.GetPointAtDist(polyLength - distanceStep*i);
                             vnorm = pline.GetFirstDerivative(p).GetPerpendicularVector();
 
 
@@ -326,7 +329,7 @@ namespace ZALBENEX {
                             ttext.AlignmentPoint = textPos;
 
                             //orient the text bottom left to bottom right when possible
-                            if (angle > Math.PI/2 || angle < Math.PI*1.5)
+                            if (angle > Math.PI/2 && angle < Math.PI*1.5)
                                 angle = angle + Math.PI;
 
                             ttext.Rotation = angle;
@@ -339,11 +342,11 @@ namespace ZALBENEX {
                         }
 
                         //system rounds the points from the array input is a rare chance but we add an additional tic here to be sure
-                        p = pline.EndPoint;
+                        p = pline.StartPoint;
                         vnorm = pline.GetFirstDerivative(p).GetPerpendicularVector();
                         p3 = (p + vnorm*dimension*8).TransformBy(mat);
                         textPos = (p + vnorm*dimension*5).TransformBy(mat);
-                        tline = new Line(pline.EndPoint, p3);
+                        tline = new Line(pline.StartPoint, p3);
                         curSpace.AppendEntity(tline);
                         t.AddNewlyCreatedDBObject(tline, true);
                         tline.GetFirstDerivative(p3).GetPerpendicularVector();
@@ -355,7 +358,7 @@ namespace ZALBENEX {
                         ttext.VerticalMode = TextVerticalMode.TextBottom;
                         ttext.AlignmentPoint = textPos;
                         angle = tline.Angle + Math.PI;
-                        if (angle > Math.PI/2 || angle < Math.PI*1.5)
+                        if (angle > Math.PI/2 && angle < Math.PI*1.5)
                             angle = angle + Math.PI;
                         ttext.Rotation = angle;
                         curSpace.AppendEntity(ttext);
@@ -465,13 +468,22 @@ namespace ZALBENEX {
                             }
                         } else if(!breakPoints.Contains(testP.EndPoint, tol)){
                            coincidental = FindCoincidentalMateAt(tol, testPipes, testP.EndPoint);
+                            if (coincidental != null) {
+                                var keeperId = testP.ObjID;
+                                if (testP.MergeWith(coincidental)) {
+                                    healCollection.Add(keeperId);
+                                    killPipes.Add(testP);
+                                    redo = true;
+                                }
+                            }
                         }
                     }
                 }
                 pipes = killPipes;
+                killPipes = new List<Pipe>();
 
                 safe++;
-            } while (!redo && safe < 1000);
+            } while (redo && safe < 1000);
         }
 
 
