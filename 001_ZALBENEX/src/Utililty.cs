@@ -75,6 +75,7 @@ namespace ZALBENEX
                 // failure returns null rather than a half-built image.
                 var stream = new MemoryStream();
                 bitmapToLoad.Save(stream, ImageFormat.Png);
+                stream.Position = 0;
                 source.BeginInit();
                 source.StreamSource = stream;
                 source.EndInit();
@@ -95,6 +96,7 @@ namespace ZALBENEX
                 System.Drawing.Bitmap bitmapToLoad = imageToLoad;
                 var stream = new MemoryStream();
                 bitmapToLoad.Save(stream, ImageFormat.Png);
+                stream.Position = 0;
                 source.BeginInit();
                 source.StreamSource = stream;
                 // Decoding at the given pixel size keeps button images small in memory.
@@ -541,9 +543,9 @@ namespace ZALBENEX
             //search for subentity
             string handle = XData.ReadString(id, subEntityAppName);
 
-            // The threshold here is stricter (more than 3 characters) than GetObjectIDFromHandle's
-            // minimum of 3. The xdata link is dropped only after the erase is attempted.
-            if (handle.Length > 3)
+            // The threshold here matches GetObjectIDFromHandle's minimum of 3 characters. The
+            // xdata link is dropped only after the erase is attempted.
+            if (handle.Length >= 3)
             {
                 EraseByHandle(handle);
                 XData.DeleteXData(id, subEntityAppName);
