@@ -586,7 +586,7 @@ namespace ZALBENEX
         // result so later reads come from the drawing.
         if (!settingsDictionary.Contains(settingName))
         {
-          result = (string) Registry.GetValue(REG_KEY, settingName, defaultValue);
+          result = (string) Registry.GetValue(REG_KEY, settingName, defaultValue) ?? defaultValue;
 
           var resultBuffer = new ResultBuffer(new TypedValue((int) DxfCode.Text, result));
           Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, resultBuffer);
@@ -660,7 +660,11 @@ namespace ZALBENEX
       {
         // The custom drawing is checked before the template so user choices there win over the
         // template's.
-        db.ReadDwgFile(ZALBENEX_Application.CustomDWGPath, FileOpenMode.OpenForReadAndReadShare, true, "");
+        try
+        {
+          db.ReadDwgFile(ZALBENEX_Application.CustomDWGPath, FileOpenMode.OpenForReadAndReadShare, true, "");
+        }
+        catch (System.Exception) { }
 
         var tempString = ReadSettingValueFromSideDbNod(db, ZALBENEX_SETTINGS, settingName);
         // An empty string from ReadSettingValueFromSideDbNod means not found, so the search moves
@@ -721,10 +725,10 @@ namespace ZALBENEX
         {
           // The registry value may come back as a string or as the boxed default, so it is
           // round-tripped through ToString and parsed. Example: a stored "0.125" reads as 0.125.
-          result = double.Parse(Registry.GetValue(REG_KEY, settingName, defaultValue).ToString());
+          result = double.Parse((Registry.GetValue(REG_KEY, settingName, defaultValue) ?? defaultValue).ToString());
 
-          // This path stores a Real while SetDoubleSetting stores Text; the read branch uses
-          // ToString and parse, so either form reads back.
+          // This path stores a Real, as SetDoubleSetting does; the read branch uses ToString and
+          // parse, so the Text form of older drawings reads back too.
           var resultBuffer = new ResultBuffer(new TypedValue((int) DxfCode.Real, result));
           Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, resultBuffer);
         }
@@ -745,8 +749,9 @@ namespace ZALBENEX
 
     public static void SetDoubleSetting(string settingName, double value, bool regSave = false)
     {
-      // Stored as text; GetDoubleSetting parses it back with double.Parse in the current culture.
-      var resultBuffer = new ResultBuffer(new TypedValue((int) DxfCode.Text, value.ToString()));
+      // Stored as a Real, so the stored number does not depend on the culture; GetDoubleSetting
+      // reads both the Real and Text forms.
+      var resultBuffer = new ResultBuffer(new TypedValue((int) DxfCode.Real, value));
       Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, resultBuffer);
 
 
@@ -778,7 +783,7 @@ namespace ZALBENEX
 
           // Bools live in the registry as 0 or 1, so any positive value counts as true. Example:
           // defaultValue true gives a fallback of 1, which reads as true.
-          result = (int) Registry.GetValue(REG_KEY, settingName, tempInt) > 0;
+          result = (int) (Registry.GetValue(REG_KEY, settingName, tempInt) ?? tempInt) > 0;
 
           var resultBuffer = new ResultBuffer(new TypedValue((int) DxfCode.Bool, result));
           Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, resultBuffer);
@@ -912,7 +917,7 @@ namespace ZALBENEX
         // designed and stores that text in the drawing.
         var newText = GetStringSetting(c.Tag.ToString(), temp.Text);
 
-        if (temp.Tag.ToString().Contains("LayerName"))
+        if (temp.Tag.ToString().Contains("LayerName") && newText.StartsWith(IrrigationLayerPrefix))
         {
           // Layer names are shown without the prefix. Example: "03284-Valve" with the
           // six-character default prefix shows as "Valve".
@@ -942,18 +947,19 @@ namespace ZALBENEX
         var temp = (ComboBox) c;
         var currentIndex = -99;
 
-        // The index is only restored when the combo's current text parses as an integer; otherwise
-        // the control is left untouched.
-        if (int.TryParse(temp.Text, out currentIndex))
+        // Text that parses as an integer is the default index; otherwise the current selection
+        // is.
+        if (!int.TryParse(temp.Text, out currentIndex))
+          currentIndex = temp.SelectedIndex;
         {
           var newValue = GetIntSetting(temp.Tag.ToString(), currentIndex);
-          // A negative stored value, such as the -99 default, keeps the parsed text as the index.
+          // A negative stored value, such as the -99 default, keeps the default index.
           if (newValue >= 0)
             currentIndex = newValue;
 
           // Out-of-range indexes are not applied, and a negative index falls back to the first
           // item.
-          if (currentIndex < temp.Items.Count - 1 && temp.Items.Count > 0)
+          if (currentIndex < temp.Items.Count && temp.Items.Count > 0)
           {
             if (currentIndex >= 0)
               temp.SelectedIndex = currentIndex;
