@@ -76,7 +76,7 @@ namespace ZALBENEX.AutodeskUtility
                     using (LockedTransaction trans = Active.Document.TransactionManager.StartLockedTransaction())
                     {
                         IdMapping mapping = new IdMapping();
-                        Active.Database.WblockCloneObjects(ids, Active.Database.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
+                        sourceDb.WblockCloneObjects(ids, Active.Database.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
                         trans.Commit();
                     }
                     return true;

@@ -140,7 +140,7 @@ namespace ZALBENEX.AutodeskUtility
                         IdMapping mapping = new IdMapping();
                         // Replace overwrites a same-named style in the target with the template
                         // version.
-                        Active.Database.WblockCloneObjects(ids, Active.Database.TextStyleTableId, mapping, DuplicateRecordCloning.Replace, false);
+                        layoutDb.WblockCloneObjects(ids, Active.Database.TextStyleTableId, mapping, DuplicateRecordCloning.Replace, false);
                     }
                     return true;
                 }
@@ -163,6 +163,7 @@ namespace ZALBENEX.AutodeskUtility
         {
             ObjectId mLeaderStyleID = ObjectId.Null;
 
+            using (Active.Document.LockDocument())
             using (Transaction tr = Active.TransactionManager.StartTransaction())
             {
                 DBDictionary mLeaderStyleDict = (DBDictionary)tr.GetObject(Active.Database.MLeaderStyleDictionaryId, OpenMode.ForRead);
@@ -234,7 +235,7 @@ namespace ZALBENEX.AutodeskUtility
                     using (LockedTransaction ltr = Active.Document.TransactionManager.StartLockedTransaction())
                     {
                         IdMapping mapping = new IdMapping();
-                        Active.Database.WblockCloneObjects(ids, Active.Database.MLeaderStyleDictionaryId, mapping, DuplicateRecordCloning.Replace, false);
+                        layoutDb.WblockCloneObjects(ids, Active.Database.MLeaderStyleDictionaryId, mapping, DuplicateRecordCloning.Replace, false);
                         DBDictionary mleaderStyles = (DBDictionary)ltr.GetObject(Active.Database.MLeaderStyleDictionaryId, OpenMode.ForRead);
                         if (mleaderStyles.Contains(styleName))
                         {
