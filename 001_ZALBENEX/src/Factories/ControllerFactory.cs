@@ -202,7 +202,7 @@ namespace ZALBENEX.Factories
                     if(XData.HasAppName(id, ZALBENEX_AppName.DESIGNATOR))
                     {
                         var vId = Utililty.GetObjectIDFromHandle(XData.ReadString(id, ZALBENEX_AppName.VALVEID_HANDLE));
-                        if(vId.IsErased == false && !valveIds.Contains(vId))
+                        if(vId != ObjectId.Null && vId.IsErased == false && !valveIds.Contains(vId))
                             valveIds.Add(vId);
                     }
                     else if(XData.HasAppName(id, ZALBENEX_AppName.RCVALVE) && !valveIds.Contains(id))

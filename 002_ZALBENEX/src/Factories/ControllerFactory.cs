@@ -214,7 +214,7 @@ namespace ZALBENEX.Factories
 							if(XData.HasAppName(id, ZALBENEX_AppName.DESIGNATOR))
 							{
 								var vID = Utililty.GetObjectIDFromHandle(XData.ReadString(id, ZALBENEX_AppName.VALVEID_HANDLE));
-								if(!vID.IsErased && !ids.Contains(vID))
+								if(vID != ObjectId.Null && !vID.IsErased && !ids.Contains(vID))
 								{
 									ids.Add(vID);
 								}
