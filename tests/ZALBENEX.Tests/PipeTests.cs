@@ -119,6 +119,12 @@ namespace ZALBENEX.Tests
 
             // Trunk 10,5-30,5 split at the branch from 20,0; 40,0 branches to the trunk's end.
             Assert.Equal(new[] { "0,0 10,5", "20,0 20,5", "10,5 20,5", "20,5 30,5", "40,0 30,5" }, Pipes().Select(Text));
+
+            // Three heads give no trunk: the third branches to the first.
+            Cad.NewDrawing();
+            Sprinkler(0, 0); Sprinkler(10, 5); Sprinkler(20, 0);
+            Cad.Run("IR_LatStrips", "ALL", "");
+            Assert.Equal(new[] { "0,0 10,5", "20,0 0,0" }, Pipes().Select(Text));
         }
 
         [Fact]

@@ -436,7 +436,7 @@ namespace ZALBENEX.Factories
                         var sprinkPt = ptsToDraw[i];
                         // Nearest-point search starting from ptsToDraw[0]. A trunk segment
                         // replaces it only when it lies strictly closer.
-                        var closestObj = objIds[0];
+                        var closestObj = objIds.FirstOrDefault();
                         foreach (var obj in objIds)
                         {
                             if (sprinkPt.DistanceTo(closestPt) > sprinkPt.DistanceTo(obj.GetClosestPointTo(sprinkPt, false)))
@@ -449,7 +449,7 @@ namespace ZALBENEX.Factories
                         // The trunk is split at the branch tee so each pipe runs node to node.
                         // After the split the original id is erased, so later branches that pick
                         // the same segment get false back.
-                        SplitPipePolyline(closestObj.ObjectId, closestPt);
+                        if (closestObj != null) { SplitPipePolyline(closestObj.ObjectId, closestPt); }
                     }
                     tr.Commit();
                 }
