@@ -214,6 +214,7 @@ namespace ZALBENEX.Hydraulic
             return new ResultBuffer(
                 new TypedValue(XData.CODE_APPNAME, ZALBENEX_AppName.EPANET_NODE),
                 new TypedValue(XData.CODE_STRING, ObjId.GetHandle().ToString()),
+                new TypedValue(XData.CODE_STRING, ID),
                 new TypedValue(XData.CODE_REAL, Pressure),
                 new TypedValue(XData.CODE_REAL, RequiredPressure),
                 new TypedValue(XData.CODE_REAL, Demand),
