@@ -217,7 +217,7 @@ namespace ZALBENEX.Tests
         }
 
         [Fact]
-        public void A_warning_from_epanet_keeps_the_results_an_error_is_reported_from_the_log()
+        public void A_warning_from_epanet_keeps_the_results_and_valves_numbered_alike_get_distinct_junction_IDs()
         {
             // 200 GPM through 150 ft of 2" pipe from a 5 psi POC: negative pressure, EPANET warning 6.
             MainlineWithOneValve(200);
@@ -229,17 +229,16 @@ namespace ZALBENEX.Tests
             Assert.Equal(1, Single("IR-NodeLabel").ColorIndex);
             Assert.Equal("200 GPM", Attribute(Single("IR-LinkLabel"), "FLOW"));
 
-            // Two valves numbered alike give the solver two junctions of one ID: no results.
+            // Two valves numbered alike: the second junction's ID is stepped on, and the solver gives results.
             var folder = MainlineWithOneValve(12, station: "A");
             AddMainline(7, 100, 50, 100, 100);
             AddValve(100, 100, 20, station: "A");
             Cad.Run("IR_AddDemands", "100,100", "");
             Cad.Run("IR_MainlineAnalysis");
-            var output = Press("btnSolve");
-            Assert.Contains("EPANET ERROR: EPANET error 200", output);
-            Assert.Contains("EPANet Errors:", output);
-            Assert.Contains("Error 215", output);
-            Assert.Equal(2, File.ReadAllText(Path.Combine(folder, "ZALBENEX.inp")).Split('\n').Count(l => l.StartsWith("A1\t")));
+            Assert.DoesNotContain("EPANET ERROR", Press("btnSolve"));
+            var junctions = File.ReadAllText(Path.Combine(folder, "ZALBENEX.inp")).Split('\n');
+            Assert.Single(junctions, l => l.StartsWith("A1\t"));
+            Assert.Single(junctions, l => l.StartsWith("A1a\t"));
         }
 
         [Fact]

@@ -165,15 +165,15 @@ namespace ZALBENEX.Hydraulic
             }
             
 
+            // This list is shared by all valves, so the duplicate-name check sees every name
+            // already given.
+            List<string> named = new List<string>();
             foreach (ControlValve cv in RCVs)
             {
                 string cvName = cv.ControllerID + cv.StationNumber;
-                // This list is created fresh for each valve, so the duplicate-name check only sees
-                // names given within the same valve's loop.
-                List<string> named = new List<string>();
                
                 // A name of one character or less is not applied to any node.
-                if (cvName.Length > 1 && named.Contains(cvName) == false)
+                if (cvName.Length > 1)
                 {
                     foreach (var node in Nodes)
                     {
@@ -454,6 +454,7 @@ namespace ZALBENEX.Hydraulic
 
         public void RunEPANETSolver()
         {
+            IsSolved = false;
             if (!IsValid())
             {
                 Active.WriteMessage("Invalid Mainline Model");
@@ -467,7 +468,8 @@ namespace ZALBENEX.Hydraulic
             string logFile = drawingFolder + "\\" + "ZALBENEX" + ".log";
             string reportPath = drawingFolder + "\\" + "ZALBENEX" + ".rpt";
 
-            SaveInputFile(inputFile, "Test Title");
+            if (!SaveInputFile(inputFile, "Test Title"))
+                return;
 
             try
             {
@@ -554,7 +556,7 @@ namespace ZALBENEX.Hydraulic
             // Concatenating a single zero keeps Max from throwing on an empty link list and gives
             // 0 when there are no links.
             double maxVel = Links.Select(link => link.Velocity).Concat(new double[1]).Max();
-            bool QuittingTime = false;
+            bool QuittingTime = !IsSolved;
             while (maxVel > maxVelocity && !QuittingTime)
             {
                 
@@ -588,6 +590,7 @@ namespace ZALBENEX.Hydraulic
                     }
                 }
                 RunEPANETSolver();
+                QuittingTime = QuittingTime || !IsSolved;
                 maxVel = Links.Select(link => link.Velocity).Concat(new double[1]).Max();
             }
 
@@ -734,9 +737,8 @@ namespace ZALBENEX.Hydraulic
                 foreach (HydraulicLink link in Links)
                 {
                     // Links ending at a main valve or control valve are never merged, so valve
-                    // positions stay as nodes; matching uses exact point equality, not the snap
-                    // tolerance.
-                    if(connectionNodesPoints.Contains(link.DownstreamNode.Position))
+                    // positions stay as nodes; matching uses the snap tolerance.
+                    if(connectionNodesPoints.Cast<Point3d>().Any(pt => pt.DistanceTo(link.DownstreamNode.Position) < fuzz))
                     {
                         healedLinks.Add(link);
                         continue;
