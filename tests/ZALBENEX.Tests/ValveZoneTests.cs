@@ -76,6 +76,9 @@ namespace ZALBENEX.Tests
             // The link next to the valve carries both flows, at 3/4" (pipe 3): 0.4085 * 5.2 / 0.93² ft/s.
             var first = All("ZALBENEX_SPRINKLER_LATERAL_PIPE").Single(id => Get(id, o => ((Curve)o).StartPoint.X) == 0);
             Assert.Equal(0.4085 * 5.2 / (0.93 * 0.93), (double)Xd(first, HYDRO)[0], 2);
+            // Each head keeps the pressure computed at the end of the lateral that feeds it.
+            Assert.Equal(All("ZALBENEX_SPRINKLER_LATERAL_PIPE").OrderBy(id => Get(id, o => ((Curve)o).StartPoint.X)).Select(id => Xd(id, HYDRO)[3]),
+                All("ZALBENEX_SPRINKLER").OrderBy(id => Get(id, o => ((BlockReference)o).Position.X)).Select(id => Xd(id, "ZALBENEX_SPRINKLERNODE")[1]));
         }
 
         [Fact]
@@ -104,7 +107,7 @@ namespace ZALBENEX.Tests
         }
 
         [Fact]
-        public void Sizing_and_evaluating_refuse_a_valve_with_two_laterals_on_it()
+        public void Sizing_and_evaluating_refuse_a_valve_with_two_laterals_on_it_or_two_heads_on_one_node()
         {
             Cad.NewDrawing();
             var valve = Zone(3);
@@ -116,6 +119,11 @@ namespace ZALBENEX.Tests
             Assert.Equal(10, Get(second, o => ((Entity)o).ColorIndex));
             Assert.Equal(0.0, (double)Xd(valve, RCV)[1]);
             Assert.Empty(All(DESIGNATOR));
+
+            Cad.NewDrawing();
+            Zone(3);
+            SetXData(Cad.AddBlockReference("IR-S12F", 40, 0), "ZALBENEX_SPRINKLER", Text("Generic_Spray_12F_30"));
+            Assert.Contains("Duplicate sprinkler found, zone network invalid!", Cad.Run("IR_EvaluateValves", "0,0", ""));
         }
 
         [Fact]

@@ -240,7 +240,7 @@ namespace ZALBENEX.Hydraulic
                 // Flow starts as the demand already pushed into this node by the links downstream
                 // of it. A matching sprinkler adds its own flow on top.
                 link.Flow = link.DownstreamNode.Demand;
-                foreach (Sprinkler sprink in sprinklers)
+                foreach (Sprinkler sprink in sprinklers.ToList())
                 {
                     // Does sprinkler lie on the downstream node of linK?
                     if (sprink.Position.DistanceTo(link.DownstreamNode.Position) < fuzz)
@@ -270,10 +270,10 @@ namespace ZALBENEX.Hydraulic
                         this.SourceLink.UpstreamNode.Pressure = sprink.Pressure;
                         this.RCV.RequiredPressure = sprink.Pressure;
                         Utility.WriteValveIDXdata(sprink.ObjID, ValveHandle);
-                        // Removing the sprinkler while enumerating is only possible because the
-                        // break on the next line leaves the foreach before it advances again.
+                        // The sprinkler is removed from the list while a copy is enumerated, and
+                        // the scan goes on so a second sprinkler on the same node is caught.
                         sprinklers.Remove(sprink);
-                        break;
+                        continue;
                     }
                 }
                 // add link flow to upstream node
@@ -565,6 +565,7 @@ namespace ZALBENEX.Hydraulic
                         if (!resultRoute1)
                         {
                             link.Pipe.InheritProperties(temp);
+                            link.CalculateHazenLoss();
                             break;
                         }
                         Active.WriteMessage("\nLink Aggressively downsized: " + link.ToString());
@@ -622,7 +623,9 @@ namespace ZALBENEX.Hydraulic
                     }
                     foreach (SprinklerNode nd in Nodes)
                     {
-                        AutodeskUtility.XData.WriteXData(nd.SprinkID, nd.SaveTypedValueList());
+                        SprinklerLink sprinkLink = Links.FirstOrDefault(l => l.DownStreamSprinkID == nd.SprinkID);
+                        SprinklerNode node = sprinkLink != null ? new SprinklerNode(new Sprinkler(nd.SprinkID), sprinkLink.DownstreamNode) : nd;
+                        AutodeskUtility.XData.WriteXData(nd.SprinkID, node.SaveTypedValueList());
                     }
                     trans.Commit();
                 }
@@ -649,7 +652,7 @@ namespace ZALBENEX.Hydraulic
                         Pipe previousPipe = link.Pipe;
 
 
-                        foreach (HydraulicLink subsequentLink in route)
+                        foreach (HydraulicLink subsequentLink in route.Skip(1))
                         {
                             // skip Downstream Pipe if same pipe size, if laterals just created then labels will be different
                             // not labelling every changing diameter, like a reducer for a big pipe
