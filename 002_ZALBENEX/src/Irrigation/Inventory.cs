@@ -52,7 +52,7 @@ namespace ZALBENEX.Irrigation
                         Polyline polyline = lt.GetObject(id, OpenMode.ForRead) as Polyline;
                         if (polyline != null)
                         {
-                            ControlWire.Add(polyline);
+                            ControlWire.Add(polyline.Clone() as Polyline);
                         }
                         lt.Commit();
                         // Skips the pipe and device checks below; an id tagged as control wire
