@@ -144,8 +144,9 @@ namespace ZALBENEX.Tests
         {
             Cad.NewDrawing();
             var valve = Zone(1);   // 1/4" tubing, far too small
+            Cad.Run("IR_InsertDripValve", "0,-50", "");   // a valve with no laterals, picked first, is passed over
 
-            Cad.Run("IR_EvaluateValves", "0,0", "");
+            Cad.Run("IR_EvaluateValves", "0,-50", "0,0", "");
 
             Assert.Equal(5.2, (double)Xd(valve, RCV)[1], 6);
             var pipes = All("ZALBENEX_SPRINKLER_LATERAL_PIPE");

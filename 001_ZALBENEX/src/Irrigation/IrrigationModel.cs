@@ -173,12 +173,11 @@ namespace ZALBENEX.Irrigation
 
                     ZoneNetwork network = new ZoneNetwork(lateralPipes, allSprinklers, valve);
 
-                    // Returning here leaves the transaction uncommitted, so hydraulics already
-                    // calculated for earlier valves in this selection are discarded along with
-                    // this one.
+                    // A valve with an empty or invalid network is skipped, and the loop moves on
+                    // to the next selected valve.
                     if (network.Links.Count == 0 || !network.IsValid)
                     {
-                        return;
+                        continue;
                     }
 
                     network.CalculateHydraulics(true);

@@ -161,12 +161,11 @@ namespace ZALBENEX.Irrigation
 
                     ZoneNetwork network = new ZoneNetwork(laterals, sprinklers, v);
 
-                    // Returning here leaves the loop before Commit, so the transaction is disposed
-                    // uncommitted. Hydraulic results from valves handled earlier in this run are
-                    // then discarded along with this one.
+                    // A valve with an empty or invalid network is skipped, and the loop moves on
+                    // to the next selected valve.
                     if (network.Links.Count == 0 || !network.IsValid)
                     {
-                        return;
+                        continue;
                     }
 
                     network.CalculateHydraulics(true);                   
