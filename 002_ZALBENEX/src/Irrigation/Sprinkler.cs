@@ -134,9 +134,8 @@ namespace ZALBENEX.Irrigation
                     Position = br.Position;
                     Blockname = br.BlockName;
                     ObjID = id;
-                    // Goes through the property setter, so constructing a sprinkler rewrites its
-                    // xdata.
-                    WeightedArea = AutodeskUtility.XData.ReadFloat(id, AutodeskUtility.ZALBENEX_AppName.SPRINKLER);
+                    // Assigns the backing field so that loading does not write xdata back.
+                    _weightedArea = AutodeskUtility.XData.ReadFloat(id, AutodeskUtility.ZALBENEX_AppName.SPRINKLER);
                     ID = AutodeskUtility.XData.ReadString(id, AutodeskUtility.ZALBENEX_AppName.SPRINKLER);
 
                     // fastest
