@@ -173,25 +173,26 @@ namespace ZALBENEX.Jigs
             else
             {
                 var jpo = new JigPromptAngleOptions("\n Rotation:");
-                // The rotation rubber band is anchored at the block's insertion point.
-                jpo.BasePoint = br.Position;
+                // The entities are built around the origin, so the base point is the picked point.
+                jpo.BasePoint = LastPoint;
                 jpo.UseBasePoint = true;
                 jpo.DefaultValue = _BlockRotation;
 
                 var prd = prompts.AcquireAngle(jpo);
 
-                // Differences under 2 report no change, and this check runs before the status
+                // An unchanged angle reports no change, and this check runs before the status
                 // check.
-                if (prd.Value - _BlockRotation < 2)
+                if (prd.Value == _BlockRotation)
                 {
                     return SamplerStatus.NoChange;
                 }
 
-                // Only an accepted angle updates _BlockRotation; the preview block itself keeps
-                // the rotation it was created with.
+                // Only an accepted angle updates _BlockRotation and the preview block.
                 if (prd.Status == PromptStatus.OK)
                 {
                     _BlockRotation = prd.Value;
+                    if (br != null)
+                        br.Rotation = _BlockRotation;
                 }
             }
 

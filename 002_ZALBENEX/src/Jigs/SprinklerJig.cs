@@ -178,21 +178,21 @@ namespace ZALBENEX.Jigs
             {
                 JigPromptAngleOptions jigRotationOpts = new JigPromptAngleOptions(
                 "\n Rotation:");
-                // br is set only when the block definition was found, so this line needs a block
-                // that exists.
-                jigRotationOpts.BasePoint = br.Position;
+                // The entities are built around the origin, so the base point is the picked point.
+                jigRotationOpts.BasePoint = LastPoint;
                 jigRotationOpts.UseBasePoint = true;
                 jigRotationOpts.DefaultValue = _BlockRotation;
                 PromptDoubleResult rotation_result = prompts.AcquireAngle(jigRotationOpts);
-                // NoChange is returned before Status is checked, and only when the new angle minus
-                // the old one is under 2, in the angle units the prompt returns. A drop of any
-                // size also counts as under 2.
-                if (rotation_result.Value - _BlockRotation < 2)
+                // NoChange is returned before Status is checked, and only when the new angle equals
+                // the old one.
+                if (rotation_result.Value == _BlockRotation)
                     return (SamplerStatus.NoChange);
 
                 if (rotation_result.Status == Bricscad.EditorInput.PromptStatus.OK)
                 {
                     _BlockRotation = rotation_result.Value;
+                    if (br != null)
+                        br.Rotation = _BlockRotation;
                 }
 
 
@@ -212,7 +212,7 @@ namespace ZALBENEX.Jigs
         /// Every entity is built around the origin; one displacement to LastPoint moves the whole
         /// preview to the cursor, so the entities are never edited while dragging. Rotation is not
         /// part of this transform and only reaches the preview through br.Rotation, set when the
-        /// entities are built.
+        /// entities are built and when a new angle is sampled.
         /// </summary>
         protected override bool WorldDraw(Teigha.GraphicsInterface.WorldDraw draw)
         {
