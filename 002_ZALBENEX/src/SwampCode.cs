@@ -50,9 +50,11 @@ namespace ZALBENEX
                 // set the line to ByLayer to make this proper leader
                 leader.Linetype = "ByLayer";
                 leader.TextAlignmentType = TextAlignmentType.CenterAlignment;
-                // Returns ObjectId.Null when no style named "TEST" exists, so the leader is given
-                // a null style id in that case.
-                leader.MLeaderStyle = SwampCode.GetMLeaderStyleID("TEST");
+                // Returns ObjectId.Null when no style named "TEST" exists, so the leader keeps
+                // its default style in that case.
+                ObjectId styleId = SwampCode.GetMLeaderStyleID("TEST");
+                if (!styleId.IsNull)
+                    leader.MLeaderStyle = styleId;
                 leader.ContentType = ContentType.MTextContent;
                 // add a new leader line, this returns a leader index
                 int leaderIndex = leader.AddLeader();
