@@ -57,8 +57,12 @@ namespace ZALBENEX
                 string ext = ".tsv";
                 ZALBENEX.Irrigation.Inventory inv = new ZALBENEX.Irrigation.Inventory(psr.Value.GetObjectIds());
                 // Document.Name is a full path for a saved drawing; an unsaved drawing gives no
-                // real folder to write into.
+                // real folder, so the Documents folder is used instead.
                 string folderName = System.IO.Path.GetDirectoryName(Active.Document.Name);
+                if (string.IsNullOrEmpty(folderName))
+                {
+                    folderName = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+                }
                 // Each run overwrites the same quantities.tsv in that folder.
                 string fileName = folderName + @"\quantities" + ext;
 
@@ -220,7 +224,8 @@ namespace ZALBENEX
             Matrix3d ucs = ed.CurrentUserCoordinateSystem;
 
             object osmodeOld = Bricscad.ApplicationServices.Application.GetSystemVariable("osmode");
-            // OSNAP is forced to 512 for the point pick and restored in the finally block below.
+            // OSNAP is forced to 512 for the point pick and restored before any early return or in
+            // the finally block below.
             Bricscad.ApplicationServices.Application.SetSystemVariable("osmode", 512);
 
             double textSize = (double)Bricscad.ApplicationServices.Application.GetSystemVariable("dimtxt");
@@ -233,6 +238,7 @@ namespace ZALBENEX
             if (res.Status != Bricscad.EditorInput.PromptStatus.OK)
             {
                 ed.WriteMessage("\nwrong point specification!");
+                Bricscad.ApplicationServices.Application.SetSystemVariable("osmode", osmodeOld);
                 return;
             }
             Point3d pt = res.Value;
@@ -257,11 +263,13 @@ namespace ZALBENEX
             if (pr.Status != Bricscad.EditorInput.PromptStatus.OK)
             {
                 ed.WriteMessage("\nWrong selection!");
+                Bricscad.ApplicationServices.Application.SetSystemVariable("osmode", osmodeOld);
                 return;
             }
             if (pr.Value.Count == 0)
             {
                 ed.WriteMessage("\nNothing selected!");
+                Bricscad.ApplicationServices.Application.SetSystemVariable("osmode", osmodeOld);
                 return;
             }
 
@@ -325,8 +333,8 @@ namespace ZALBENEX
                             normal = pl.GetFirstDerivative(ptStart).GetPerpendicularVector();
                             // Tick lines are 8 text heights long and labels sit at 5, both
                             // measured along the polyline's perpendicular.
-                            ptEnd = (ptStart + normal * txtSize * 8.0).TransformBy(ucs);
-                            ptText = (ptStart + normal * txtSize * 5).TransformBy(ucs);
+                            ptEnd = (ptStart + normal * txtSize * 8.0);
+                            ptText = (ptStart + normal * txtSize * 5);
                             l = new Line(ptStart, ptEnd);
                             btr.AppendEntity(l);
                             tr.AddNewlyCreatedDBObject(l, true);
@@ -342,7 +350,7 @@ namespace ZALBENEX
                             t.AlignmentPoint = ptText;
                             // Turns the label by half a turn from the tick line's own angle.
                             angle = l.Angle + Math.PI;
-                            if (angle > (Math.PI / 2.0) || angle < (3 * Math.PI / 2.0))
+                            if (angle > (Math.PI / 2.0) && angle < (3 * Math.PI / 2.0))
                             {
                                 angle = angle + Math.PI;
                             }
@@ -360,8 +368,8 @@ namespace ZALBENEX
                         // even when it lands on a whole step.
                         ptStart = pl.EndPoint;
                         normal = pl.GetFirstDerivative(ptStart).GetPerpendicularVector();
-                        ptEnd = (ptStart + normal * txtSize* 8.0).TransformBy(ucs);
-                        ptText = (ptStart + normal * txtSize * 5).TransformBy(ucs);
+                        ptEnd = (ptStart + normal * txtSize* 8.0);
+                        ptText = (ptStart + normal * txtSize * 5);
                         l = new Line(ptStart, ptEnd);
                         btr.AppendEntity(l);
                         tr.AddNewlyCreatedDBObject(l, true);
@@ -375,7 +383,7 @@ namespace ZALBENEX
                         t.VerticalMode = TextVerticalMode.TextBase;
                         t.AlignmentPoint = ptText;
                         angle = l.Angle + Math.PI;
-                        if (angle > (Math.PI / 2.0) || angle < (3 * Math.PI / 2.0))
+                        if (angle > (Math.PI / 2.0) && angle < (3 * Math.PI / 2.0))
                         {
                             angle = angle + Math.PI;
                         }
@@ -391,15 +399,15 @@ namespace ZALBENEX
                     {
 
 
-                        // The reverse branch draws the same station values, in descending order;
-                        // the labels still count from the polyline's start.
+                        // The reverse branch measures the stations from the polyline's end, in
+                        // descending order.
                         j = numS;
                         for (; j >= 0; j--)
                         {
-                            ptStart = pl.GetPointAtDist(step * j);
+                            ptStart = pl.GetPointAtDist(len - step * j);
                             normal = pl.GetFirstDerivative(ptStart).GetPerpendicularVector();
-                            ptEnd = (ptStart + normal * txtSize * 8.0).TransformBy(ucs);
-                            ptText = (ptStart + normal * txtSize * 5).TransformBy(ucs);
+                            ptEnd = (ptStart + normal * txtSize * 8.0);
+                            ptText = (ptStart + normal * txtSize * 5);
                             l = new Line(ptStart, ptEnd);
                             btr.AppendEntity(l);
                             tr.AddNewlyCreatedDBObject(l, true);
@@ -415,7 +423,7 @@ namespace ZALBENEX
 
                             t.AlignmentPoint = ptText;
                             angle = l.Angle + Math.PI;
-                            if (angle > (Math.PI / 2.0) || angle < (3 * Math.PI / 2.0))
+                            if (angle > (Math.PI / 2.0) && angle < (3 * Math.PI / 2.0))
                             {
                                 angle = angle + Math.PI;
                             }
@@ -429,10 +437,10 @@ namespace ZALBENEX
 
 
 
-                        ptStart = pl.EndPoint;
+                        ptStart = pl.StartPoint;
                         normal = pl.GetFirstDerivative(ptStart).GetPerpendicularVector();
-                        ptEnd = (ptStart + normal * txtSize * 8.0).TransformBy(ucs);
-                        ptText = (ptStart + normal * txtSize * 5).TransformBy(ucs);
+                        ptEnd = (ptStart + normal * txtSize * 8.0);
+                        ptText = (ptStart + normal * txtSize * 5);
                         l = new Line(ptStart, ptEnd);
                         btr.AppendEntity(l);
                         tr.AddNewlyCreatedDBObject(l, true);
@@ -447,7 +455,7 @@ namespace ZALBENEX
 
                         t.AlignmentPoint = ptText;
                         angle = l.Angle + Math.PI;
-                        if (angle > (Math.PI / 2.0) || angle < (3 * Math.PI / 2.0))
+                        if (angle > (Math.PI / 2.0) && angle < (3 * Math.PI / 2.0))
                         {
                             angle = angle + Math.PI;
                         }
@@ -627,15 +635,27 @@ namespace ZALBENEX
 
                         mate = FindCoincidentalMateAt(tol, toCheck, cPipe.EndPoint);
 
+                        if (mate != null)
+                        {
+                            ObjectId id = cPipe.ObjID;
+
+                            if (cPipe.MergeWith(mate))
+                            {
+                                deleteCollection.Add(id);
+                                checkConnected.Add(cPipe);
+                                noMerge = true;
+                            }
+                        }
                     }
                 }
 
 
                 pipes = checkConnected;
+                checkConnected = new List<Pipe>();
 
                 i++;
 
-            } while ((!noMerge) && (i < 1000));
+            } while ((noMerge) && (i < 1000));
         }
 
         private static Pipe CanMerge(Pipe chkPipe, List<Pipe> pipes, Point3dCollection breakPoints)

@@ -393,10 +393,15 @@ namespace ZALBENEX.Tests
 
             Assert.Equal(new[] { "0.00", "50.00", "100.00", "120.00" }, Entities<DBText>().Select(t => t.TextString));
             Assert.Equal(new[] { 0.0, 50, 100, 120 }, Entities<Line>().Select(l => l.StartPoint.X));
-            // Picked near the far end, the labels are made from the end back.
+            // Picked near the far end, the stations are measured from the end back.
             Cad.AddPolyline(null, false, 0, 100, 120, 100);
             Cad.Run("measp", "119,100");
             Assert.Equal(new[] { "100.00", "50.00", "0.00", "120.00" }, Entities<DBText>().Skip(4).Select(t => t.TextString));
+            Assert.Equal(new[] { 20.0, 70, 120, 0 }, Entities<Line>().Skip(4).Select(l => l.StartPoint.X));
+            // A label reads left to right: on a polyline rising at 45 degrees it turns to 315.
+            Cad.AddPolyline(null, false, 200, 0, 300, 100);
+            Cad.Run("measp", "201,1");
+            Assert.Equal(1.75 * System.Math.PI, Entities<DBText>().ElementAt(8).Rotation, 9);
             Assert.Contains("Wrong selection!", Cad.Run("measp", "60,60"));
         }
 
