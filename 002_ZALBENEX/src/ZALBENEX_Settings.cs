@@ -576,7 +576,11 @@ namespace ZALBENEX
             // before ReadDwgFile can load an external file.
             using (Database db = new Database(false, true))
             {
-                db.ReadDwgFile(ZALBENEX_Application.CustomDWGPath, FileOpenMode.OpenForReadAndReadShare, true, "");
+                try
+                {
+                    db.ReadDwgFile(ZALBENEX_Application.CustomDWGPath, FileOpenMode.OpenForReadAndReadShare, true, "");
+                }
+                catch (System.Exception) { }
                 string v = ReadSettingValueFromSideDbNod(db, ZALBENEX_SETTINGS, settingName);
                 // ReadSettingValueFromSideDbNod returns "" both when the key is missing and on any
                 // exception, so either case moves on to the next source.
@@ -614,8 +618,8 @@ namespace ZALBENEX
 
         /// <summary>
         /// This follows the same drawing, registry, default order as GetStringSetting. A registry
-        /// hit is stored as DxfCode.Real, while SetDoubleSetting stores text, so the stored type
-        /// depends on how the value first got into the drawing.
+        /// hit is stored as DxfCode.Real, as SetDoubleSetting also does, though drawings saved
+        /// earlier may still hold the value as text.
         /// </summary>
         public static double GetDoubleSetting(string settingName, double defaultValue = -99)
         {
@@ -652,9 +656,9 @@ namespace ZALBENEX
 
         public static void SetDoubleSetting(string settingName, double value, bool regSave = false)
         {
-            // The value is stored as culture-formatted text, not as DxfCode.Real. GetDoubleSetting
-            // parses it back with the same culture.
-            ResultBuffer values = new ResultBuffer(new TypedValue((int)DxfCode.Text, value.ToString()));
+            // The value is stored as DxfCode.Real, so the stored number does not depend on the
+            // culture. GetDoubleSetting reads both the Real and Text forms.
+            ResultBuffer values = new ResultBuffer(new TypedValue((int)DxfCode.Real, value));
             Active.AddXrecordToNamedDictionary(ZALBENEX_SETTINGS, settingName, values);
             // The registry copy is a string, which matches the ToString/Parse path the getter
             // uses.
@@ -762,10 +766,10 @@ namespace ZALBENEX
                 {
                     // The result is discarded, so text that fails this check is still saved.
                     Utililty.IsValidSymbolName(sTmp);
+                    sTmp = IrrigationLayerPrefix + sTmp;
                 }
-                // The text is saved as typed. ReadControlSetting strips the prefix length from
-                // LayerName values, so the text must include the prefix for a read-then-save round
-                // trip to keep the name.
+                // ReadControlSetting strips the prefix length from LayerName values, so the prefix
+                // is added back above for a read-then-save round trip to keep the name.
                 SetStringSetting(t.Tag.ToString(), sTmp);
             }
             if (c.GetType() == typeof(System.Windows.Forms.CheckBox) && c.Tag.ToString().Length > 0)
@@ -827,20 +831,23 @@ namespace ZALBENEX
             {
                 ComboBox t = (ComboBox)c;
                 int index;
-                // The current text must parse as an integer, or the stored setting is never read
-                // and the selection stays unchanged.
-                if (int.TryParse(t.Text, out index))
+                // Text that parses as an integer is used as the default index; otherwise the
+                // current selection is the default.
+                if (!int.TryParse(t.Text, out index))
+                {
+                    index = t.SelectedIndex;
+                }
                 {
                     int iTmp = GetIntSetting(t.Tag.ToString(), index);
-                    // A negative stored value, such as -1 for no selection, keeps the index parsed
-                    // from the text.
+                    // A negative stored value, such as -1 for no selection, keeps the default
+                    // index.
                     if (iTmp >= 0)
                     {
                         index = iTmp;
                     }
-                    // Only indexes below Count - 1 are applied, so the last item is never selected
-                    // from a stored value and the previous selection stays.
-                    if (index < t.Items.Count - 1 && t.Items.Count > 0)
+                    // Only indexes below Count are applied; a larger one keeps the previous
+                    // selection.
+                    if (index < t.Items.Count && t.Items.Count > 0)
                     {
                         if (index >= 0)
                         {
