@@ -71,6 +71,7 @@ namespace ZALBENEX
                 picture.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
+                memoryStream.Position = 0;
                 bitmapImage.StreamSource = (Stream)memoryStream;
                 bitmapImage.EndInit();
                 return bitmapImage;
@@ -90,6 +91,7 @@ namespace ZALBENEX
                 picture.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
+                memoryStream.Position = 0;
                 bitmapImage.StreamSource = (Stream)memoryStream;
                 bitmapImage.DecodePixelHeight = height;
                 bitmapImage.DecodePixelWidth = width;
