@@ -72,7 +72,7 @@ namespace ZALBENEX
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
                 memoryStream.Position = 0;
-                bitmapImage.StreamSource = (Stream)memoryStream;
+                bitmapImage.StreamSource = memoryStream;
                 bitmapImage.EndInit();
                 return bitmapImage;
             }
@@ -92,7 +92,7 @@ namespace ZALBENEX
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
                 memoryStream.Position = 0;
-                bitmapImage.StreamSource = (Stream)memoryStream;
+                bitmapImage.StreamSource = memoryStream;
                 bitmapImage.DecodePixelHeight = height;
                 bitmapImage.DecodePixelWidth = width;
                 bitmapImage.EndInit();
