@@ -22,18 +22,18 @@ namespace ZALBENEX.Irrigation
         {
             //          ID	Material	ID	OD	Vendor Spec	    Roughness
 
-            string[] hat = textline.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] fields = textline.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
             ID = -1;
             // A line whose first field holds no digit, such as a header, leaves ID at -1 and the
             // other fields unset.
-            if (Regex.IsMatch(hat[0], @"\d"))
+            if (Regex.IsMatch(fields[0], @"\d"))
             {
-                ID = int.Parse(hat[0]);
-                PipeClass = hat[1];
-                InnerDiameter = double.Parse(hat[2]);
-                OuterDiameter = double.Parse(hat[3]);
-                NominalSize = hat[4];
-                Roughness = double.Parse(hat[5]);
+                ID = int.Parse(fields[0]);
+                PipeClass = fields[1];
+                InnerDiameter = double.Parse(fields[2]);
+                OuterDiameter = double.Parse(fields[3]);
+                NominalSize = fields[4];
+                Roughness = double.Parse(fields[5]);
             }
         }
 
