@@ -595,13 +595,13 @@ namespace ZALBENEX
             // other as coincident.
             Tolerance tol = new Tolerance(0.0, 1000.0);
 
-            bool noMerge;
+            bool merged;
             
             int i = 1;
             do
             {
                 
-                noMerge = false;
+                merged = false;
                 foreach (Pipe cPipe in pipes)
                 {
                     // Removing the current pipe first stops it from being matched with itself.
@@ -622,7 +622,7 @@ namespace ZALBENEX
                         {
                             deleteCollection.Add(id);
                             checkConnected.Add(cPipe);
-                            noMerge = true;
+                            merged = true;
                         }
                     }
 
@@ -643,7 +643,7 @@ namespace ZALBENEX
                             {
                                 deleteCollection.Add(id);
                                 checkConnected.Add(cPipe);
-                                noMerge = true;
+                                merged = true;
                             }
                         }
                     }
@@ -655,7 +655,7 @@ namespace ZALBENEX
 
                 i++;
 
-            } while ((noMerge) && (i < 1000));
+            } while ((merged) && (i < 1000));
         }
 
         private static Pipe CanMerge(Pipe chkPipe, List<Pipe> pipes, Point3dCollection breakPoints)
