@@ -99,9 +99,9 @@ namespace ZALBENEX.Factories
 
         public static Dictionary<string, SprinklerDefinition> DWGSprinklers()
         {
-            var retunList = new Dictionary<string, SprinklerDefinition>();
+            var returnList = new Dictionary<string, SprinklerDefinition>();
             if (Active.Document == null)
-                return retunList;  //could be just opening
+                return returnList;  //could be just opening
             using (LockedTransaction lt = Active.Document.TransactionManager.StartLockedTransaction())
             {
 
@@ -122,9 +122,9 @@ namespace ZALBENEX.Factories
                         var d = new SprinklerDefinition(valueList);
                         // A duplicate ID in a full record falls through to the block-name handling
                         // below.
-                        if (!retunList.ContainsKey(d.ID))
+                        if (!returnList.ContainsKey(d.ID))
                         {
-                            retunList.Add(d.ID, d);
+                            returnList.Add(d.ID, d);
                             continue;
                         }
                     }
@@ -140,13 +140,13 @@ namespace ZALBENEX.Factories
                             d.BlockName = blockName;
                             // The catalogue object itself has its BlockName changed, so that
                             // change is seen by every other holder of that definition.
-                            retunList.Add(name,d);
+                            returnList.Add(name,d);
                         }
                     }
                 }
                 lt.Commit();
             }
-            return retunList;
+            return returnList;
         }
 
         public static SprinklerDefinition FindSprinklerDefinition(string id)
