@@ -624,12 +624,10 @@ namespace ZALBENEX.Hydraulic
                         }
                         if (groupIDs.Count > 1) Utililty.CreateAnonymousGroup(groupIDs, "ZALBENEX_LAT");
                     }
-                    foreach (var node in Nodes)
+                    foreach (var link in Links.Where(ln => ln.DownStreamSprinkID != ObjectId.Null))
                     {
-                        var sprinkLink = Links.FirstOrDefault(ln => ln.DownStreamSprinkID == node.SprinkID);
-                        if (sprinkLink == null) continue;
-                        SprinklerNode sprinkNode = new SprinklerNode(new Sprinkler(node.SprinkID), sprinkLink.DownstreamNode);
-                        XData.WriteXData(node.SprinkID, sprinkNode.SaveTypedValueList());
+                        SprinklerNode sprinkNode = new SprinklerNode(new Sprinkler(link.DownStreamSprinkID), link.DownstreamNode);
+                        XData.WriteXData(link.DownStreamSprinkID, sprinkNode.SaveTypedValueList());
                     }
                     tr.Commit();
                 }

@@ -621,11 +621,10 @@ namespace ZALBENEX.Hydraulic
 
                         }
                     }
-                    foreach (SprinklerNode nd in Nodes)
+                    foreach (SprinklerLink link in Links.Where(l => l.DownStreamSprinkID != ObjectId.Null))
                     {
-                        SprinklerLink sprinkLink = Links.FirstOrDefault(l => l.DownStreamSprinkID == nd.SprinkID);
-                        SprinklerNode node = sprinkLink != null ? new SprinklerNode(new Sprinkler(nd.SprinkID), sprinkLink.DownstreamNode) : nd;
-                        AutodeskUtility.XData.WriteXData(nd.SprinkID, node.SaveTypedValueList());
+                        SprinklerNode node = new SprinklerNode(new Sprinkler(link.DownStreamSprinkID), link.DownstreamNode);
+                        AutodeskUtility.XData.WriteXData(link.DownStreamSprinkID, node.SaveTypedValueList());
                     }
                     trans.Commit();
                 }
