@@ -459,22 +459,16 @@ namespace ZALBENEX {
                     if (!breakPoints.Contains(testP.StartPoint, tol)) {
                         //check if we are the child to another pipe
                         var coincidental = FindCoincidentalMateAt(tol, testPipes, testP.StartPoint);
+                        // With no mate at the start, the end is tried.
+                        if (coincidental == null && !breakPoints.Contains(testP.EndPoint, tol)) {
+                           coincidental = FindCoincidentalMateAt(tol, testPipes, testP.EndPoint);
+                        }
                         if (coincidental!=null) {
                            var keeperId= testP.ObjID;
                             if (testP.MergeWith(coincidental)) {
                                 healCollection.Add(keeperId);
                                 killPipes.Add(testP);
                                 redo = true;
-                            }
-                        } else if(!breakPoints.Contains(testP.EndPoint, tol)){
-                           coincidental = FindCoincidentalMateAt(tol, testPipes, testP.EndPoint);
-                            if (coincidental != null) {
-                                var keeperId = testP.ObjID;
-                                if (testP.MergeWith(coincidental)) {
-                                    healCollection.Add(keeperId);
-                                    killPipes.Add(testP);
-                                    redo = true;
-                                }
                             }
                         }
                     }

@@ -614,6 +614,17 @@ namespace ZALBENEX
 
                     Pipe mate = FindCoincidentalMateAt(tol, toCheck, cPipe.StartPoint);                    
 
+                    // With no mate at the start, the end is tried.
+                    if (mate == null)
+                    {
+                        if (breakPoints.Contains(cPipe.EndPoint, tol))
+                        {
+                            continue;
+                        }
+
+                        mate = FindCoincidentalMateAt(tol, toCheck, cPipe.EndPoint);
+                    }
+
                     if (mate != null)
                     {
                         ObjectId id = cPipe.ObjID;
@@ -623,28 +634,6 @@ namespace ZALBENEX
                             deleteCollection.Add(id);
                             checkConnected.Add(cPipe);
                             merged = true;
-                        }
-                    }
-
-                    else
-                    {
-                        if (breakPoints.Contains(cPipe.EndPoint, tol))
-                        {
-                            continue;
-                        }
-
-                        mate = FindCoincidentalMateAt(tol, toCheck, cPipe.EndPoint);
-
-                        if (mate != null)
-                        {
-                            ObjectId id = cPipe.ObjID;
-
-                            if (cPipe.MergeWith(mate))
-                            {
-                                deleteCollection.Add(id);
-                                checkConnected.Add(cPipe);
-                                merged = true;
-                            }
                         }
                     }
                 }
