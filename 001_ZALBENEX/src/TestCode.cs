@@ -141,8 +141,6 @@ namespace ZALBENEX {
             Database acCurDb = Active.Database;
             var ed = Active.Editor;
 
-            Matrix3d mat = ed.CurrentUserCoordinateSystem;
-
             // Object snap is saved here and put back in the finally block. The mode value 512 is
             // passed as it stands.
             object osmode = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("osmode");
@@ -244,8 +242,8 @@ namespace ZALBENEX {
 
 
                             //calculate the endpoint of the tic
-                            p3 = (p + vnorm*dimension*8).TransformBy(mat);
-                            textPos = (p + vnorm*dimension*5).TransformBy(mat);
+                            p3 = (p + vnorm*dimension*8);
+                            textPos = (p + vnorm*dimension*5);
 
                             //create and add our Tic
                             tline = new Line(p, p3);
@@ -279,8 +277,8 @@ namespace ZALBENEX {
                         //system rounds the points from the array input is a rare chance but we add an additional tic here to be sure
                         p = pline.EndPoint;
                         vnorm = pline.GetFirstDerivative(p).GetPerpendicularVector();
-                        p3 = (p + vnorm*dimension*8).TransformBy(mat);
-                        textPos = (p + vnorm*dimension*5).TransformBy(mat);
+                        p3 = (p + vnorm*dimension*8);
+                        textPos = (p + vnorm*dimension*5);
                         tline = new Line(pline.EndPoint, p3);
                         curSpace.AppendEntity(tline);
                         t.AddNewlyCreatedDBObject(tline, true);
@@ -307,8 +305,8 @@ namespace ZALBENEX {
 
 
                             //calculate the endpoint of the tic
-                            p3 = (p + vnorm*dimension*8).TransformBy(mat);
-                            textPos = (p + vnorm*dimension*5).TransformBy(mat);
+                            p3 = (p + vnorm*dimension*8);
+                            textPos = (p + vnorm*dimension*5);
 
                             //create and add our Tic
                             tline = new Line(p, p3);
@@ -344,8 +342,8 @@ namespace ZALBENEX {
                         //system rounds the points from the array input is a rare chance but we add an additional tic here to be sure
                         p = pline.StartPoint;
                         vnorm = pline.GetFirstDerivative(p).GetPerpendicularVector();
-                        p3 = (p + vnorm*dimension*8).TransformBy(mat);
-                        textPos = (p + vnorm*dimension*5).TransformBy(mat);
+                        p3 = (p + vnorm*dimension*8);
+                        textPos = (p + vnorm*dimension*5);
                         tline = new Line(pline.StartPoint, p3);
                         curSpace.AppendEntity(tline);
                         t.AddNewlyCreatedDBObject(tline, true);

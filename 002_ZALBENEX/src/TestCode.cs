@@ -221,8 +221,6 @@ namespace ZALBENEX
             Database db = Active.Database;
             Editor ed = Active.Editor;
 
-            Matrix3d ucs = ed.CurrentUserCoordinateSystem;
-
             object osmodeOld = Bricscad.ApplicationServices.Application.GetSystemVariable("osmode");
             // OSNAP is forced to 512 for the point pick and restored before any early return or in
             // the finally block below.
