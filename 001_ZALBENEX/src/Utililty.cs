@@ -799,7 +799,7 @@ namespace ZALBENEX
             DBObject dbObj = null;
             using (LockedTransaction tr = Active.Document.TransactionManager.StartLockedTransaction())
             {
-                dbObj = tr.GetObject(id, OpenMode.ForRead, true);
+                dbObj = (DBObject)tr.GetObject(id, OpenMode.ForRead, true).Clone();
                 tr.Commit();
             }
             return dbObj;

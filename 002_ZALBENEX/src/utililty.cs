@@ -720,7 +720,7 @@ namespace ZALBENEX
             DBObject dbObject = (DBObject)null;
             using (LockedTransaction lockedTransaction = Active.Document.TransactionManager.StartLockedTransaction())
             {
-                dbObject = lockedTransaction.GetObject(id, OpenMode.ForRead, true);
+                dbObject = (DBObject)lockedTransaction.GetObject(id, OpenMode.ForRead, true).Clone();
                 lockedTransaction.Commit();
             }
             return dbObject;
