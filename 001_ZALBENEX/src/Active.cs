@@ -373,6 +373,7 @@ namespace ZALBENEX
                     nod.SetAt(dictionaryName, dictEntry);
                     tr.AddNewlyCreatedDBObject(dictEntry, true);
                 }
+                dictEntry = (DBDictionary)dictEntry.Clone();
                 tr.Commit();
                 return dictEntry;
             }

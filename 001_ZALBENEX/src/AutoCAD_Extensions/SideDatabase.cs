@@ -51,11 +51,12 @@ namespace ZALBENEX.AutoCAD_Extensions
                     transaction.AddNewlyCreatedDBObject(dictionary, true);
                 }
 
+                // A copy is returned, so its entries can still be read after the transaction
+                // ends; a caller that changes the dictionary reopens it in its own transaction.
+                dictionary = (DBDictionary)dictionary.Clone();
                 transaction.Commit();
             }
 
-            // The object returned here was opened in a transaction that has already ended, so
-            // callers should keep only its ObjectId and reopen it in their own transaction.
             return dictionary;
         }
 

@@ -23,6 +23,7 @@ namespace ZALBENEX.AutoCAD_Extensions {
                     nod.SetAt(dictionaryName, resultantDictionary);
                     trans.AddNewlyCreatedDBObject(resultantDictionary, true);
                 }
+                resultantDictionary = (DBDictionary)resultantDictionary.Clone();
                 trans.Commit();
             }
             return resultantDictionary;
