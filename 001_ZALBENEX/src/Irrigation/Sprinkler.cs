@@ -217,7 +217,7 @@ namespace ZALBENEX.Irrigation
                // Check the Sprinkler Definitions in the drawing
                spks = SprinklerFactory.DWGSprinklers();
                // An empty ID is never looked up in the drawing or source definitions. In that case
-               // Definition stays null, and the definition-backed properties then throw.
+               // the block's own definition is used below.
                if (ID.Length > 0 && spks.ContainsKey(ID))
                {
                   Inherit(spks[ID]);
@@ -230,6 +230,8 @@ namespace ZALBENEX.Irrigation
                   Inherit(spks[ID]);
                   return;
                }
+               // Unknown IDs fall back to the block's own definition, as the other constructors do.
+               Definition = new SprinklerDefinition(id, lt);
             }
             lt.Commit();
          }

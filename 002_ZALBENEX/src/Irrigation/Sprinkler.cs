@@ -158,6 +158,9 @@ namespace ZALBENEX.Irrigation
                         Inherit(spks[ID]);
                         return;
                     }
+                    // Unknown IDs fall back to the block's own definition, as the other
+                    // constructors do.
+                    Definition = new SprinklerDefinition(id, tr);
                 }
                 tr.Commit();
             }
