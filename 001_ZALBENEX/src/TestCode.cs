@@ -442,9 +442,9 @@ namespace ZALBENEX {
             var healCollection = new ObjectIdCollection();
             var testPipes = pipes.ToList();
             var killPipes = new List<Pipe>(); ;
-            // Points match within 1000 units. This applies to both the break point checks and the
-            // mate search.
-            var tol = new Tolerance(0, 1000);
+            // Points match within the global point tolerance. This applies to both the break point
+            // checks and the mate search.
+            var tol = Tolerance.Global;
             bool redo = false;
             int safe = 1;
             do {

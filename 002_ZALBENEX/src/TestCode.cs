@@ -589,9 +589,9 @@ namespace ZALBENEX
             List<Pipe> toCheck = new List<Pipe>(pipes);
             List<Pipe> checkConnected = new List<Pipe>();
 
-            // A point tolerance of 1000 units treats any two points within 1000 units of each
-            // other as coincident.
-            Tolerance tol = new Tolerance(0.0, 1000.0);
+            // Ends count as coincident within the global point tolerance, as PipeFactory's heal
+            // matches them.
+            Tolerance tol = Tolerance.Global;
 
             bool merged;
             
